@@ -1,0 +1,50 @@
+public class RotationSpeedOption : TileObjectOption
+{
+    public UnityEngine.GameObject speedEditorUIPrefab;
+    public UnityEngine.UI.Text speedText;
+    private UnityEngine.GameObject _speedEditorUI;
+    public override void UpdateAppearance()
+    {
+        base.UpdateAppearance();
+        speedText.text = entity.tileObject.rotationalMovement.Speed.ToString();
+        UnityEngine.Object.Destroy(_speedEditorUI);
+        _speedEditorUI = null;
+    }
+    public override void OnClick(UnityEngine.EventSystems.BaseEventData data = null)
+    {
+        BravoNo.MonoBehaviourExtensions.OnEndOfFrame(this, delegate
+        {
+            if ((UnityEngine.Object)_speedEditorUI != (UnityEngine.Object)null)
+            {
+                UnityEngine.Object.Destroy(_speedEditorUI);
+                _speedEditorUI = null;
+            }
+            else
+            {
+                UnityEngine.Transform transform = ((UnityEngine.Component)builderManager.tileEditor.tileEditorUI).transform;
+                _speedEditorUI = UnityEngine.Object.Instantiate<UnityEngine.GameObject>(speedEditorUIPrefab, UnityEngine.Vector3.zero, UnityEngine.Quaternion.identity, transform);
+                UnityEngine.RectTransform obj = _speedEditorUI.transform as UnityEngine.RectTransform;
+                UnityEngine.Vector3 position = ((UnityEngine.Component)this).transform.position + new UnityEngine.Vector3((((UnityEngine.Component)this).transform as UnityEngine.RectTransform).rect.width / 2f, 0f);
+                obj.anchoredPosition = (UnityEngine.Vector2)BravoNo.VectorHelper.With(position, default(float?), -80f, default(float?));
+                SpeedEditor component = _speedEditorUI.GetComponent<SpeedEditor>();
+                component.OnSpeedButtonPressed += new SpeedEditor.SpeedEditorEvent(OnMovementUpdate);
+                builderManager.tileEditor.secondaryEditor = _speedEditorUI;
+            }
+        });
+        base.OnClick(data);
+    }
+    private void OnMovementUpdate(int speed)
+    {
+        RotationalMovement rotationalMovement = entity.tileObject.rotationalMovement;
+        if (!(rotationalMovement != (RotationalMovement)null) || rotationalMovement.speed != speed)
+        {
+            RotationalMovement originalMovement = ((rotationalMovement != (RotationalMovement)null) ? rotationalMovement.Clone() : null);
+            RotationalMovement obj = ((rotationalMovement != (RotationalMovement)null) ? rotationalMovement.Clone() : new RotationalMovement());
+            obj.speed = speed;
+            RotationalMovement updatedRotationalMovement = obj;
+            SetRotationalMovementOperation op = new SetRotationalMovementOperation(entity.tileObject, updatedRotationalMovement, originalMovement);
+            builderManager.undoManager.DoOperation(op);
+            UpdateAppearance();
+        }
+    }
+}

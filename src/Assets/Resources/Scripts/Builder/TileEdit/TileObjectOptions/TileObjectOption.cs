@@ -1,0 +1,59 @@
+using BravoNo;
+public class TileObjectOption : UnityEngine.MonoBehaviour
+{
+    [ReadOnly]
+    public LevelEntity entity;
+    public ITileObjectOptionDelegate tileObjectOptionDelegate;
+    private BuilderManager _builderManager;
+    private UnityEngine.GameObject _triggerObject;
+    public BuilderManager builderManager
+    {
+        get
+        {
+            if ((UnityEngine.Object)_builderManager == (UnityEngine.Object)null)
+            {
+                _builderManager = UnityEngine.Object.FindObjectOfType<BuilderManager>();
+            }
+            return _builderManager;
+        }
+    }
+    private void Awake()
+    {
+        UnityEngine.Component componentInChildren = ((UnityEngine.Component)this).GetComponentInChildren<UnityEngine.UI.Button>();
+        if ((UnityEngine.Object)componentInChildren == (UnityEngine.Object)null)
+        {
+            componentInChildren = ((UnityEngine.Component)this).GetComponentInChildren<UnityEngine.UI.Toggle>();
+        }
+        _triggerObject = componentInChildren.gameObject;
+    }
+    protected virtual void Start()
+    {
+        UnityEngine.EventSystems.EventTrigger trigger = _triggerObject.GetComponent<UnityEngine.EventSystems.EventTrigger>();
+        if ((UnityEngine.Object)trigger == (UnityEngine.Object)null)
+        {
+            trigger = _triggerObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+        }
+        UnityEngine.EventSystems.EventTrigger.Entry entry = new UnityEngine.EventSystems.EventTrigger.Entry();
+        entry.eventID = UnityEngine.EventSystems.EventTriggerType.PointerClick;
+        UnityEngine.Events.UnityEvent<UnityEngine.EventSystems.BaseEventData> callback = entry.callback;
+        UnityEngine.Events.UnityAction<UnityEngine.EventSystems.BaseEventData> action = OnClick;
+        callback.AddListener(action);
+        trigger.triggers.Add(entry);
+        UpdateAppearance();
+    }
+    public virtual void UpdateAppearance()
+    {
+        _triggerObject.SetInteractable(ShouldEnable());
+    }
+    public virtual bool ShouldEnable()
+    {
+        return true;
+    }
+    public virtual void OnClick(UnityEngine.EventSystems.BaseEventData data = null)
+    {
+        if (builderManager.tileEditor.IsEditing)
+        {
+            builderManager.tileEditor.tileEditorUI.tileObjectMenu.DismissSubmenu();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+
+public interface IColorable
+{
+    void UpdateColor(Color color);
+}
+
+public static class ColorableExtensions
+{
+    public static void SetColor(this MonoBehaviour self, Color color)
+    {
+        IColorable[] colorables = self.GetComponents<IColorable>();
+        foreach(IColorable colorable in colorables)
+        {
+            colorable.UpdateColor(color);
+        }
+    }    
+}

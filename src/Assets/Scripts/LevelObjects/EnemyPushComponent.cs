@@ -1,0 +1,16 @@
+using KR2.Enemies;
+using UnityEngine;
+using UnityEngine.Networking;
+
+public class EnemyPushComponent : PushComponent
+{
+	public override bool ShouldPushEntity(LevelEntity otherEntity)
+	{
+        if (otherEntity == RabbitComponent.localPlayerEntity)
+        {
+            return false;
+        }
+
+        return base.ShouldPushEntity(otherEntity);
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class TransitionScreenHalf : MonoBehaviour {
+
+	public GameObject bgTexture;
+	public GameObject jagsTexture;
+
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ThemeOption : MonoBehaviour
+{
+	public Level.Theme theme;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace BravoNo.UI
+{
+    public class PageableModalContent : MonoBehaviour { }
+}

@@ -1,0 +1,30 @@
+using Daltevel;
+
+using BSCore.Extensions;
+
+using BravoNo;
+using BravoNo.Networking;
+
+using Sirenix.OdinInspector;
+
+using UnityEngine;
+
+public class BuildButton : MonoBehaviour {
+	private GameplayScene _gameplayScene;
+
+	#region Lifecycle Methods
+
+	private void Start() {
+		this._gameplayScene = FindObjectOfType<GameplayScene>();
+	}
+
+	#endregion Lifecycle Methods
+
+	#region Event Callbacks
+
+	public void BeginBuildMode() {
+		SceneTransitioner.TransitionToBuilderScene(this._gameplayScene.level);
+	}
+
+	#endregion Event Callbacks
+}

@@ -1,0 +1,11 @@
+public class BuilderValidationError
+{
+    public string errorMessage;
+    public LevelEntity entity;
+
+    public BuilderValidationError(string errorMessage, LevelEntity entity)
+    {
+        this.errorMessage = errorMessage;
+        this.entity = entity;
+    }
+}

@@ -1,0 +1,8 @@
+using Sirenix.OdinInspector;
+
+[System.Serializable]
+public class EntityLimit {
+	public LevelEntity entity;
+
+	public int limit;
+}

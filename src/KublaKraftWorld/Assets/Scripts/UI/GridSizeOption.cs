@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+using BravoNo;
+
+public class GridSizeOption : MonoBehaviour {
+    public Coordinate gridSize;
+}

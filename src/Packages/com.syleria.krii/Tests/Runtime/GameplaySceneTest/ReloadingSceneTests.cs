@@ -1,0 +1,5 @@
+namespace KR2.Tests.Scenes {
+public class ReloadingSceneTests : GameplaySceneTests {
+  protected override bool reloadSceneBetweenTests => true;
+}
+}
