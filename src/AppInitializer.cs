@@ -2,13 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 
-using Daltevel.Scripting;
 
 using I2.Loc;
 
 using Newtonsoft.Json;
 
-using Sirenix.OdinInspector;
 
 using BravoNo;
 using BravoNo.Networking;

@@ -1,11 +1,8 @@
-using Daltevel;
 
-using BSCore.Extensions;
 
 using BravoNo;
 using BravoNo.Networking;
 
-using Sirenix.OdinInspector;
 
 using UnityEngine;
 

@@ -1,6 +1,4 @@
-using BSCore.Extensions;
 
-using Sirenix.OdinInspector;
 
 using BravoNo;
 using BravoNo.Networking;

@@ -1,4 +1,3 @@
-using Sirenix.OdinInspector;
 
 [System.Serializable]
 public class EntityLimit {

@@ -1,9 +1,8 @@
-using Daltevel.Scripting;
 
 using BravoNo;
+using BravoNo.Networking;
 using BravoNo.UI;
 
-using Sirenix.OdinInspector;
 
 using Spine;
 using Spine.Unity;

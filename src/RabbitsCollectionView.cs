@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Doozy.Engine.UI;
 
-using BSCore.Extensions;
 
 using BravoNo;
 using BravoNo.UI;
@@ -12,7 +10,6 @@ using BravoNo.UI;
 using Spine;
 using Spine.Unity;
 
-using Sirenix.OdinInspector;
 
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using Brick.TileObjectOptions;
 using BravoNo;
 using Spine;
 using System.Collections.Generic;
@@ -73,7 +72,7 @@ public class LevelEntityFactory : MonoBehaviour
         return _entityPrefabByName[entityName];
     }
 
-    public string OffGroundEntityName() => (theme == Level.Theme.Lava) ? "lava" : "water";
+    public string OffGroundEntityName() => (theme == Level.Theme.Hell) ? "lava" : "water";
 
     public string[] EntityNames()
     {

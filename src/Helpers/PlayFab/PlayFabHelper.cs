@@ -34,7 +34,7 @@ public static class PlayFabHelper {
 	) {
 		User.Current.userData.playFabId = playFabId;
 		userDataManager.UpdateUserData(
-			userDataKey: "playFabId",
+			propertyName: "playFabId",
 			Completion: (success, error, status) => {
 				Completion?.Invoke(null);
 			}

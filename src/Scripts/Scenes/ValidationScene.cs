@@ -9,7 +9,6 @@ using UnityEngine.Events;
 using I2.Loc;
 using BravoNo;
 using BravoNo.UI;
-using Lean.Touch;
 using BravoNo.Networking;
 
 [RequireComponent(typeof(RemoteLevelManager),

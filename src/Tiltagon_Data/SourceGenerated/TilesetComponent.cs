@@ -126,7 +126,7 @@ public partial class TilesetComponent : EntityComponent, ISortedRendererProvider
         List<SortedRenderer> sortedRenderers = new List<SortedRenderer>();
 
         foreach (SpriteRenderer spriteRenderer in _cornerSpriteDisplayByDirection.Values) {
-            SortedRenderer sortedRenderer = new SortedRenderer(spriteRenderer, priority: SortedRenderer.Priority.Medium, sortOnStart: true);
+            SortedRenderer sortedRenderer = new SortedRenderer(spriteRenderer, priority: SortedRenderer.Priority.Medium);
             sortedRenderers.Add(sortedRenderer);
         }
         return sortedRenderers;

@@ -20,13 +20,13 @@ public class BuilderHelpModal : Modal, IModalDelegate {
 	public void OnTutorialTabToggle( bool isOn ) {
 		if( isOn ) {
 			_tutorialDisplayed	= true;
-			_tutorialContent	= modal.LoadContent( tutorialPageContentPrefab, title: "TUTORIAL", actionButtonText: "NEXT" ).GetComponent<BuilderTutorialModalContent>();
+			_tutorialContent	= modal.LoadContent( tutorialPageContentPrefab, headerTextKey: "TUTORIAL", actionButtonTextKey: "NEXT" ).GetComponent<BuilderTutorialModalContent>();
 		}
 	}
 	public void OnHotkeysTabToggle( bool isOn ) {
 		if( isOn ) {
 			_tutorialDisplayed	= false;
-			modal.LoadContent( hotkeysPageContentPrefab, title: "HOTKEYS", actionButtonText: "DONE" );
+			modal.LoadContent( hotkeysPageContentPrefab, headerTextKey: "HOTKEYS", actionButtonTextKey: "DONE" );
 		}
 	}
 

@@ -11,7 +11,7 @@ using Spine.Unity;
 [RequireComponent(typeof(LevelEntitySorter))]
 [RequireComponent(typeof(EasingComponent))]
 [ExecuteInEditMode]
-public class LevelEntity : ComponentBehavior, ISyncedUpdatable, IEnvironmentSpawnListener, ISortedRendererProvider, IColorable
+public partial class LevelEntity : ComponentBehavior, ISyncedUpdatable, IEnvironmentSpawnListener, ISortedRendererProvider, IColorable
 {
     public enum AssetAlignment
     {

@@ -5,7 +5,6 @@ using UnityEngine.SceneManagement;
 using System.Linq;
 using BravoNo;
 using UnityEngine.Events;
-using Sirenix.OdinInspector;
 
 public interface ILevelEnvironmentDelegate
 {

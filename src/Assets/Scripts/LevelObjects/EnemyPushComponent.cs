@@ -1,4 +1,3 @@
-using KR2.Enemies;
 using UnityEngine;
 using UnityEngine.Networking;
 

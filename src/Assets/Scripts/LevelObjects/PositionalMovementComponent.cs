@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using KR2.Networking;
-using KR2.Tiling;
 using Newtonsoft.Json;
 using BravoNo;
 using UnityEngine;

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using KR2.Networking;
-using KR2.Tiling;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 using BravoNo;
-using KR2.Enemies;
 
 public class PushComponent : EntityComponent, ISyncedUpdatable
 {

@@ -15,6 +15,7 @@ public class MoveOperation : IStateHashable {
   public enum QueueTenancyOption {
     CanBeRushed = 1 << 0,
     CanBeCancelled = 1 << 1,
+    AutoQueueNextMove = 1 << 2,
   }
 
   public enum AddToQueueBehaviour {
@@ -104,6 +105,10 @@ public class MoveOperation : IStateHashable {
       return this.projectedLanding.entity.groundComponent.DesiredDisplayScale(this.entity);
     }
     return 1;
+  }
+
+  public Vector2 ProjectedLandingPosition() {
+    return this.projectedLanding == null ? this.entity.WorldCenter() : this.projectedLanding.position;
   }
 
   public bool IsProjectedOffLand() {

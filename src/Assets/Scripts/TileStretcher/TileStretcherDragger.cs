@@ -63,7 +63,7 @@ public partial class TileStretcherDragger: MonoBehaviour, IDragHandler, IBeginDr
     void IEndDragHandler.OnEndDrag(PointerEventData eventData)
     {
         Vector2 worldPos = WorldPosition(eventData);
-        Vector2 roundedPos = VectorExtensions.Round(worldPos);
+        Vector2 roundedPos = VectorExtensions.Round(worldPos, 0);
         transform.position = ClampPosition(roundedPos);
         draggerDelegate.DraggerDidMoveDrag(this, transform.position);
     }

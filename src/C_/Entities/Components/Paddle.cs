@@ -18,7 +18,7 @@ public class Paddle : EntityComponent, ISyncedUpdatable
     {
         if (!_shouldUpdatePosition) return;
 
-        if (!piston.entity.GroundEntityToCenterTo(excludeTarget: false).HasPositionalMovement())
+        if (!piston.entity.GroundEntityToCenterTo(false).HasPositionalMovement())
         {
             _shouldUpdatePosition = false;
         }

@@ -255,7 +255,7 @@ public class Piston : EntityComponent, ISyncedUpdatable, IEnvironmentAddListener
     #region ITileObjectOptionConfigProvider
     TileObjectOptionConfig[] ITileObjectOptionConfigProvider.TileObjectOptions() => new TileObjectOptionConfig[]
     {
-        new TileObjectOptionConfig("RotateOption", Constants.Layer.Object)
+        new TileObjectOptionConfig("RotateOption", (int)Constants.Layer.Object)
     };
     #endregion
 

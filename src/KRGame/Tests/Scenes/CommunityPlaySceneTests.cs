@@ -38,7 +38,7 @@ namespace KR2.Tests.Scenes {
         }
 
         Replay DefaultReplay() =>
-            new Replay { inputs = new List<Replay.Input> { new Replay.Input(Direction.Right, 10, 0) } };
+            new Replay { inputs = new List<Replay.Input> { new Replay.Input(Direction.East, 10, 0) } };
 
         [UnityTest]
         public IEnumerator PressRestart() {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Direction = BravoNo.Direction;
+using BravoNo;
 
 public class PaddleCollisionComponent : CollisionComponent
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using EnhancedUI.EnhancedScroller;
 using BravoNo;
 using BravoNo.Networking;
+using BravoNo.UI;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -186,7 +186,7 @@ public class MasterLevelScene : GameplayScene, ISceneReadyProvider
     protected override void OnRabbitDestroyed(LevelEntity destroyer, RabbitComponent rabbitComponent)
     {
         // Wait a few ticks then spawn new rabbit
-        int ticks = destroyer.OffGroundType() != RockType.RockTypes.None ? 1 : 30;
+        int ticks = destroyer.OffGroundType() != OffGroundComponent.Type.None ? 1 : 30;
         this.InFixedUpdates(ticks, () => {
             gameplayManager.environment.AddLevelEntity(_playerTileObject, false);
             OnEnvironmentSetUpComplete();

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BravoNo;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 /**
  * Sometimes we want to have the effect of leaving an entity's remnants/debris on the map. This is useful when

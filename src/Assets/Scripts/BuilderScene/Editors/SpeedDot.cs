@@ -4,10 +4,10 @@ using UnityEngine.UI;
 public class SpeedDot : MonoBehaviour
 {
     public Text text;
-    Movement _movement;
+    PositionalMovement _movement;
     public float divisor = 1;
 
-    public Movement movement
+    public PositionalMovement movement
     {
         set
         {

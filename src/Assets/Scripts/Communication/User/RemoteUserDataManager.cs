@@ -1,6 +1,5 @@
 using BravoNo;
 using BravoNo.Networking;
-using BravoNo.RemoteAttribute;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -90,7 +90,7 @@ public class MoveLandingProjector : MonoBehaviour {
         return null;
     }
 
-    public MoveLanding MoveLandingForEntity(LevelEntity entity, Vector2 position, float ticksFromNow) {
+    public MoveLanding MoveLandingForEntity(LevelEntity entity, Vector2 position, float ticksFromNow = 0) {
         var moveLanding = StaticMoveLandingForEntity(entity, position);
         if (moveLanding != null) {
             Log(entity, "Found static ground landing: " + moveLanding.Description);

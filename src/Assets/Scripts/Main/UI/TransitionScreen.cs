@@ -75,51 +75,51 @@ public partial class TransitionScreen : MonoBehaviour {
 
 	public void AnimateOpen (float duration = 12f, UnityEngine.Events.UnityAction Completion = null) {
 		VectorEaser topAnimation = new VectorEaser(
-			from: _topClosedPosition,
-			to: _topOpenPosition,
-			duration: duration,
+			startPosition: _topClosedPosition,
+			endPosition: _topOpenPosition,
+			tickDuration: duration,
 			easeFunction: EaseFunction.SmoothStop2
 		);
 		this.AnimateAnchoredPosition(
-			animation: topAnimation,
-			target: _topTransform,
+			easer: topAnimation,
+			rectTransform: _topTransform,
 			Completion: Completion
 		);
 
 		VectorEaser bottomAnimation = new VectorEaser(
-			from: _bottomClosedPosition,
-			to: _bottomOpenPosition,
-			duration: duration,
+			startPosition: _bottomClosedPosition,
+			endPosition: _bottomOpenPosition,
+			tickDuration: duration,
 			easeFunction: EaseFunction.SmoothStop2
 		);
 		this.AnimateAnchoredPosition(
-			animation: bottomAnimation,
-			target: _bottomTransform
+			easer: bottomAnimation,
+			rectTransform: _bottomTransform
 		);
 	}
 
 	public void AnimateClosed (float duration = 12f, UnityEngine.Events.UnityAction Completion = null) {
 		VectorEaser topAnimation = new VectorEaser(
-			from: _topOpenPosition,
-			to: _topClosedPosition,
-			duration: duration,
+			startPosition: _topOpenPosition,
+			endPosition: _topClosedPosition,
+			tickDuration: duration,
 			easeFunction: EaseFunction.SmoothStart2
 		);
 		this.AnimateAnchoredPosition(
-			animation: topAnimation,
-			target: _topTransform,
+			easer: topAnimation,
+			rectTransform: _topTransform,
 			Completion: Completion
 		);
 
 		VectorEaser bottomAnimation = new VectorEaser(
-			from: _bottomOpenPosition,
-			to: _bottomClosedPosition,
-			duration: duration,
+			startPosition: _bottomOpenPosition,
+			endPosition: _bottomClosedPosition,
+			tickDuration: duration,
 			easeFunction: EaseFunction.SmoothStart2
 		);
 		this.AnimateAnchoredPosition(
-			animation: bottomAnimation,
-			target: _bottomTransform
+			easer: bottomAnimation,
+			rectTransform: _bottomTransform
 		);
 	}
 

@@ -5,7 +5,6 @@ using BravoNo;
 using BravoNo.UI;
 using System;
 using EnhancedUI.EnhancedScroller;
-using static CreatorPulloutPageContent;
 
 public class LevelCell : ExpandableCell, ILevelOptionsDelegate {
     //---------------------------------------------------------------------------------------------

@@ -10,7 +10,9 @@ public class CrownItemComponent : ItemComponent {
     public bool displayCrownParticles = false;
     public float particlesVolumeScale;
     public float particlesRateMultiplier;
+    public Vector2 particlesPosition;
     
+    private Vector2 _originalParticlesPosition;
     private float _originalVolumeScale;
     private float _originalRateMultiplier;
 

@@ -13,11 +13,11 @@ public static class EasingComponentExtensions {
         return self.EaseIntoPosition(position, EaseFunction.QuadraticOut, tickDuration, Callback);
     }
 
-    public static EasingComponent EaseIntoPosition(this LevelEntity self, Vector2 position, EaseFunction easeFunction, int? tickDuration = null, UnityAction Callback = null) {
+    public static EasingComponent EaseIntoPosition(this LevelEntity self, Vector2 position, EaseFunction easeFunction = EaseFunction.QuadraticOut, int? tickDuration = null, UnityAction Callback = null) {
         var component = self.easingComponent;
         component.StopEasing();
 
-        if (self.WorldCenter().EqualsWithTolerance(position)) {
+        if (self.WorldCenter().EqualsWithTolerance(position, 2)) {
             return null;
         }
 
@@ -50,7 +50,7 @@ public static class EasingComponentExtensions {
     }
 
     public static bool IsEasingIntoPosition(this LevelEntity self, Vector2 position) {
-        return self.IsEasingIntoPosition() && ((Vector2)self.easingComponent.positioner.end).EqualsWithTolerance(position);
+        return self.IsEasingIntoPosition() && ((Vector2)self.easingComponent.positioner.end).EqualsWithTolerance(position, 2);
     }
 
     public static Direction EaseDirection(this LevelEntity self) {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Spine.Unity;
 using BravoNo;
+using Random = UnityEngine.Random;
 
 [ExecuteInEditMode]
 public class DecalApplicator : MonoBehaviour

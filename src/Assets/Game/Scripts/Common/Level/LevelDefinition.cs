@@ -5,7 +5,6 @@ using BravoNo;
 using UnityEngine;
 using Newtonsoft.Json;
 using UnityEngine.Events;
-using UnityEngine.Assertions;
 using UnityEngine.SceneManagement;
 
 using LinkedGroupsById = System.Collections.Generic.Dictionary<string, LinkedGroundGroup>;
@@ -69,7 +68,7 @@ public class LevelDefinition : IEntityTracker
 		// gold objects
 		foreach (TileObject tileObject in levelDefinition.TileObjectEnumerator(true))
 		{
-			if (tileObject.IsItem && tileObject.SubType == (int)Item.Type.Gold)
+			if (tileObject.IsItem && tileObject.SubType == (int)ItemComponent.Type.Gold)
 			{
 				levelDefinition.goldObjectIds.Add(tileObject.id);
 			}
@@ -115,7 +114,7 @@ public class LevelDefinition : IEntityTracker
 
 	#region LevelDefinition handling ////////////////////////////////////////////////
 
-	public IEnumerable<TileObject> TileObjectEnumerator(bool includeContainedObjects, Tile.ContainerObjectWrapper containerObjectWrapper = null)
+	public IEnumerable<TileObject> TileObjectEnumerator(bool includeContainedObjects = false, Tile.ContainerObjectWrapper containerObjectWrapper = null)
     {
         foreach (Tile tile in tiles)
         {

@@ -1,5 +1,6 @@
 using System;
 using Newtonsoft.Json;
+using BravoNo;
 
 [Serializable]
 public class LightUserLevelReplay

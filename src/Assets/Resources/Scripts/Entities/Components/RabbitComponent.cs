@@ -9,7 +9,7 @@ using KR2.Networking;
  * So should only be one instance of this per level.
  */
 [ExecuteInEditMode]
-public class RabbitComponent : EntityComponent
+public partial class RabbitComponent : EntityComponent
 {
 
     public bool isPlayerRabbit;

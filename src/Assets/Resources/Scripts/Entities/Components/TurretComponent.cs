@@ -6,6 +6,7 @@ public class Turret : EntityComponent, ISyncedUpdatable, IEnvironmentSpawnListen
     [SerializeField, ReadOnly]
     private int _ticksUntilAttack = 0;
     public int ticksUntilAttack { get => _ticksUntilAttack; }
+    public Vector2 subterraneanProjectileDisplayOffset;
 
     public override void OnUnpooled()
     {

@@ -3,6 +3,7 @@ using UnityEngine;
 public interface IColorable
 {
     void UpdateColor(Color color);
+    Color CurrentColor();
 }
 
 public static class ColorableExtensions

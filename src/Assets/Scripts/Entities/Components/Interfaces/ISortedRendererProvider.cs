@@ -22,6 +22,7 @@ public class SortedRenderer
     public enum Priority
     {
         Default = 0,
+        Medium = 5,
         High = 10
     }
 }

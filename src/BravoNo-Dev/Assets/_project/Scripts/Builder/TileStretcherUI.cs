@@ -90,9 +90,9 @@ public class TileStretcherUI : MonoBehaviour, ITileStretcherDraggerDelegate
         HashSet<Coordinate> coordinates = new HashSet<Coordinate>();
         LevelEnvironment environment = entity.environment;
         Coordinate lowerLeftCorner =
-            _swDragger.transform.position.Round().LevelEnvironmentCoordinate();
+            _swDragger.transform.position.Round(0).LevelEnvironmentCoordinate();
         Coordinate upperRightCorner =
-            _neDragger.transform.position.Round().LevelEnvironmentCoordinate();
+            _neDragger.transform.position.Round(0).LevelEnvironmentCoordinate();
         for (int x = lowerLeftCorner.x; x < upperRightCorner.x; x++)
         {
             for (int y = lowerLeftCorner.y; y < upperRightCorner.y; y++)

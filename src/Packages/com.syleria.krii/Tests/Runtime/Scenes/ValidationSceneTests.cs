@@ -25,7 +25,7 @@ public class ValidationSceneTests : ReloadingSceneTests {
 
   private Replay DefaultReplay() {
     var replay = new Replay();
-    var input = new Replay.Input(Direction.Right, 10, 0);
+    var input = new Replay.Input(Direction.East, 10, 0);
     var inputs = new List<Replay.Input> { input };
     replay.inputs = inputs;
     return replay;

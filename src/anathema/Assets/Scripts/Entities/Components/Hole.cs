@@ -4,6 +4,7 @@ public class Hole : EntityComponent, IDisplayScaler, IDisplayPositioner
 {
     public AudioClip inSound;
     public AudioClip outSound;
+    public Vector2 entityDisplayOffset;
 
     public LevelEntityEvent onEntityEntered = new LevelEntityEvent();
 

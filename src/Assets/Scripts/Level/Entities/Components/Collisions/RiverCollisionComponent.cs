@@ -8,6 +8,8 @@ using UnityEngine.Networking;
 
 public class RiverCollisionComponent : CollisionComponent, ITileObjectOptionConfigProvider, IRotateOption
 {
+    public enum Type { Flow, Intake }
+
     public int moveDurationInTicks;
 
     public AudioClip idleSound;

@@ -17,7 +17,7 @@ public class TreeCollisionComponent : CollisionComponent
     {
         base.WillCauseMovementReversal(otherEntity);
 
-        if (LevelEntityFactory.Instance.theme == Theme.Winter || _isSwaying)
+        if (LevelEntityFactory.Instance.theme == Level.Theme.Snow || _isSwaying)
             return;
 
         var swayDirection = otherEntity.DirectionTowards(entity);

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using EnhancedUI.EnhancedScroller;
 using UnityEngine.UI;
+using BravoNo;
 using BravoNo.UI;
 using BravoNo.Networking;
 
@@ -360,7 +361,7 @@ public class MyLevelsPageContent : PulloutPageContent, IPulloutPageActionHandler
   private void CreateNewLevel()
   {
     pulloutMenu.DisplayActivityView();
-    levelManager.CreateLevel(LevelFactory.TemplateLevel(), this, CreateLevelCompletion);
+    levelManager.CreateLevel(LevelFactory.TemplateLevel(20), this, CreateLevelCompletion);
   }
 
   protected void CreateLevelCompletion(Level createdLevel, RemoteObjectManager.Error error, RequestStatus status)

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using BravoNo;
 using BravoNo.UI;
 using BravoNo.Networking;
 

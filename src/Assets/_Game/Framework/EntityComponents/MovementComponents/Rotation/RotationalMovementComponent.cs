@@ -1,6 +1,6 @@
 using KR2.Networking;
 using BravoNo.Easing;
-using BravoNo.Extensions;
+using BravoNo;
 using Spine;
 using UnityEngine;
 using UnityEngine.Events;

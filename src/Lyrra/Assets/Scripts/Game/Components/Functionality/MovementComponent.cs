@@ -8,7 +8,7 @@ using PlayerPrefs = UnityEngine.PlayerPrefs;
 using Random = UnityEngine.Random;
 
 [NetworkSettings(sendInterval = 0.04f)]
-public class MovementComponent : EntityComponent, ISyncedUpdatable, IStateHashable
+public partial class MovementComponent : EntityComponent, ISyncedUpdatable, IStateHashable
 {
     public const int DEFAULT_TICK_DURATION = 6;
     public const int MIN_TICKS_BEFORE_OPERATION_RUSHABLE = 3;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using KR2.Networking;
-using NATTraversalUnity;
 using BravoNo;
 using UnityEngine;
 using UnityEngine.Events;
@@ -246,7 +245,7 @@ public class DestroySystem : MonoBehaviour, ISyncedUpdatableSystem
             Rect decalSpriteRectWorld = new Rect(entityWorldCenter - decalInfo.worldSize / 2f, decalInfo.worldSize);
 
             List<LevelEntity> surfaceEntities = environment.EntitiesWithinRect<GroundComponent>(
-                decalSpriteRectWorld, LevelEntityExtensions.IsGround);
+                decalSpriteRectWorld, GroundComponentExtensions.IsGround);
 
             if (!surfaceEntities.IsEmpty())
             {

@@ -35,7 +35,7 @@ public class ExplosionSystem : MonoBehaviour, ISyncedUpdatableSystem
         _templateExplosionEntity.GetComponent<OneOffAnimationComponent>().enabled = false;
     }
 
-    public void ExplodeRect(Rect rect, LevelEntity destroyer, bool shouldDestroy)
+    public void ExplodeRect(Rect rect, LevelEntity destroyer, bool shouldDestroy = true)
     {
         _batchedExplosionCenterPoints.Add(rect.center);
 

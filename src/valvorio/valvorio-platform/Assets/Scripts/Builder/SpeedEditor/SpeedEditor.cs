@@ -10,7 +10,7 @@ using UnityEngine;
 /// </summary>
 public class SpeedEditor : MonoBehaviour
 {
-    public Movement movement;
+    public PositionalMovement movement;
 
     public delegate void SpeedEditorEvent(int speed);
     public event SpeedEditorEvent OnSpeedButtonPressed = (speed) => { };

@@ -1,7 +1,6 @@
 using System.Linq;
 using BravoNo;
 using BravoNo.UI;
-using Supyrb;
 using UnityEngine;
 
 /// <summary>

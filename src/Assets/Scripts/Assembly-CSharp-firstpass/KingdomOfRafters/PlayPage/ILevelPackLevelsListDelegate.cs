@@ -1,0 +1,3 @@
+public interface ILevelPackLevelsListDelegate {
+    void CellDidPressPlay(PlayLevelCell cell);
+}

@@ -1,0 +1,3 @@
+public interface IPlayCommunityCellDelegate {
+    void CellDidPressPlay(PlayCommunityCell cell);
+}

@@ -1,0 +1,3 @@
+public interface IPlayLevelCellDelegate {
+    void CellDidPressPlay(PlayLevelCell cell);
+}

@@ -1,0 +1,5 @@
+namespace BravoNo.UI {
+  public interface IPulloutPageActionHandler {
+    void DidClickActionButton();
+  }
+}

@@ -1,0 +1,5 @@
+public interface IActivityIndicator
+{
+    void StartActivity();
+    void StopActivity();
+}

@@ -1,0 +1,7 @@
+namespace BravoNo {
+    public static class IntExtensions {
+        public static string RandomAlphaNumericString(this int length) {
+            return StringExtensions.RandomAlphaNumericString(length);
+        }
+    }
+}

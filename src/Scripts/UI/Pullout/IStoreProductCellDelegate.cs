@@ -1,0 +1,4 @@
+public interface IStoreProductCellDelegate
+{
+  void CellDidPressBuy(StoreProductCell cell);
+}

@@ -1,0 +1,7 @@
+namespace BravoNo.UI
+{
+    public interface IPageNavButtonDelegate
+    {
+        void OnPageNavButtonClick(PageNavButton pageNavButton);
+    }
+}

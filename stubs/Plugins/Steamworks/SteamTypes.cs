@@ -1,0 +1,28 @@
+// Stand-in for Steamworks.NET's Steamworks ids and callback structs that the game names.
+namespace Steamworks
+{
+	public struct AppId_t
+	{
+		public uint m_AppId;
+
+		public AppId_t(uint value)
+		{
+			m_AppId = value;
+		}
+	}
+
+	public struct CSteamID
+	{
+		public ulong m_SteamID;
+	}
+
+	public struct GameOverlayActivated_t
+	{
+		public byte m_bActive;
+	}
+
+	public struct MicroTxnAuthorizationResponse_t
+	{
+		public byte m_bAuthorized;
+	}
+}

@@ -1,0 +1,214 @@
+// Stand-in for Unity's UnityEngine.GameObject.
+using System;
+using System.Collections.Generic;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+	public sealed class GameObject : Object
+	{
+		internal readonly List<Component> _components = new List<Component>();
+		internal bool _activeSelf = true;
+		internal SceneData _scene;   // null for a prefab asset (see Runtime)
+		internal bool _isAsset;
+		string _tag = "Untagged";
+
+		public GameObject() : this("New Game Object") { }
+		public GameObject(string name) : this(name, null) { }
+
+		public GameObject(string name, params Type[] components) : this(name, false)
+		{
+			if (components == null)
+				return;
+			foreach (var type in components)
+				AddComponent(type);
+		}
+
+		internal GameObject(string name, bool asset)
+		{
+			this.name = name;
+			_isAsset = asset;
+			_components.Add(new Transform { _gameObject = this });
+			if (!asset)
+			{
+				_scene = SceneManager.ActiveSceneData;
+				Runtime.Register(this);
+			}
+		}
+
+		public GameObject gameObject => this;
+		public Transform transform => (Transform)_components[0];
+		public string tag { get => _tag; set => _tag = value; }
+		public int layer { get; set; }
+		public bool activeSelf => _activeSelf;
+		public bool activeInHierarchy
+		{
+			get
+			{
+				for (var t = transform; t != null; t = t._parent)
+					if (!t._gameObject._activeSelf)
+						return false;
+				return true;
+			}
+		}
+		internal bool isLive => !_isAsset && !_destroyed;
+
+		public void SetActive(bool value)
+		{
+			if (value == _activeSelf)
+				return;
+			bool was = activeInHierarchy;
+			_activeSelf = value;
+			if (isLive && was != activeInHierarchy)
+				Runtime.ActivationChanged(this, !was);
+		}
+
+		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+
+		public Component AddComponent(Type componentType)
+		{
+			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+				foreach (var type in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+					if (type != null && GetComponent(type) == null)
+						AddComponent(type);
+			if (componentType == typeof(RectTransform))
+				return transform is RectTransform rt ? rt : Transform.Replace(transform);
+			if (componentType == typeof(Transform))
+				return null;
+			var component = AddRaw(componentType);
+			Serializer.InitFields(component);
+			Runtime.Added(component);
+			return component;
+		}
+
+		// Attaches a new component without the serializer or the lifecycle (Instantiate and AddComponent use it).
+		internal Component AddRaw(Type type)
+		{
+			var component = (Component)Activator.CreateInstance(type, true);
+			component._gameObject = this;
+			_components.Add(component);
+			return component;
+		}
+
+		// By the component's type name, as Unity's GetComponent(string).
+		public Component GetComponent(string type)
+		{
+			foreach (var c in _components)
+				if (c.GetType().Name == type)
+					return c;
+			return null;
+		}
+
+		public Component GetComponent(Type type)
+		{
+			foreach (var c in _components)
+				if (type.IsInstanceOfType(c))
+					return c;
+			return null;
+		}
+
+		public T GetComponent<T>()
+		{
+			foreach (var c in _components)
+				if (c is T t)
+					return t;
+			return default(T);
+		}
+
+		public T[] GetComponents<T>()
+		{
+			var list = new List<T>();
+			Collect(list, false, true);
+			return list.ToArray();
+		}
+
+		public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+		public T GetComponentInChildren<T>(bool includeInactive)
+		{
+			if (!includeInactive && !activeInHierarchy)
+				return default(T);
+			var c = GetComponent<T>();
+			if (c != null)
+				return c;
+			foreach (var child in transform._children)
+			{
+				if (!includeInactive && !child._gameObject._activeSelf)
+					continue;
+				c = child._gameObject.GetComponentInChildren<T>(includeInactive);
+				if (c != null)
+					return c;
+			}
+			return default(T);
+		}
+
+		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+		public T[] GetComponentsInChildren<T>(bool includeInactive)
+		{
+			var list = new List<T>();
+			if (includeInactive || activeInHierarchy)
+				Collect(list, true, includeInactive);
+			return list.ToArray();
+		}
+
+		void Collect<T>(List<T> list, bool recurse, bool includeInactive)
+		{
+			foreach (var c in _components)
+				if (c is T t)
+					list.Add(t);
+			if (!recurse)
+				return;
+			foreach (var child in transform._children)
+				if (includeInactive || child._gameObject._activeSelf)
+					child._gameObject.Collect(list, true, includeInactive);
+		}
+
+		public T GetComponentInParent<T>()
+		{
+			for (var t = transform; t != null; t = t._parent)
+			{
+				if (!t._gameObject.activeInHierarchy)
+					continue;
+				var c = t._gameObject.GetComponent<T>();
+				if (c != null)
+					return c;
+			}
+			return default(T);
+		}
+
+		internal void SetSceneTree(SceneData scene)
+		{
+			_scene = scene;
+			foreach (var child in transform._children)
+				child._gameObject.SetSceneTree(scene);
+		}
+
+		// Active objects only; "a/b" is a path below an object named a ("/a/b": a is a root).
+		public static GameObject Find(string name)
+		{
+			bool rootOnly = name.StartsWith("/");
+			if (rootOnly)
+				name = name.Substring(1);
+			int slash = name.IndexOf('/');
+			string head = slash < 0 ? name : name.Substring(0, slash);
+			foreach (var go in Runtime.LiveObjects())
+			{
+				if (go.name != head || !go.activeInHierarchy || (rootOnly && go.transform._parent != null))
+					continue;
+				if (slash < 0)
+					return go;
+				var t = go.transform.Find(name.Substring(slash + 1));
+				if (t != null && t.gameObject.activeInHierarchy)
+					return t.gameObject;
+			}
+			return null;
+		}
+
+		public static GameObject FindWithTag(string tag)
+		{
+			foreach (var go in Runtime.LiveObjects())
+				if (go._tag == tag && go.activeInHierarchy)
+					return go;
+			return null;
+		}
+	}
+}

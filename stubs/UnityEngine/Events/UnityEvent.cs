@@ -1,0 +1,116 @@
+// Stand-in for Unity's UnityEngine.Events: UnityAction delegates, UnityEventBase and UnityEvent (0-3 arguments).
+// Persistent listeners (those a prefab sets up: target object + method name) are kept beside the runtime ones.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
+	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+
+	public abstract class UnityEventBase
+	{
+		internal readonly List<KeyValuePair<Object, string>> _persistent = new List<KeyValuePair<Object, string>>();
+		internal readonly List<Delegate> _listeners = new List<Delegate>();
+
+		public int GetPersistentEventCount() => _persistent.Count;
+		public string GetPersistentMethodName(int index) => _persistent[index].Value;
+		public Object GetPersistentTarget(int index) => _persistent[index].Key;
+
+		// Removes the runtime listeners; persistent ones stay, as in Unity.
+		public void RemoveAllListeners() => _listeners.Clear();
+
+		// For the prefab loader: a listener set up in the asset.
+		internal void AddPersistentListener(Object target, string methodName) => _persistent.Add(new KeyValuePair<Object, string>(target, methodName));
+
+		internal void CopyPersistent(UnityEventBase from, Func<Object, Object> remap)
+		{
+			foreach (var p in from._persistent)
+				_persistent.Add(new KeyValuePair<Object, string>(remap(p.Key), p.Value));
+		}
+
+		internal void AddDelegate(Delegate listener) => _listeners.Add(listener);
+		internal void RemoveDelegate(Delegate listener) => _listeners.RemoveAll(l => l.Equals(listener));
+
+		// Persistent listeners first; returns a snapshot of the runtime ones (they may change during the call).
+		// An exception in a listener goes to the caller, as in Unity.
+		internal Delegate[] InvokePersistent(params object[] args)
+		{
+			foreach (var p in _persistent.ToArray())
+				CallPersistent(p.Key, p.Value, args);
+			return _listeners.ToArray();
+		}
+
+		static void CallPersistent(Object target, string methodName, object[] args)
+		{
+			if (target == null)
+				return;
+			MethodInfo method = null;
+			foreach (var m in target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+				if (m.Name == methodName && (m.GetParameters().Length == args.Length || method == null && m.GetParameters().Length == 0))
+					method = m;
+			if (method == null)
+				return;
+			try
+			{
+				method.Invoke(target, method.GetParameters().Length == 0 ? null : args);
+			}
+			catch (TargetInvocationException e)
+			{
+				ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+			}
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent : UnityEventBase
+	{
+		public void AddListener(UnityAction call) => AddDelegate(call);
+		public void RemoveListener(UnityAction call) => RemoveDelegate(call);
+		public void Invoke()
+		{
+			foreach (UnityAction call in InvokePersistent())
+				call();
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent<T0> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0> call) => AddDelegate(call);
+		public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
+		public void Invoke(T0 arg0)
+		{
+			foreach (UnityAction<T0> call in InvokePersistent(arg0))
+				call(arg0);
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent<T0, T1> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0, T1> call) => AddDelegate(call);
+		public void RemoveListener(UnityAction<T0, T1> call) => RemoveDelegate(call);
+		public void Invoke(T0 arg0, T1 arg1)
+		{
+			foreach (UnityAction<T0, T1> call in InvokePersistent(arg0, arg1))
+				call(arg0, arg1);
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent<T0, T1, T2> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0, T1, T2> call) => AddDelegate(call);
+		public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveDelegate(call);
+		public void Invoke(T0 arg0, T1 arg1, T2 arg2)
+		{
+			foreach (UnityAction<T0, T1, T2> call in InvokePersistent(arg0, arg1, arg2))
+				call(arg0, arg1, arg2);
+		}
+	}
+}
