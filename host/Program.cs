@@ -106,17 +106,17 @@ public static class Program
 		if (sceneType == null)
 			return;
 
-		var sceneObject = Inactive(sceneName, null);
-		var scene = (MonoBehaviour)sceneObject.AddComponent(sceneType);
+		var sceneObject = SceneAssetObjects(sceneName, canvas.transform) ?? Inactive(sceneName, null);
+		var scene = (MonoBehaviour)(sceneObject.GetComponent(sceneType) ?? sceneObject.AddComponent(sceneType));
 		if (scene is PulloutMenuScene pulloutMenuScene)
 		{
 			// The scene's nav bar with its menu button, and Esc for the menu (or the modal).
 			var navBar = UIObject("NavBar", canvas.transform);
-			navBar.AddComponent<PulloutSceneNavBar>();
 			var menuButton = UIObject("MenuButton", navBar.transform);
 			menuButton.tag = "PulloutMenuButton";
 			menuButton.AddComponent<Image>();
 			menuButton.AddComponent<Button>();
+			navBar.AddComponent<PulloutSceneNavBar>();
 			var entry = new OnKeyDownActions.Entry { keyCodes = new[] { KeyCode.Escape }, onKeyDown = new OnKeyDownActions.Entry.Event() };
 			entry.onKeyDown.AddListener(key => pulloutMenuScene.EscPressed());
 			sceneObject.AddComponent<OnKeyDownActions>().keyDownActionEntries.Add(entry);
@@ -124,6 +124,34 @@ public static class Program
 		if (scene is MasterLevelScene masterLevelScene)
 			masterLevelScene.tutorialGraphic = UIObject("TutorialGraphic", canvas.transform).AddComponent<SkeletonGraphic>();
 		sceneObject.SetActive(true);
+	}
+
+	// The objects of a scene whose inspector values matter (its panels, its network manager) come from the prefab
+	// Scenes/<name>: an inactive holder of the scene's root objects, which wake as they move to the scene's root (those
+	// of its "Canvas" go on the UI canvas). Returns the scene's own object (named after the scene), still inactive.
+	static GameObject SceneAssetObjects(string sceneName, Transform canvas)
+	{
+		var asset = Resources.Load<GameObject>("Scenes/" + sceneName);
+		if (asset == null)
+			return null;
+		var holder = UnityEngine.Object.Instantiate(asset).transform;
+		GameObject sceneObject = null;
+		while (holder.childCount > 0)
+		{
+			var root = holder.GetChild(0);
+			if (root.name == "Canvas")
+			{
+				while (root.childCount > 0)
+					root.GetChild(0).SetParent(canvas, false);
+				UnityEngine.Object.DestroyImmediate(root.gameObject);
+				continue;
+			}
+			root.SetParent(null, false);
+			if (root.name == sceneName)
+				sceneObject = root.gameObject;
+		}
+		UnityEngine.Object.DestroyImmediate(holder.gameObject);
+		return sceneObject;
 	}
 
 	// Inactive until its inspector values are set, as a scene asset's object is when it wakes.

@@ -31,6 +31,7 @@ public class BuilderManager : MonoBehaviour, IEntityPlacerDelegate
 	public HashSet<string> requiredEntityNames { get; } = new HashSet<string>();
 	public BuilderControls builderControls { get; } = new BuilderControls();
 
+	UndoManager _undoManager;
 	LevelEnvironment _environment;
 	EntityPlacer _entityPlacer;
 	EntityMover _entityMover;
@@ -44,7 +45,8 @@ public class BuilderManager : MonoBehaviour, IEntityPlacerDelegate
 
 	#region Accessors
 
-	public UndoManager undoManager => CreateUndoManagerIfNeeded(undoManagerPrefab);
+	// Kept once found: a scene that ends the session (DestroyUndoManager) still unsubscribes from it as it unloads.
+	public UndoManager undoManager => _undoManager ?? (_undoManager = CreateUndoManagerIfNeeded(undoManagerPrefab));
 	public EntityPlacer entityPlacer => _entityPlacer ?? (_entityPlacer = new EntityPlacer(this));
 	public EntityMover entityMover => _entityMover != null ? _entityMover : (_entityMover = GetComponent<EntityMover>());
 	public TilesMover tilesMover => _tilesMover != null ? _tilesMover : (_tilesMover = GetComponent<TilesMover>());
@@ -74,7 +76,6 @@ public class BuilderManager : MonoBehaviour, IEntityPlacerDelegate
 
 	void Awake()
 	{
-		CreateUndoManagerIfNeeded(undoManagerPrefab);
 		foreach (var entityLimit in entityLimits)
 		{
 			entityLimitByName[entityLimit.entity.entityName] = entityLimit.limit;
@@ -95,10 +96,7 @@ public class BuilderManager : MonoBehaviour, IEntityPlacerDelegate
 
 	void OnDestroy()
 	{
-		if (_UndoManager != null)
-		{
-			_UndoManager.onUpdate -= OnUndoManagerUpdate;
-		}
+		undoManager.onUpdate -= OnUndoManagerUpdate;
 		if (Camera.main != null)
 		{
 			BuilderContext.Instance.lastBuilderCameraPosition = Camera.main.transform.position;

@@ -1,7 +1,5 @@
 using System;
 using System.Net;
-using KR2.Networking.KRRemote;
-using KR2.Extensions;
 using BravoNo.Networking;
 using UnityEngine;
 

@@ -1,6 +1,4 @@
 using System;
-using KR2.Networking.KRRemote;
-using KR2.Extensions;
 using BravoNo.Networking;
 using UnityEngine;
 

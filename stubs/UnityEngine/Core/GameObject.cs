@@ -65,12 +65,24 @@ namespace UnityEngine
 
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
+		// The components being added, whose [RequireComponent]s are being added first: a requirement that leads
+		// back to one of them (A requires B, B requires A) is met by it, as in Unity.
+		static readonly List<(GameObject, Type)> s_adding = new List<(GameObject, Type)>();
+
 		public Component AddComponent(Type componentType)
 		{
-			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (var type in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (type != null && GetComponent(type) == null)
-						AddComponent(type);
+			s_adding.Add((this, componentType));
+			try
+			{
+				foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+					foreach (var type in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+						if (type != null && GetComponent(type) == null && !s_adding.Exists(a => a.Item1 == this && type.IsAssignableFrom(a.Item2)))
+							AddComponent(type);
+			}
+			finally
+			{
+				s_adding.RemoveAt(s_adding.Count - 1);
+			}
 			if (componentType == typeof(RectTransform))
 				return transform is RectTransform rt ? rt : Transform.Replace(transform);
 			if (componentType == typeof(Transform))
@@ -90,12 +102,13 @@ namespace UnityEngine
 			return component;
 		}
 
-		// By the component's type name, as Unity's GetComponent(string).
+		// By type name, as Unity's GetComponent(string): a component of that class or of a class derived from it.
 		public Component GetComponent(string type)
 		{
 			foreach (var c in _components)
-				if (c.GetType().Name == type)
-					return c;
+				for (var t = c.GetType(); t != null; t = t.BaseType)
+					if (t.Name == type)
+						return c;
 			return null;
 		}
 
@@ -123,16 +136,15 @@ namespace UnityEngine
 		}
 
 		public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+		// The object itself is searched even when inactive (as in Unity); its children only when active, or includeInactive.
 		public T GetComponentInChildren<T>(bool includeInactive)
 		{
-			if (!includeInactive && !activeInHierarchy)
-				return default(T);
 			var c = GetComponent<T>();
 			if (c != null)
 				return c;
 			foreach (var child in transform._children)
 			{
-				if (!includeInactive && !child._gameObject._activeSelf)
+				if (!includeInactive && !child._gameObject.activeInHierarchy)
 					continue;
 				c = child._gameObject.GetComponentInChildren<T>(includeInactive);
 				if (c != null)

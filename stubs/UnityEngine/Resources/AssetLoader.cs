@@ -27,6 +27,7 @@
 //         "debrisPrefab": "res:Prefabs/Debris/DebrisPiece", "onHit": [ { "target": "#:Saw", "method": "Stop" } ] } ],
 //     "children": [ { "name": "Sensor", "components": [ { "type": "AttackSensor", "entity": "#:LevelEntity" } ] } ] }
 // "type": a class name (its full name if two share it), the game's classes first, then the engine's and plugins'.
+// A second "type" key in the same object sets the component's own member named type ({"type": "X", "type": "Rabbit"}).
 // An unknown type is skipped with a warning (Unity's missing script). A component that a [RequireComponent]
 // already added is filled by its entry, not added twice; a "Transform"/"RectTransform" entry fills the transform.
 // The other keys name a field of the component (public or [SerializeField], inherited too) or else a public
@@ -244,7 +245,7 @@ namespace UnityEngine
 					case "components":
 						foreach (var c in p.Value.EnumerateArray())
 						{
-							string name = c.GetProperty("type").GetString();
+							string name = ClassName(c);
 							var type = FindType(name);
 							if (type == null || !typeof(Component).IsAssignableFrom(type))
 								Debug.LogWarning("The referenced script (" + name + ") on this Behaviour is missing! (" + go.name + ")");
@@ -280,7 +281,7 @@ namespace UnityEngine
 		Object LoadAsset(Entry e)
 		{
 			var json = Parse(e.file);
-			string name = json.GetProperty("type").GetString();
+			string name = ClassName(json);
 			var type = FindType(name);
 			if (type == null || typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject))
 			{
@@ -303,14 +304,21 @@ namespace UnityEngine
 			return obj;
 		}
 
-		// Sets the members a JSON object names ("type" is the class, not a member).
-		void Fill(object target, JsonElement json, GameObject prefab)
+		// The class an object names: its first "type" key.
+		static string ClassName(JsonElement json) => json.EnumerateObject().First(p => p.Name == "type").Value.GetString();
+
+		// Sets the members a JSON object names (in a component or asset the first "type" is the class, not a member).
+		void Fill(object target, JsonElement json, GameObject prefab, bool named = true)
 		{
 			var type = target.GetType();
+			bool classNamed = !named;
 			foreach (var p in json.EnumerateObject())
 			{
-				if (p.Name == "type")
+				if (p.Name == "type" && !classNamed)
+				{
+					classNamed = true;
 					continue;
+				}
 				var field = Array.Find(Serializer.Fields(type), f => f.Name == p.Name);
 				var property = field == null ? type.GetProperty(p.Name, BindingFlags.Instance | BindingFlags.Public) : null;
 				if (field != null)
@@ -373,7 +381,7 @@ namespace UnityEngine
 			var obj = current ?? Serializer.New(t);
 			if (current == null && !t.IsValueType)
 				Serializer.InitFields(obj);
-			Fill(obj, v, prefab);
+			Fill(obj, v, prefab, false);
 			return obj;
 		}
 

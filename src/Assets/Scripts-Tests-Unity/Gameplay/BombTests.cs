@@ -20,8 +20,8 @@ namespace KR2.Tests.Gameplay
         StubTileConstructor.GroundTile(new Coordinate(2, 0))
       });
 
-      stageController.jsonDefinition = levelDefinition.ToJSON();
-      gameController.LoadLevel(stageController);
+      level.jsonDefinition = levelDefinition.ToJSON();
+      gameplayScene.LoadLevel(level);
       yield return new WaitForFixedUpdate();
       ForceStartRound();
 

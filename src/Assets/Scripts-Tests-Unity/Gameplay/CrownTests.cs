@@ -24,8 +24,8 @@ namespace KR2.Tests.Gameplay
         new TileObject("turret_metal_fire"),
       }));
 
-      stageController.jsonDefinition = levelDefinition.ToJSON();
-      gameController.LoadLevel(stageController);
+      level.jsonDefinition = levelDefinition.ToJSON();
+      gameplayScene.LoadLevel(level);
       yield return new WaitForFixedUpdate();
       ForceStartRound();
 
@@ -54,8 +54,8 @@ namespace KR2.Tests.Gameplay
         new TileObject("turret_metal_ice"),
       }));
 
-      stageController.jsonDefinition = levelDefinition.ToJSON();
-      gameController.LoadLevel(stageController);
+      level.jsonDefinition = levelDefinition.ToJSON();
+      gameplayScene.LoadLevel(level);
       yield return new WaitForFixedUpdate();
       ForceStartRound();
 

@@ -18,7 +18,7 @@ namespace KR2.Tests.Gameplay
       yield return null;
       var replay = new Replay();
       gameplayManager.replayModule.BeginRecording(100);
-      gameplayManager.CreateEnvironment(stageController, null, null, replay);
+      gameplayManager.CreateEnvironment(level, null, null, replay);
       yield return new WaitForFixedUpdate();
       Assert.IsTrue(gameplayManager.replayModule.IsPlaying);
     }
@@ -29,7 +29,7 @@ namespace KR2.Tests.Gameplay
       yield return null;
       var replay = new Replay();
       gameplayManager.replayModule.BeginPlaying(replay);
-      gameplayManager.CreateEnvironment(stageController, null, null, null);
+      gameplayManager.CreateEnvironment(level, null, null, null);
       yield return new WaitForFixedUpdate();
       Assert.IsTrue(gameplayManager.replayModule.IsRecording);
     }
@@ -39,7 +39,7 @@ namespace KR2.Tests.Gameplay
     {
       yield return null;
       gameplayManager.replayModule.ticksUntilHashCheck = 10;
-      gameplayManager.CreateEnvironment(stageController, null, null, null);
+      gameplayManager.CreateEnvironment(level, null, null, null);
       yield return new WaitForFixedUpdate();
       Assert.AreEqual(0, gameplayManager.replayModule.ticksUntilHashCheck);
     }
@@ -49,7 +49,7 @@ namespace KR2.Tests.Gameplay
     {
       yield return null;
       var replay = new Replay();
-      gameplayManager.CreateEnvironment(stageController, null, null, replay);
+      gameplayManager.CreateEnvironment(level, null, null, replay);
       yield return new WaitForFixedUpdate();
       gameplayManager.EndRound();
       Assert.AreEqual(ReplayState.None, gameplayManager.replayModule.replayState);
@@ -59,7 +59,7 @@ namespace KR2.Tests.Gameplay
     public IEnumerator EndRound_ReplayNotEmpty_AppendsSessionReplay()
     {
       yield return null;
-      gameplayManager.CreateEnvironment(stageController, null, null, null);
+      gameplayManager.CreateEnvironment(level, null, null, null);
       yield return new WaitForFixedUpdate();
       gameplayManager.replayModule.replay.RecordInput(Direction.East, 1, 2);
       gameplayManager.EndRound();
@@ -70,7 +70,7 @@ namespace KR2.Tests.Gameplay
     public IEnumerator EndRound_ReplayEmpty_DoesNotAppendSessionReplay()
     {
       yield return null;
-      gameplayManager.CreateEnvironment(stageController, null, null, null);
+      gameplayManager.CreateEnvironment(level, null, null, null);
       yield return new WaitForFixedUpdate();
       gameplayManager.EndRound();
       Assert.AreEqual(0, gameplayManager.replayModule.sessionReplays.Count);
@@ -80,7 +80,7 @@ namespace KR2.Tests.Gameplay
     public IEnumerator OnDisable_SessionCreateDisabled_DoesNotCreateUserSession()
     {
       yield return null;
-      gameplayManager.CreateEnvironment(stageController, null, null, null);
+      gameplayManager.CreateEnvironment(level, null, null, null);
       yield return new WaitForFixedUpdate();
       gameplayManager.replayModule.replay.RecordInput(Direction.East, 1, 2);
       gameplayManager.EndRound();
@@ -96,7 +96,7 @@ namespace KR2.Tests.Gameplay
     {
       yield return null;
       gameplayManager.replayModule.createSessionEnabled = true;
-      gameplayManager.CreateEnvironment(stageController, null, null, null);
+      gameplayManager.CreateEnvironment(level, null, null, null);
       yield return new WaitForFixedUpdate();
       gameplayManager.replayModule.replay.RecordInput(Direction.East, 1, 2);
       gameplayManager.EndRound();
@@ -113,9 +113,9 @@ namespace KR2.Tests.Gameplay
     public IEnumerator HintFlow()
     {
       yield return null;
-      stageController = StubLevelConstructor.BasicLevel();
+      level = StubLevelConstructor.BasicLevel();
 
-      gameplayManager.CreateEnvironment(stageController, null, null, null);
+      gameplayManager.CreateEnvironment(level, null, null, null);
       yield return new WaitForFixedUpdate();
 
       var replayInput = new Replay.Input(Direction.East, GameplayManager.SPAWN_COMPLETE_TICK, 0);

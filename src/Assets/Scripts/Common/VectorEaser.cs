@@ -8,10 +8,10 @@ namespace BravoNo {
 		public Vector3 end;
 		public Vector3 current;
 
-		public VectorEaser(Vector3 startPosition, Vector3 endPosition, float tickDuration, EaseFunction easeFunction): 
-			base(tickDuration, easeFunction) {
-			current = start = startPosition;
-			end = endPosition;
+		public VectorEaser(Vector3 from, Vector3 to, float duration, EaseFunction easeFunction): 
+			base(duration, easeFunction) {
+			current = start = from;
+			end = to;
 		}
 
 		public VectorEaser(EaserStruct easerStruct) : base(easerStruct) {

@@ -6,8 +6,8 @@ using UnityEngine.UI;
 
 namespace BravoNo {
 	public static class VectorEaserExtensions {
-		public static void AnimateAnchoredPosition(this MonoBehaviour self, VectorEaser easer, RectTransform rectTransform, UnityAction Completion = null) {
-			self.StartCoroutine(AnimateAnchoredPositionRoutine(easer, rectTransform, Completion));
+		public static void AnimateAnchoredPosition(this MonoBehaviour self, VectorEaser animation, RectTransform target, UnityAction Completion = null) {
+			self.StartCoroutine(AnimateAnchoredPositionRoutine(animation, target, Completion));
 		}
 
 		public static Coroutine AnimateAnchoredPosition(this MonoBehaviour self, RectTransform rectTransform, float tickDuration, Vector3 from, Vector3 to, UnityAction Completion = null) {

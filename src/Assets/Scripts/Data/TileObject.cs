@@ -51,7 +51,7 @@ public class TileObject
 
 	public string id;
 	public string name;
-	public Coordinate startCoordinate;
+	public Coordinate startCoordinate = new Coordinate();
 	[JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public Type? type;
 	[JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public int? subType;
 	[JsonProperty(NullValueHandling = NullValueHandling.Ignore)] public int? skinType;
@@ -73,6 +73,7 @@ public class TileObject
 	public TileObject(string name)
 	{
 		this.name = name;
+		AssignRandomId();
 	}
 
 	public TileObject(string name, string id)

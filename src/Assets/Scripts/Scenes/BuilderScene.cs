@@ -621,7 +621,7 @@ public class BuilderScene : PulloutMenuScene, IModalDelegate, IHelpButtonListene
 
 	private new void OnDestroy()
 	{
-		builderManager.undoManager.onUpdate -= OnUndoManagerUpdate;
+		_builderManager.undoManager.onUpdate -= OnUndoManagerUpdate;
 		SceneTransitioner.OnSceneWillTransition -= OnSceneWillTransition;
 	}
 }

@@ -59,7 +59,7 @@ namespace BravoNo.UI {
 
     public string actionButtonTextKey {
       set {
-        actionButton.GetComponentInChildren<Text>().GetComponent<I2.Loc.Localize>().SetTerm(value);
+        actionButton.GetComponentInChildren<Text>(true).GetComponent<I2.Loc.Localize>().SetTerm(value);
       }
     }
 
@@ -104,7 +104,7 @@ namespace BravoNo.UI {
       noInternetGlyph.gameObject.SetActive(false);
       actionButton.interactable = true;
       actionButton.MakeButton(defaultActionButtonColorName);
-      actionButton.GetComponentInChildren<Text>().color = defaultActionButtonTextColor;
+      actionButton.GetComponentInChildren<Text>(true).color = defaultActionButtonTextColor;
       
       // Deselect the action button first
       if (EventSystem.current && (EventSystem.current.currentSelectedGameObject == actionButton.gameObject)) {

@@ -55,6 +55,7 @@ public class RacePlayScene : GameplayScene, IKRNetworkManagerDelegate, IRaceNetw
         networkManager.Delegate = this;
         networkManager.RaceDelegate = this;
         gameplayManager.environment.Delegate = networkManager;
+        networkManager.environment = gameplayManager.environment; // the scene's play area (an inspector link in Unity)
     }
 
     public override void OnEnvironmentSetUpComplete()

@@ -91,7 +91,7 @@ public class EntityMover : MonoBehaviour
         _originalTileObject = originalTileObject;
         if (_originalTileObject != null)
         {
-            _originalLinkedGroundGroup = builderManager.levelDefinition.LinkedGroundGroup(originalTileObject.id).Clone();
+            _originalLinkedGroundGroup = builderManager.levelDefinition.LinkedGroundGroup(originalTileObject.id)?.Clone();
         }
         
         if (endAllEditing)

@@ -75,51 +75,51 @@ public partial class TransitionScreen : MonoBehaviour {
 
 	public void AnimateOpen (float duration = 12f, UnityEngine.Events.UnityAction Completion = null) {
 		VectorEaser topAnimation = new VectorEaser(
-			startPosition: _topClosedPosition,
-			endPosition: _topOpenPosition,
-			tickDuration: duration,
+			from: _topClosedPosition,
+			to: _topOpenPosition,
+			duration: duration,
 			easeFunction: EaseFunction.SmoothStop2
 		);
 		this.AnimateAnchoredPosition(
-			easer: topAnimation,
-			rectTransform: _topTransform,
+			animation: topAnimation,
+			target: _topTransform,
 			Completion: Completion
 		);
 
 		VectorEaser bottomAnimation = new VectorEaser(
-			startPosition: _bottomClosedPosition,
-			endPosition: _bottomOpenPosition,
-			tickDuration: duration,
+			from: _bottomClosedPosition,
+			to: _bottomOpenPosition,
+			duration: duration,
 			easeFunction: EaseFunction.SmoothStop2
 		);
 		this.AnimateAnchoredPosition(
-			easer: bottomAnimation,
-			rectTransform: _bottomTransform
+			animation: bottomAnimation,
+			target: _bottomTransform
 		);
 	}
 
 	public void AnimateClosed (float duration = 12f, UnityEngine.Events.UnityAction Completion = null) {
 		VectorEaser topAnimation = new VectorEaser(
-			startPosition: _topOpenPosition,
-			endPosition: _topClosedPosition,
-			tickDuration: duration,
+			from: _topOpenPosition,
+			to: _topClosedPosition,
+			duration: duration,
 			easeFunction: EaseFunction.SmoothStart2
 		);
 		this.AnimateAnchoredPosition(
-			easer: topAnimation,
-			rectTransform: _topTransform,
+			animation: topAnimation,
+			target: _topTransform,
 			Completion: Completion
 		);
 
 		VectorEaser bottomAnimation = new VectorEaser(
-			startPosition: _bottomOpenPosition,
-			endPosition: _bottomClosedPosition,
-			tickDuration: duration,
+			from: _bottomOpenPosition,
+			to: _bottomClosedPosition,
+			duration: duration,
 			easeFunction: EaseFunction.SmoothStart2
 		);
 		this.AnimateAnchoredPosition(
-			easer: bottomAnimation,
-			rectTransform: _bottomTransform
+			animation: bottomAnimation,
+			target: _bottomTransform
 		);
 	}
 

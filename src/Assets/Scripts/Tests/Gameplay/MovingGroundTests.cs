@@ -35,8 +35,8 @@ namespace KR2.Tests.Gameplay
 				{ "a", new LinkedGroundGroup("a", new []{ wallGroundId, pistonGroundId }, new PositionalMovement(new Coordinate(30, 0))) }
 			};
 
-			bfx.jsonDefinition = levelDefinition.ToJSON();
-			bfw.LoadLevel(bfx);
+			level.jsonDefinition = levelDefinition.ToJSON();
+			gameplayScene.LoadLevel(level);
 
 			yield return null;
 
@@ -86,8 +86,8 @@ namespace KR2.Tests.Gameplay
 				{ "a", new LinkedGroundGroup("a", new []{ wallGroundId, crateGroundId }, new PositionalMovement(new Coordinate(30, 0))) }
 			};
 
-			bfx.jsonDefinition = levelDefinition.ToJSON();
-			bfw.LoadLevel(bfx);
+			level.jsonDefinition = levelDefinition.ToJSON();
+			gameplayScene.LoadLevel(level);
 
 			yield return null;
 

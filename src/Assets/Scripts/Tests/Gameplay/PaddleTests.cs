@@ -29,8 +29,8 @@ namespace KR2.Tests.Gameplay
 			var rabbitTile = StubTileConstructor.RabbitTile(new Coordinate(0, 2));
 			levelDefinition.Insert(rabbitTile);
 
-			bfx.jsonDefinition = levelDefinition.ToJSON();
-			bfw.LoadLevel(bfx);
+			level.jsonDefinition = levelDefinition.ToJSON();
+			gameplayScene.LoadLevel(level);
 
 			yield return new WaitWhile(() => !GameplayManager.IsEntitiesSpawnComplete);
 
@@ -59,8 +59,8 @@ namespace KR2.Tests.Gameplay
 			var pistonTile = StubTileConstructor.GroundTileWithObject(new Coordinate(0, 0), "piston");
 			levelDefinition.Insert(pistonTile);
 
-			bfx.jsonDefinition = levelDefinition.ToJSON();
-			bfw.LoadLevel(bfx);
+			level.jsonDefinition = levelDefinition.ToJSON();
+			gameplayScene.LoadLevel(level);
 
 			yield return new WaitForFixedUpdate();
 
@@ -84,8 +84,8 @@ namespace KR2.Tests.Gameplay
 
 			SetUpForRiverTest();
 
-			bfx.jsonDefinition = levelDefinition.ToJSON();
-			bfw.LoadLevel(bfx);
+			level.jsonDefinition = levelDefinition.ToJSON();
+			gameplayScene.LoadLevel(level);
 
 			yield return null;
 
@@ -122,8 +122,8 @@ namespace KR2.Tests.Gameplay
 
 			SetUpForRiverTest();
 
-			bfx.jsonDefinition = levelDefinition.ToJSON();
-			bfw.LoadLevel(bfx);
+			level.jsonDefinition = levelDefinition.ToJSON();
+			gameplayScene.LoadLevel(level);
 
 			yield return null;
 

@@ -18,10 +18,10 @@ namespace KR2.Tests.Components
             SkeletonInfo skeletonInfo = SkeletonInfo.Instance;
 
             bool testPassed = true;
-            List<string> entityNames = entityFactory.EntityNames();
+            var entityNames = entityFactory.EntityNames();
             foreach (var entityName in entityNames)
             {
-                var entity = entityFactory.UnpoolEntity(entityName);
+                var entity = entityFactory.UnpoolEntity(entityName, null);
                 if (!entity.skeletonAnimationComponent)
                     continue;
 

@@ -13,6 +13,7 @@ public class CommunityPlayScene : GameplayScene, ISkippableGameplay, INeedAHintN
 	public const float WIN_MODAL_DELAY = 1f;
 
 	// The level's hint replay once the server handed it out, so that it plays again without a request.
+	[NonSerialized]
 	public UserLevelReplay fetchedHint;
 
 	public UserLevelData userLevelData => _userLevelData;
@@ -57,6 +58,13 @@ public class CommunityPlayScene : GameplayScene, ISkippableGameplay, INeedAHintN
 	}
 
 	private WinLevelModal _winLevelModal;
+
+	// The rounds played here go to the server as a session when the scene is left (spectated by others).
+	protected override void Awake()
+	{
+		base.Awake();
+		gameplayManager.replayModule.createSessionEnabled = true;
+	}
 
 	#region Level
 	public override void LoadLevel( Level level, UserLevelData userLevelData, Replay replay = null )

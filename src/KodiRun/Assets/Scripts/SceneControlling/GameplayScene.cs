@@ -94,6 +94,7 @@ public class GameplayScene : PulloutMenuScene, IGameplayManagerDelegate, IReplay
 		LevelContext.Update( level, false );
 
 		var factory = LevelEntityFactory.Instance;
+		factory.theme = level.Theme_;
 		factory.PrePoolObjectCountByName( level.objectCountByName );
 		var destroySystem = gameplayManager.environment.destroySystem;
 		destroySystem.CacheGroundClippingDecalPixels( level.Theme_ );

@@ -92,6 +92,7 @@ public class LobbyClientScene : GameplayScene, IKRNetworkManagerDelegate, IScene
         this.Log("Connecting to " + networkManager.networkAddress + ":" + networkManager.networkPort);            
 
         gameplayManager.environment.Delegate = networkManager;
+        networkManager.environment = gameplayManager.environment; // the scene's play area (an inspector link in Unity)
         networkManager.Delegate = this;
         networkManager.onLocalPlayerSynced.AddListener(OnLocalPlayerSynced);
 

@@ -30,6 +30,7 @@ public class LobbyHostScene : GameplayScene, IKRNetworkManagerDelegate {
         this.Log("Hosting on " + networkManager.networkAddress + ":" + networkManager.networkPort);
 
         gameplayManager.environment.Delegate = networkManager;
+        networkManager.environment = gameplayManager.environment; // the scene's play area (an inspector link in Unity)
         networkManager.Delegate = this;
         networkManager.StartHost();
     }

@@ -1,11 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using KR2.Data.PlayFab;
 using KR2.Networking;
-using KR2.Extensions;
-using KR2.Networking.KRRemote;
-using KR2.UI;
 using NUnit.Framework;
 using PlayFab;
 using PlayFab.ClientModels;
@@ -16,9 +12,9 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.TestTools;
 using Object = UnityEngine.Object;
-using UserManager = KR2.Networking.KRRemote.RemoteUserManager;
-using CampaignManager = KR2.Networking.KRRemote.RemoteCampaignManager;
-using UserDataManager = KR2.Data.PlayFab.RemoteUserDataManager;
+using UserManager = RemoteUserManager;
+using CampaignManager = RemoteCampaignManager;
+using UserDataManager = RemoteUserDataManager;
 
 namespace KR2.Tests.Scenes {
 

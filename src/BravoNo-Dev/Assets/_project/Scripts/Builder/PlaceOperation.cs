@@ -16,7 +16,7 @@ public class PlaceOperation : BuilderOperation
     public PlaceOperation(TileObject tileObject, LinkedGroundGroup linkedGroundGroup = null) :
         base(tileObject)
     {
-        _linkedGroundGroup = linkedGroundGroup.Clone();
+        _linkedGroundGroup = linkedGroundGroup?.Clone();
     }
 
     // UndoableOperation

@@ -2,7 +2,6 @@ using System;
 using KR2;
 using NUnit.Framework;
 using BravoNo;
-using BravoNo.REModule;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using KR2.World.CollisionSystem;
 using NUnit.Framework;
 using BravoNo;
 using UnityEngine;

@@ -1,0 +1,46 @@
+using System.Linq;
+using NUnit.Framework;
+using UnityEngine;
+
+namespace KR2.Tests.Admin
+{
+	// J37: an admin adds a level pack to the campaign, opens it and adds a level to it.
+	public class CampaignManagerTests : AdminSceneTests
+	{
+		protected override string FirstScene => "CampaignManagerScene";
+
+		[Test]
+		public void CreatePack_AddLevel()
+		{
+			LogInAsAdmin();
+			var panel = ((CampaignManagerScene)scene).campaignManagerPanel;
+			Assert.IsTrue(panel.gameObject.activeSelf);
+			WaitForRequests();
+			var campaignPage = panel.GetComponentInChildren<CampaignPageContent>();
+			Assert.AreEqual(0, panel.GetComponentsInChildren<LevelPackCell>().Length, "a new campaign has no packs");
+
+			Click(campaignPage.transform.Find("AddPackButton").gameObject);
+			WaitForRequests();
+			Frames(1);
+			var cell = panel.GetComponentsInChildren<LevelPackCell>().Single();
+			Click(cell.levelPackButton.gameObject);
+			RunUntil(() => cell.isExpanded, "the pack's options");
+			Click(cell.levelPackOptionsPanel.transform.Find("EditButton").gameObject);
+			Frames(1);
+			WaitForRequests();
+
+			var packPage = panel.GetComponentInChildren<LevelPackPageContent>();
+			Assert.AreEqual(cell.levelPack.id, packPage.levelPackId);
+			Assert.AreEqual("0", packPage.countText.text);
+			Click(packPage.transform.Find("AddLevelButton").gameObject);
+			WaitForRequests();
+			Frames(1);
+			WaitForRequests();
+
+			Assert.AreEqual("1", packPage.countText.text);
+			var levelCell = panel.GetComponentsInChildren<LevelCell>().Single();
+			Assert.AreEqual(new BravoNo.Coordinate(20, 20), levelCell.level.gridSize);
+			Assert.AreEqual(cell.levelPack.id, CampaignManagerScene.lastOpenedLevelPackId, "the pack is remembered");
+		}
+	}
+}

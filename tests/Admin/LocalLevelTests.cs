@@ -1,0 +1,37 @@
+using System.IO;
+using BravoNo;
+using NUnit.Framework;
+
+namespace KR2.Tests.Admin
+{
+	// J40: the developer's local level files: a level built in the BuilderScene is saved in the data folder and loaded
+	// back into it (BuilderLocalLevelManager sits beside the BuilderScene).
+	public class LocalLevelTests : BuilderSceneTests
+	{
+		[Test]
+		public void LevelSavedLocally_LoadsBack()
+		{
+			LevelFileManager.basePath = "levels".AsPersistentDataPath();   // set once per process: this app's data folder
+			var localLevels = builderScene.gameObject.AddComponent<BuilderLocalLevelManager>();
+			builderManager.entityMover.BeginMove(LevelEntityFactory.Instance.EntityPrefab("gold"), null, true);
+			Frames(1);
+			ClickLevel(new Coordinate(4, 4));
+			localLevels.SaveLevelLocally();
+			string savedJson = builderScene.level.jsonDefinition;
+			string path = LevelFileManager.basePath + "/" + level.id;
+			Assert.IsTrue(File.Exists(path));
+
+			localLevels.CreateNewLevel();
+			Frames(2);
+			Assert.AreNotEqual(level.id, builderScene.level.id, "another level is open");
+			localLevels.LoadLocalLevel(path);
+			Frames(2);
+
+			Assert.AreEqual(level.id, builderScene.level.id);
+			Assert.AreEqual(savedJson, builderScene.level.jsonDefinition);
+			Assert.IsNotNull(ObjectAt(new Coordinate(4, 4), "gold"), "the gold is back in the builder");
+			Assert.IsTrue(FileManager.LoadFile("last_loaded_level".AsPersistentDataPath(), out string lastLoaded));
+			Assert.AreEqual(path, lastLoaded);
+		}
+	}
+}

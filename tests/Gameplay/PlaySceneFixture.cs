@@ -1,0 +1,109 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using BravoNo;
+using BravoNo.UI;
+using NUnit.Framework;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace KR2.Tests
+{
+    // A gameplay scene opened as the game opens it (SceneManager, with the root objects the host builds for a
+    // scene asset), and levels built with LevelDefinition and loaded by the scene's own LoadLevel.
+    public abstract class PlaySceneFixture
+    {
+        static void BuildScene(Scene scene) => Program.BuildScene(scene.name);
+
+        [SetUp]
+        public void ResetEngine()
+        {
+            Engine.Reset();
+            User.Current = new User();
+            Engine.sceneLoading += BuildScene;
+        }
+
+        [TearDown]
+        public void ClearEngine()
+        {
+            Engine.Reset();
+            Engine.sceneLoading -= BuildScene;
+        }
+
+        protected static T OpenScene<T>() where T : MonoBehaviour
+        {
+            SceneManager.LoadScene(typeof(T).Name);
+            Engine.Frame();
+            return Object.FindObjectOfType<T>();
+        }
+
+        // The play screen's own UI (its scene asset's): the notification panel and the nav bar's play buttons.
+        protected static void AddPlayHud(params Type[] buttons)
+        {
+            var canvas = UICamera.canvas.transform;
+            var panel = new GameObject("NotificationPanel", typeof(RectTransform));
+            panel.SetActive(false);
+            panel.transform.SetParent(canvas, false);
+            var notificationPanel = panel.AddComponent<NotificationPanel>();
+            notificationPanel.text = new GameObject("Text", typeof(RectTransform)).AddComponent<Text>();
+            notificationPanel.text.transform.SetParent(panel.transform, false);
+            panel.SetActive(true);
+            foreach (var button in buttons)
+            {
+                var go = new GameObject(button.Name, typeof(RectTransform), typeof(Image), typeof(Button));
+                go.transform.SetParent(canvas, false);
+                go.AddComponent(button);
+            }
+        }
+
+        protected static void PressButton(string name)
+        {
+            GameObject.Find(name).GetComponentInChildren<Button>().onClick.Invoke();
+        }
+
+        protected static Tile TileAt(int x, int y, params TileObject[] objects)
+        {
+            return new Tile(new Coordinate(x, y), new List<TileObject>(objects));
+        }
+
+        // Ground at each coordinate, with the named object (if any) on it.
+        protected static Tile GroundTile(int x, int y, string objectName = null, string objectId = null)
+        {
+            var ground = new TileObject("ground", $"ground-{x}-{y}");
+            return objectName == null ? TileAt(x, y, ground) : TileAt(x, y, ground, new TileObject(objectName, objectId ?? $"{objectName}-{x}-{y}"));
+        }
+
+        protected static Level LevelWith(int gridSize, params Tile[] tiles)
+        {
+            var definition = new LevelDefinition(new Coordinate(gridSize, gridSize));
+            definition.Insert(tiles);
+            return new Level(definition.ToJSON(), gridSize) { name = "Test level" };
+        }
+
+        // Runs frames until the condition holds (or fails after the given gameplay seconds).
+        protected static IEnumerator Until(Func<bool> condition, float seconds = 10)
+        {
+            float end = Time.time + seconds;
+            while (!condition())
+            {
+                Assert.Less(Time.time, end, "Timed out");
+                yield return null;
+            }
+        }
+
+        protected static IEnumerator UntilSpawned()
+        {
+            return Until(() => GameplayManager.IsEntitiesSpawnComplete);
+        }
+
+        // A swipe made after a frame's updates, seen by the next frame's.
+        protected static IEnumerator Swipe(GameplayManager gameplayManager, Direction direction)
+        {
+            yield return new WaitForEndOfFrame();
+            gameplayManager.controls.Swipe(direction);
+            yield return null;
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Net.Http;
+using BravoNo;
+using BravoNo.UI;
+using KR2.Stubs;
+using NUnit.Framework;
+using UnityEngine;
+using UnityEngine.TestTools;
+using Object = UnityEngine.Object;
+
+namespace KR2.Tests
+{
+    // J14 and J13: the rounds played in a community level go to the server as a session when the player leaves,
+    // and another player spectates it: the recorded inputs play the level again.
+    public class SpectateTests : PlaySceneFixture
+    {
+        GameServer _server;
+        Level _level;
+
+        [SetUp]
+        public void StartServer()
+        {
+            _server = new GameServer();
+            _server.Start();
+            _level = new ServerAccount(_server, "builder").Publish(LevelWith(6, GroundTile(0, 0, "rabbit"), GroundTile(1, 0, "gold", "gold-1"),
+                GroundTile(2, 0, "key_cage_lock_metal"), GroundTile(3, 0, "cage_lock_metal")));
+            new ServerAccount(_server, "player");
+        }
+
+        [TearDown]
+        public void StopServer()
+        {
+            _server.Stop();
+        }
+
+        IEnumerator SignIn(string username)
+        {
+            AppInitializer.Instance.LoadConfig(Env.Type.Test);
+            ServerContext.Instance.url = _server.Url;
+            bool signedIn = false;
+            AppInitializer.Instance.userManager.Login(username + "@kr2.example", "password", null, (response, error, status) => signedIn = true);
+            yield return Until(() => signedIn);
+        }
+
+        [UnityTest]
+        public IEnumerator PlayedRounds_AreUploaded_AndSpectatedByAnotherPlayer()
+        {
+            // The player wins the level, then goes home: the scene's session goes to the server.
+            var scene = OpenScene<CommunityPlayScene>();
+            yield return SignIn("player");
+            RemoteLevelManager.PlayLevelResponse play = null;
+            scene.levelManager.PlayLevel(_level.id, null, (response, error, status) => play = response);
+            yield return Until(() => play != null);
+            scene.LoadLevel(play.level, play.userLevelData);
+            yield return UntilSpawned();
+            for (int i = 0; i < 3; i++)
+            {
+                yield return Swipe(scene.gameplayManager, Direction.East);
+                yield return new WaitForFixedUpdate();
+                yield return Until(() => !RabbitComponent.localPlayerEntity.IsMoving(), 3);
+            }
+            yield return Until(() => ModalDisplayer.SceneInstance.IsDisplayingModal, 3);
+            yield return null;
+            PressButton("HomeButton");
+            yield return Until(() => Object.FindObjectOfType<MasterLevelScene>() != null, 10);
+
+            var spectator = new ServerAccount(_server, "spectator");
+            var session = spectator.Send(HttpMethod.Get, "/userLevelSessions/spectate")["session"];
+            Assert.AreEqual("player", (string)session["username"]);
+            Assert.AreEqual((int)RoundResult.EndResult.Win, (int)session["replays"][0]["endResult"]);
+
+            // Another player spectates it: the replay plays the rabbit through the level.
+            Engine.Reset();
+            var spectate = OpenScene<SpectateScene>();
+            yield return SignIn("spectator");
+            yield return Until(() => spectate.level != null, 5);
+            Assert.AreEqual(_level.id, spectate.level.id);
+            yield return UntilSpawned();
+            Assert.IsTrue(spectate.gameplayManager.replayModule.IsPlaying);
+            Assert.AreEqual("player", Object.FindObjectOfType<EntityMessageDisplay>().text.text);
+            yield return Until(() => spectate.gameplayManager.gameState.HasEnded, 5);
+            Assert.AreEqual(RoundResult.EndResult.Win, spectate.gameplayManager.gameState.roundResult.endResult);
+            Assert.AreEqual(1, spectate.gameplayManager.gameState.goldIndexesFoundThisRound.Count);
+        }
+    }
+}

@@ -1,0 +1,115 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using BravoNo;
+using KR2.Networking;
+using NUnit.Framework;
+using UnityEngine.SceneManagement;
+using Object = UnityEngine.Object;
+
+namespace KR2.Tests.Multiplayer
+{
+	// J33/J34: the networked lobby. The UNet stand-in runs one server and one client per process, and the lobby's host
+	// only serves (LobbyHostScene adds no rabbit of its own), so two players take three processes: the server
+	// (LobbyHostScene) and a second player (LobbyClientScene) run in the host program, and this process is the first
+	// player's LobbyClientScene. Each connects over TCP to the Test config's lobby (127.0.0.1:7777).
+	public class LobbyTests : AppSceneTests
+	{
+		Process _server, _otherPlayer;
+
+		protected override string FirstScene => "LobbyTests";   // no scene class: the app's root objects only
+
+		public override void TearDownScene()
+		{
+			base.TearDownScene();
+			LoginPageContent.OnLoginWillComplete.RemoveAllListeners();   // the lobby's, which outlives its scene
+			foreach (var process in new[] { _otherPlayer, _server })
+				if (process != null && !process.HasExited)
+					process.Kill(true);
+		}
+
+		LobbyClientScene OpenLobby()
+		{
+			SceneManager.LoadScene("LobbyClientScene");
+			Frames(2);
+			return Object.FindObjectOfType<LobbyClientScene>();
+		}
+
+		// The host program running a scene, once its output shows the line.
+		Process StartHostProgram(string sceneName, string readyLine)
+		{
+			var data = Path.Combine(Path.GetTempPath(), "KR2Tests", "host-" + Guid.NewGuid().ToString("N"));
+			var info = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Host.dll")}\" {sceneName} --env test --data \"{data}\"")
+			{ RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false };
+			var process = Process.Start(info);
+			bool ready = false;
+			process.OutputDataReceived += (sender, line) => { if (line.Data != null && line.Data.Contains(readyLine)) ready = true; };
+			process.BeginOutputReadLine();
+			var clock = Stopwatch.StartNew();
+			while (!ready && !process.HasExited && clock.Elapsed.TotalSeconds < 30)
+				Thread.Sleep(50);
+			Assert.IsTrue(ready, sceneName + " did not start");
+			return process;
+		}
+
+		static bool PortIsFree(int port)
+		{
+			try
+			{
+				var listener = new TcpListener(IPAddress.Loopback, port);
+				listener.Start();
+				listener.Stop();
+				return true;
+			}
+			catch (SocketException)
+			{
+				return false;
+			}
+		}
+
+		static RabbitComponent[] Rabbits() => Object.FindObjectsOfType<RabbitComponent>().Where(r => r.isPlayerRabbit && r.entity.environment != null).ToArray();
+
+		[Test]
+		public void TwoPlayers_SeeEachOthersRabbit()
+		{
+			// (Another test run on this machine may hold the lobby's port for a while.)
+			var clock = Stopwatch.StartNew();
+			while (!PortIsFree(AppInitializer.Config.lobby.port) && clock.Elapsed.TotalSeconds < 60)
+				Thread.Sleep(200);
+			_server = StartHostProgram("LobbyHostScene", "OnEnvironmentSetupComplete");   // serving the landing level
+			var scene = OpenLobby();
+			RunUntil(() => RabbitComponent.localPlayerEntity != null, "this player's rabbit");
+			RunUntil(() => ((ISceneReadyProvider)scene).IsSceneReady(), "the lobby");
+			var mine = RabbitComponent.localPlayerEntity;
+			Assert.AreEqual(KRNetworkManager.Instance.clientConnectionId, mine.connectionId);
+
+			_otherPlayer = StartHostProgram("LobbyClientScene", "OnStartLocalPlayer");
+			RunUntil(() => Rabbits().Length == 2, "the other player's rabbit", 30);
+
+			var theirs = Rabbits().Single(r => r.entity != mine).entity;
+			Assert.IsFalse(theirs.isLocalPlayer);
+			Assert.AreNotEqual(mine.connectionId, theirs.connectionId);
+			Assert.AreSame(theirs, scene.gameplayManager.environment.EntityWithObjectId(theirs.tileObject.id), "in this player's level");
+		}
+
+		[Test]
+		public void NoServer_FallsBackToTheOfflineLevel()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			AppInitializer.Config.lobby.port = ((IPEndPoint)probe.LocalEndpoint).Port;   // a port nobody listens on
+			probe.Stop();
+			var scene = OpenLobby();
+			RunUntil(() => ((ISceneReadyProvider)scene).IsSceneReady(), "the offline lobby");
+
+			Assert.IsFalse(KRNetworkManager.IsNetworkActive);
+			Assert.AreEqual(1, Rabbits().Length, "this player's rabbit only");
+			Assert.IsNotNull(RabbitComponent.localPlayerEntity);
+			Assert.IsNotNull(scene.gameplayManager.environment.EntityWithObjectId("hole-tutorial"));
+		}
+	}
+}
