@@ -1,6 +1,7 @@
 // The start: does Unity's part for the game. It sets the data folder, builds the root objects that each scene
-// asset would hold (scene assets are not part of the code), runs the frames, and prints the game's log (Debug.Log
-// goes to stdout) with what the screen shows (the modal, the pullout page).
+// asset would hold (scene assets are not part of the game's code: the host's own, host/Scenes/*.prefab.json), runs the
+// frames, and prints the game's log (Debug.Log goes to stdout) with what the screen shows (the modal, the pullout
+// page, the level in the builder).
 //   dotnet run --project host -- [SceneClass] [frames] [--data DIR] [--env development|test]
 // Without a frame count it runs in real time until Application.Quit. Each line on stdin is a user action: a key
 // name (Escape, Alpha1, Return...) is pressed for a frame; any other name clicks the active object of that name as
@@ -8,13 +9,12 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using BravoNo;
 using BravoNo.UI;
-using Newtonsoft.Json;
 using Spine.Unity;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -23,7 +23,7 @@ public static class Program
 {
 	public static Env.Type environment = Env.Type.Development;   // the AppInitializer's (its inspector value)
 	static readonly ConcurrentQueue<string> _actions = new ConcurrentQueue<string>();
-	static string _shownModal, _shownPage;
+	static string _shownModal, _shownPage, _shownLevel;
 
 	static void Main(string[] args)
 	{
@@ -37,9 +37,9 @@ public static class Program
 		}
 		Directory.CreateDirectory(data);
 		Engine.persistentDataPath = data;
-		// Newtonsoft-for-Unity's converters package sets the default settings at startup; AppInitializer amends them.
-		var jsonSettings = new JsonSerializerSettings();
-		JsonConvert.DefaultSettings = JsonConvert.DefaultSettings ?? (() => jsonSettings);
+		// The builder opened on its own has no level: as a developer does, click its New Level button (the template level).
+		if (firstScene == "BuilderScene")
+			_actions.Enqueue("NewLevelButton");
 		new Thread(() => { string line; while ((line = Console.ReadLine()) != null) _actions.Enqueue(line.Trim()); }) { IsBackground = true }.Start();
 
 		Engine.sceneLoading += scene => BuildScene(scene.name);
@@ -56,62 +56,40 @@ public static class Program
 
 	#region Scenes
 
-	// The root objects of a scene: the app singletons (once), the cameras, the UI canvas and the scene's object.
-	// (The tests build their scenes with it too.)
+	static AssetBundle _sceneAssets;
+
+	// The root objects of a scene, from the host's scene assets (host/Scenes/*.prefab.json): the app's (once), every
+	// scene's cameras and UI canvas, then the scene's own, Scenes/<name>, or else the scene's object alone. A
+	// PulloutMenuScene whose asset has no nav bar gets the menu button's, and Esc for the menu. (The tests use it too.)
 	public static void BuildScene(string sceneName)
 	{
 		var sceneType = Type.GetType(sceneName + ", Assembly-CSharp");
-		if (sceneType == null || !typeof(MonoBehaviour).IsAssignableFrom(sceneType))
+		if (sceneType != null && !typeof(MonoBehaviour).IsAssignableFrom(sceneType))
+			sceneType = null;
+		if (sceneType == null)
 			Debug.LogWarning("[Host] No scene class " + sceneName + ": the scene stays empty");
 		if (AppInitializer.Instance == null)
 		{
-			var app = Inactive("AppInitializer", null);
-			var initializer = app.AddComponent<AppInitializer>();
-			initializer.environment = environment;
-			initializer.targetFrameRate = 60;
-			initializer.colorPalette = app.AddComponent<ColorPalette>();
-			initializer.colorPalette.errorColor = new Color(0.9f, 0.2f, 0.2f);
-			app.SetActive(true);
+			var app = SceneAsset("App");
+			app.GetComponentInChildren<AppInitializer>(true).environment = environment;
+			Wake(app, null);
 		}
-		if (AudioHelper.Instance == null)
-		{
-			var audio = Inactive("AudioHelper", null);
-			var helper = audio.AddComponent<AudioHelper>();
-			helper.backgroundAudioSource = audio.AddComponent<AudioSource>();
-			helper.masterMixer = Resources.Load<AudioMixer>("Audio/MasterMixer");
-			audio.SetActive(true);
-		}
-
-		var mainCamera = new GameObject("Main Camera") { tag = "MainCamera" };
-		mainCamera.AddComponent<Camera>();
-		mainCamera.AddComponent<KRCamera>();
-		var uiCamera = new GameObject("UICamera") { tag = "UICamera" };
-		uiCamera.AddComponent<Camera>();
-		uiCamera.AddComponent<UICamera>();
-		var canvas = UIObject("Canvas", uiCamera.transform);
-		canvas.AddComponent<Canvas>();
-		canvas.AddComponent<GraphicRaycaster>();
-		var canvasTransform = (RectTransform)canvas.transform;
-		canvasTransform.sizeDelta = new Vector2(Screen.width, Screen.height);
-		canvasTransform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
-		var modals = Inactive("ModalDisplayer", canvas.transform);
-		var dimmer = UIObject("Dimmer", modals.transform);
-		dimmer.AddComponent<Image>().color = new Color(0f, 0f, 0f, 0.5f);
-		dimmer.SetActive(false);
-		modals.AddComponent<ModalDisplayer>().dimmer = dimmer;
-		modals.SetActive(true);
-		var eventSystem = new GameObject("EventSystem");
-		eventSystem.transform.SetParent(uiCamera.transform);
-		eventSystem.AddComponent<EventSystem>();
+		var cameras = SceneAsset("Cameras");
+		var canvas = (RectTransform)cameras.Find("UICamera/Canvas");
+		canvas.sizeDelta = new Vector2(Screen.width, Screen.height);
+		canvas.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+		Wake(cameras, null);
 		if (sceneType == null)
 			return;
 
-		var sceneObject = SceneAssetObjects(sceneName, canvas.transform) ?? Inactive(sceneName, null);
+		var holder = SceneAsset(sceneName) ?? new GameObject("Scene").transform;
+		holder.gameObject.SetActive(false);
+		var sceneObject = holder.Find(sceneName)?.gameObject ?? new GameObject(sceneName);
+		sceneObject.transform.SetParent(holder, false);
 		var scene = (MonoBehaviour)(sceneObject.GetComponent(sceneType) ?? sceneObject.AddComponent(sceneType));
-		if (scene is PulloutMenuScene pulloutMenuScene)
+		if (scene is PulloutMenuScene pulloutMenuScene && holder.GetComponentInChildren<PulloutSceneNavBar>(true) == null)
 		{
-			// The scene's nav bar with its menu button, and Esc for the menu (or the modal).
-			var navBar = UIObject("NavBar", canvas.transform);
+			var navBar = UIObject("NavBar", canvas);
 			var menuButton = UIObject("MenuButton", navBar.transform);
 			menuButton.tag = "PulloutMenuButton";
 			menuButton.AddComponent<Image>();
@@ -122,44 +100,38 @@ public static class Program
 			sceneObject.AddComponent<OnKeyDownActions>().keyDownActionEntries.Add(entry);
 		}
 		if (scene is MasterLevelScene masterLevelScene)
-			masterLevelScene.tutorialGraphic = UIObject("TutorialGraphic", canvas.transform).AddComponent<SkeletonGraphic>();
-		sceneObject.SetActive(true);
+			masterLevelScene.tutorialGraphic = UIObject("TutorialGraphic", canvas).AddComponent<SkeletonGraphic>();
+		Wake(holder, canvas);
+		// A level canvas (world space) takes pointers through the scene's camera (Unity's default: the stand-in needs it set).
+		foreach (var environment in UnityEngine.Object.FindObjectsOfType<LevelEnvironment>())
+			environment.levelCanvas.worldCamera = Camera.main;
 	}
 
-	// The objects of a scene whose inspector values matter (its panels, its network manager) come from the prefab
-	// Scenes/<name>: an inactive holder of the scene's root objects, which wake as they move to the scene's root (those
-	// of its "Canvas" go on the UI canvas). Returns the scene's own object (named after the scene), still inactive.
-	static GameObject SceneAssetObjects(string sceneName, Transform canvas)
+	// A copy of the scene asset: an inactive holder of the scene's root objects, in the order they wake (null if none).
+	static Transform SceneAsset(string name)
 	{
-		var asset = Resources.Load<GameObject>("Scenes/" + sceneName);
-		if (asset == null)
-			return null;
-		var holder = UnityEngine.Object.Instantiate(asset).transform;
-		GameObject sceneObject = null;
+		_sceneAssets = _sceneAssets ?? AssetBundle.LoadFromFile(Path.Combine(AppContext.BaseDirectory, "SceneAssets"));
+		var asset = (GameObject)_sceneAssets.LoadAsset("Scenes/" + name, typeof(GameObject));
+		return asset == null ? null : UnityEngine.Object.Instantiate(asset).transform;
+	}
+
+	// Moves the holder's roots into the scene in their order, which wakes them; the children of one named "Canvas" go
+	// on the UI canvas.
+	static void Wake(Transform holder, Transform canvas)
+	{
 		while (holder.childCount > 0)
 		{
 			var root = holder.GetChild(0);
-			if (root.name == "Canvas")
+			if (root.name != "Canvas" || canvas == null)
 			{
-				while (root.childCount > 0)
-					root.GetChild(0).SetParent(canvas, false);
-				UnityEngine.Object.DestroyImmediate(root.gameObject);
+				root.SetParent(null, false);
 				continue;
 			}
-			root.SetParent(null, false);
-			if (root.name == sceneName)
-				sceneObject = root.gameObject;
+			while (root.childCount > 0)
+				root.GetChild(0).SetParent(canvas, false);
+			UnityEngine.Object.DestroyImmediate(root.gameObject);
 		}
 		UnityEngine.Object.DestroyImmediate(holder.gameObject);
-		return sceneObject;
-	}
-
-	// Inactive until its inspector values are set, as a scene asset's object is when it wakes.
-	static GameObject Inactive(string name, Transform parent)
-	{
-		var go = parent == null ? new GameObject(name) : UIObject(name, parent);
-		go.SetActive(false);
-		return go;
 	}
 
 	static GameObject UIObject(string name, Transform parent)
@@ -207,6 +179,12 @@ public static class Program
 		string shownPage = pulloutMenu?.currentPageData == null ? null : pulloutMenu.pulloutPage.titleText.text;
 		if (shownPage != _shownPage && (_shownPage = shownPage) != null)
 			Debug.Log("[Host] Pullout page shown: " + shownPage);
+		var builder = UnityEngine.Object.FindObjectOfType<BuilderScene>();
+		var definition = builder?.level == null ? null : builder.builderManager.levelDefinition;
+		string shownLevel = definition == null ? null : builder.level.name + ", " + definition.gridSize.x + "x" + definition.gridSize.y
+			+ ", " + string.Join(" ", definition.TileObjectEnumerator().Select(o => o.name + "@" + o.startCoordinate.x + "," + o.startCoordinate.y));
+		if (shownLevel != _shownLevel && (_shownLevel = shownLevel) != null)
+			Debug.Log("[Host] Level in the builder: " + shownLevel);
 	}
 
 	#endregion

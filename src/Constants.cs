@@ -17,13 +17,14 @@ public static class Constants
 		Poison,
 	}
 
-	// Unity object layers (GameObject.layer)
+	// Unity object layers (GameObject.layer): live entities are on Object (FollowSystem and Debris look there,
+	// and on 12 for the rabbits), pooled ones on EntityPool
 	public enum Layer
 	{
 		Default = 0,
 		UI = 5,
-		Object = 8,
-		EntityPool = 9,
+		Object = 9,
+		EntityPool = 10,
 	}
 
 	// Order of the tile object option buttons

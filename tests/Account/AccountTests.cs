@@ -1,72 +1,31 @@
 using System;
 using System.IO;
 using BravoNo;
-using BravoNo.Networking;
 using BravoNo.UI;
-using KR2.Stubs;
 using NUnit.Framework;
 using UnityEngine;
-using UnityEngine.UI;
-using Object = UnityEngine.Object;
 
 namespace KR2.Tests
 {
 	// The account jobs through their pullout pages, against the game server stand-in on a free 127.0.0.1 port.
-	public class AccountTests : AppSceneTests
+	public class AccountTests : MenuPageTests
 	{
 		const string PASSWORD = "password123";
 
-		GameServer _server;
-		PulloutMenu _menu;
 		string _email, _username;
-
-		protected override string FirstScene => "PulloutMenuScene";
-
-		[OneTimeSetUp]
-		public void StartServer()
-		{
-			_server = new GameServer();
-			_server.Start(0);
-		}
-
-		[OneTimeTearDown]
-		public void StopServer() => _server.Stop();
 
 		public override void SetUpScene()
 		{
 			base.SetUpScene();
-			AppInitializer.Instance.LoadConfig(Env.Type.Test);
-			ServerContext.Instance.url = _server.Url;
-			var scene = Object.FindObjectOfType<PulloutMenuScene>();
-			scene.DisplayPulloutMenu();
-			_menu = scene.pulloutMenu;
 			_username = "rabbit-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 			_email = _username + "@mail.example";
 		}
 
 		#region Helpers
 
-		T LoadPage<T>(PulloutPageData pageData) where T : PulloutPageContent
-		{
-			var content = _menu.LoadPageData(pageData) as T;
-			Assert.IsNotNull(content);
-			Frames(1);
-			return content;
-		}
+		void PressActionButton() => Click(menu.pulloutPage.actionButton.gameObject);
 
-		void PressActionButton() => Click(_menu.pulloutPage.actionButton.gameObject);
-
-		void WaitForRequest() => RunUntil(() => !_menu.gameObject.IsActivityViewDisplayed() && !UICamera.canvas.gameObject.IsActivityViewDisplayed(), "the server's answer");
-
-		// An account made through the game's user manager; confirmed as the confirmation mail's link would.
-		void SignUp(bool confirm = true)
-		{
-			bool done = false;
-			AppInitializer.Instance.userManager.CreateAccount(_email, _username, PASSWORD, null, (user, error, status) => done = status == RequestStatus.Success);
-			RunUntil(() => done, "the sign-up");
-			if (confirm)
-				Assert.IsTrue(_server.ConfirmEmail(_email));
-		}
+		void SignUp(bool confirm = true) => SignUp(_email, _username, PASSWORD, confirm);
 
 		LoginPageContent LogIn(string password)
 		{
@@ -98,8 +57,8 @@ namespace KR2.Tests
 			PressActionButton();
 			WaitForRequest();
 
-			Assert.AreEqual(KRPageData.ConfirmEmailPageData, _menu.currentPageData);
-			CollectionAssert.Contains(_server.SentMail(_email), "confirmation");
+			Assert.AreEqual(KRPageData.ConfirmEmailPageData, menu.currentPageData);
+			CollectionAssert.Contains(server.SentMail(_email), "confirmation");
 			Assert.AreEqual(_email, RemoteUserManager.cachedCredential.email);
 		}
 
@@ -151,7 +110,7 @@ namespace KR2.Tests
 
 			Assert.IsFalse(string.IsNullOrEmpty(ShownKey(login.errorText)));
 			Assert.IsFalse(User.Current.IsConfirmed);
-			Assert.AreEqual(KRPageData.LoginPageData, _menu.currentPageData);
+			Assert.AreEqual(KRPageData.LoginPageData, menu.currentPageData);
 		}
 
 		[Test]
@@ -159,15 +118,15 @@ namespace KR2.Tests
 		{
 			SignUp(confirm: false);
 			LogIn(PASSWORD);
-			Assert.AreEqual(KRPageData.ConfirmEmailPageData, _menu.currentPageData);
+			Assert.AreEqual(KRPageData.ConfirmEmailPageData, menu.currentPageData);
 			Assert.IsFalse(User.Current.IsConfirmed);
 
-			var page = (ConfirmEmailPageContent)_menu.pulloutPage.pageContent;
+			var page = (ConfirmEmailPageContent)menu.pulloutPage.pageContent;
 			Click(page.resendEmailButton.gameObject);
 			WaitForRequest();
 			Assert.AreEqual("EMAIL_SUCCESS", ShownKey(page.statusText));
 			Assert.IsFalse(page.resendEmailButton.interactable);
-			Assert.AreEqual(2, _server.SentMail(_email).FindAll(mail => mail == "confirmation").Count);
+			Assert.AreEqual(2, server.SentMail(_email).FindAll(mail => mail == "confirmation").Count);
 		}
 
 		[Test]
@@ -179,11 +138,11 @@ namespace KR2.Tests
 			PressActionButton();
 			WaitForRequest();
 			Assert.AreEqual("EMAIL_SUCCESS", ShownKey(page.statusText));
-			CollectionAssert.Contains(_server.SentMail(_email), "passwordReset");
+			CollectionAssert.Contains(server.SentMail(_email), "passwordReset");
 
 			PressActionButton();
-			Assert.AreEqual(KRPageData.LoginPageData, _menu.currentPageData);
-			Assert.AreEqual(_email, ((LoginPageContent)_menu.pulloutPage.pageContent).emailInput.text);
+			Assert.AreEqual(KRPageData.LoginPageData, menu.currentPageData);
+			Assert.AreEqual(_email, ((LoginPageContent)menu.pulloutPage.pageContent).emailInput.text);
 		}
 
 		[Test]

@@ -11,7 +11,7 @@ namespace KR2.Tests.Admin
 		public void NonAdmin_IsRefused()
 		{
 			string email = NewConfirmedUser();
-			LogIn(email, "password123");
+			LogInOnThePage(email, "password123");
 
 			var page = scene.pulloutMenu.pulloutPage;
 			Assert.AreEqual("MUST BE AN ADMIN", page.notificationPanel.text.text);

@@ -1,8 +1,6 @@
 using System;
 using System.Reflection;
 using BravoNo;
-using BravoNo.Networking;
-using BravoNo.UI;
 using KR2.Stubs;
 using NUnit.Framework;
 using UnityEngine;
@@ -10,37 +8,23 @@ using Object = UnityEngine.Object;
 
 namespace KR2.Tests.Admin
 {
-	// An admin scene (its objects from Resources Scenes/<Scene>, as the host builds it) in a fresh app, against the game
+	// An admin scene (its objects from host/Scenes/<Scene>, as the host builds it) in a fresh app, against the game
 	// server stand-in, which keeps the admin account.
-	public abstract class AdminSceneTests : AppSceneTests
+	public abstract class AdminSceneTests : ServerSceneTests
 	{
-		protected GameServer server;
 		protected AdminManagerScene scene;
-
-
-		[OneTimeSetUp]
-		public void StartServer()
-		{
-			server = new GameServer();
-			server.Start(0);
-		}
-
-		[OneTimeTearDown]
-		public void StopServer() => server.Stop();
 
 		public override void SetUpScene()
 		{
 			// A new app process has no credential until it reads one from its (empty) data folder.
 			typeof(RemoteUserManager).GetField("_cachedCredential", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			base.SetUpScene();
-			AppInitializer.Instance.LoadConfig(Env.Type.Test);
-			ServerContext.Instance.url = server.Url;
 			scene = Object.FindObjectOfType<AdminManagerScene>();
 			RunUntil(() => scene.pulloutMenuDisplayState == PulloutMenuScene.DisplayState.Shown, "the login page");
 		}
 
 		// Logs in through the login page that the scene shows.
-		protected void LogIn(string email, string password)
+		protected void LogInOnThePage(string email, string password)
 		{
 			var login = scene.pulloutMenu.pulloutPage.pageContent as LoginPageContent;
 			Assert.IsNotNull(login, "the login page is shown");
@@ -53,7 +37,7 @@ namespace KR2.Tests.Admin
 
 		protected void LogInAsAdmin()
 		{
-			LogIn(GameServer.ADMIN_EMAIL, GameServer.ADMIN_PASSWORD);
+			LogInOnThePage(GameServer.ADMIN_EMAIL, GameServer.ADMIN_PASSWORD);
 			RunUntil(() => scene.pulloutMenuDisplayState == PulloutMenuScene.DisplayState.Hidden, "the menu to close");
 		}
 
@@ -62,10 +46,7 @@ namespace KR2.Tests.Admin
 		protected string NewConfirmedUser()
 		{
 			string email = "player-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@mail.example";
-			bool done = false;
-			AppInitializer.Instance.userManager.CreateAccount(email, email.Substring(0, 15), "password123", null, (user, error, status) => done = true);
-			RunUntil(() => done, "the sign-up");
-			Assert.IsTrue(server.ConfirmEmail(email));
+			SignUp(email, email.Substring(0, 15), "password123");
 			return email;
 		}
 	}

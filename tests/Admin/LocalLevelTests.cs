@@ -5,17 +5,15 @@ using NUnit.Framework;
 namespace KR2.Tests.Admin
 {
 	// J40: the developer's local level files: a level built in the BuilderScene is saved in the data folder and loaded
-	// back into it (BuilderLocalLevelManager sits beside the BuilderScene).
+	// back into it (the BuilderScene's BuilderLocalLevelManager).
 	public class LocalLevelTests : BuilderSceneTests
 	{
 		[Test]
 		public void LevelSavedLocally_LoadsBack()
 		{
 			LevelFileManager.basePath = "levels".AsPersistentDataPath();   // set once per process: this app's data folder
-			var localLevels = builderScene.gameObject.AddComponent<BuilderLocalLevelManager>();
-			builderManager.entityMover.BeginMove(LevelEntityFactory.Instance.EntityPrefab("gold"), null, true);
-			Frames(1);
-			ClickLevel(new Coordinate(4, 4));
+			var localLevels = builderScene.GetComponent<BuilderLocalLevelManager>();
+			Place("gold", new Coordinate(4, 4));
 			localLevels.SaveLevelLocally();
 			string savedJson = builderScene.level.jsonDefinition;
 			string path = LevelFileManager.basePath + "/" + level.id;

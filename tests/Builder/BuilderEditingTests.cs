@@ -18,14 +18,6 @@ namespace KR2.Tests
 		List<string> Objects() => definition.TileObjectEnumerator()
 			.Select(o => o.name + "@" + o.startCoordinate.x + "," + o.startCoordinate.y + ":" + o.id).OrderBy(s => s).ToList();
 
-		void Place(string entityName, Coordinate coordinate)
-		{
-			// As the toolbox starts a drag on pointer down; the click on the level drops it.
-			builderManager.entityMover.BeginMove(LevelEntityFactory.Instance.EntityPrefab(entityName), null, true);
-			Frames(1);
-			ClickLevel(coordinate);
-		}
-
 		void ClickNavBarButton(Component button) => Click(button.GetComponentInChildren<Button>().gameObject);
 
 		[Test]

@@ -1,7 +1,6 @@
 using BravoNo;
 using KR2.Stubs;
 using NUnit.Framework;
-using UnityEngine;
 using UnityEngine.UI;
 
 namespace KR2.Tests
@@ -19,17 +18,10 @@ namespace KR2.Tests
 			Frames(1);
 		}
 
-		void PlaceGold()
-		{
-			builderManager.entityMover.BeginMove(LevelEntityFactory.Instance.EntityPrefab("gold"), null, true);
-			Frames(1);
-			ClickLevel(A);
-		}
-
 		[Test]
 		public void Save_SendsTheDefinitionToTheServer()
 		{
-			PlaceGold();
+			Place("gold", A);
 			Assert.IsTrue(builderScene.saveButton.GetComponentInChildren<Button>().interactable);
 			Save();
 			RunUntil(() => !builderScene.HasChanges(), "the level to be saved");
@@ -59,15 +51,14 @@ namespace KR2.Tests
 		public void Publish_WithTooLittleGold_IsRefused()
 		{
 			// An admin prices gold above the 100 gold a new account starts with.
-			var userManager = AppInitializer.Instance.GetComponent<RemoteUserManager>();
 			var itemManager = builderScene.builderItemManager;
-			Request<RemoteUserManager.LoginResponse>(done => userManager.Login(GameServer.ADMIN_EMAIL, GameServer.ADMIN_PASSWORD, userManager, done));
+			LogIn(GameServer.ADMIN_EMAIL, GameServer.ADMIN_PASSWORD);
 			var id = Request<string>(done => itemManager.CreateNewBuilderItem("gold", itemManager, done));
 			Request<bool>(done => itemManager.UpdateBuilderItem(new BuilderItem { id = id, name = "gold", price = 150 }, itemManager, done));
-			Request<RemoteUserManager.LoginResponse>(done => userManager.Login(EMAIL, PASSWORD, userManager, done));
+			LogIn(EMAIL, PASSWORD);
 			BuilderContext.Instance.UpdateBuilderItems(Request<System.Collections.Generic.List<BuilderItem>>(done => itemManager.GetBuilderItems(itemManager, done)));
 
-			PlaceGold();
+			Place("gold", A);
 			Assert.AreEqual(150, level.price, "the level's price follows the toolbox's prices");
 			Save();
 			RunUntil(() => !builderScene.HasChanges(), "the level to be saved");

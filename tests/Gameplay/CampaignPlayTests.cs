@@ -1,7 +1,6 @@
 using System.Collections;
 using BravoNo;
 using BravoNo.UI;
-using KR2.Stubs;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.TestTools;
@@ -13,27 +12,19 @@ namespace KR2.Tests
     // start from), the win modal has no tipping, and Next plays the following campaign level.
     public class CampaignPlayTests : PlaySceneFixture
     {
-        GameServer _server;
         Level[] _levels;
 
         [SetUp]
         public void PublishCampaign()
         {
-            _server = new GameServer();
-            _server.Start();
+            StartServer();
             var first = LevelWith(6, GroundTile(0, 0, "rabbit"), GroundTile(1, 0, "gold", "gold-1"), GroundTile(2, 0, "key_cage_lock_metal"),
                 GroundTile(3, 0, "cage_lock_metal"));
             first.isCampaign = true;
             var second = LevelWith(4, GroundTile(0, 0, "rabbit"), GroundTile(1, 0, "cage_lock_metal"));
             second.isCampaign = true;
-            _levels = new ServerAccount(_server, "admin").PublishCampaign(first, second);
-            new ServerAccount(_server, "player");
-        }
-
-        [TearDown]
-        public void StopServer()
-        {
-            _server.Stop();
+            _levels = new ServerAccount(server, "admin").PublishCampaign(first, second);
+            new ServerAccount(server, "player");
         }
 
         [UnityTest]
@@ -41,17 +32,13 @@ namespace KR2.Tests
         {
             // Signed in in the hub, with the campaign data cached as the hub does after a log in.
             OpenScene<MasterLevelScene>();
-            AppInitializer.Instance.LoadConfig(Env.Type.Test);
-            ServerContext.Instance.url = _server.Url;
+            yield return SignIn("player");
             bool ready = false;
-            AppInitializer.Instance.userManager.Login("player@kr2.example", "password", null, (response, error, status) =>
+            new GameObject("Campaign").AddComponent<RemoteCampaignManager>().GetCampaignData(null, (data, e, s) =>
             {
-                new GameObject("Campaign").AddComponent<RemoteCampaignManager>().GetCampaignData(null, (data, e, s) =>
-                {
-                    CampaignIndexCache.CacheCampaignIndex(data.campaignIndex);
-                    CampaignProgressCache.CacheCampaignProgress(data.campaignProgress);
-                    ready = true;
-                });
+                CampaignIndexCache.CacheCampaignIndex(data.campaignIndex);
+                CampaignProgressCache.CacheCampaignProgress(data.campaignProgress);
+                ready = true;
             });
             yield return Until(() => ready);
             Assert.AreEqual(_levels[0].id, CampaignIndexCache.FirstCampaignLevelId());
@@ -66,9 +53,7 @@ namespace KR2.Tests
             yield return UntilSpawned();
             for (int i = 0; i < 3; i++)
             {
-                yield return Swipe(scene.gameplayManager, Direction.East);
-                yield return new WaitForFixedUpdate();
-                yield return Until(() => !RabbitComponent.localPlayerEntity.IsMoving(), 3);
+                yield return Move(scene.gameplayManager, Direction.East);
             }
             yield return Until(() => ModalDisplayer.SceneInstance.IsDisplayingModal, 3);
             Assert.IsFalse(Object.FindObjectOfType<WinLevelModalContent>().tipGrouper.activeSelf);

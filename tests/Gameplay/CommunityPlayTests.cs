@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using BravoNo;
 using BravoNo.UI;
-using KR2.Stubs;
 using Newtonsoft.Json.Linq;
 using NUnit.Framework;
 using UnityEngine;
@@ -16,7 +15,6 @@ namespace KR2.Tests
     // by King Karat, and the session the scene records for spectators.
     public class CommunityPlayTests : PlaySceneFixture
     {
-        GameServer _server;
         ServerAccount _builder, _player;
         Level _level;
         CommunityPlayScene _scene;
@@ -29,20 +27,13 @@ namespace KR2.Tests
         [SetUp]
         public void PublishLevel()
         {
-            _server = new GameServer();
-            _server.Start();
-            _builder = new ServerAccount(_server, "builder");
-            _player = new ServerAccount(_server, "player");
+            StartServer();
+            _builder = new ServerAccount(server, "builder");
+            _player = new ServerAccount(server, "player");
             var level = LevelWith(6, GroundTile(0, 0, "rabbit"), GroundTile(1, 0, "gold", "gold-1"), GroundTile(2, 0, "key_cage_lock_metal"),
                 GroundTile(3, 0, "cage_lock_metal"));
             level.hasHint = true;
             _level = _builder.Publish(level, new UserLevelReplay(Solution(), RoundResult.EndResult.Win, 1));
-        }
-
-        [TearDown]
-        public void StopServer()
-        {
-            _server.Stop();
         }
 
         // The player signs in through the game, which plays the server's quickplay level in the community scene.
@@ -50,23 +41,12 @@ namespace KR2.Tests
         {
             _scene = OpenScene<CommunityPlayScene>();
             AddPlayHud(typeof(RestartButton), typeof(RetryButton), typeof(NextButton), typeof(SkipButton), typeof(HintButton));
-            AppInitializer.Instance.LoadConfig(Env.Type.Test);
-            ServerContext.Instance.url = _server.Url;
-            bool signedIn = false;
-            AppInitializer.Instance.userManager.Login("player@kr2.example", "password", null, (response, error, status) => signedIn = true);
-            yield return Until(() => signedIn);
+            yield return SignIn("player");
             RemoteLevelManager.PlayLevelResponse play = null;
             _scene.levelManager.QuickplayLevel(null, (response, error, status) => play = response);
             yield return Until(() => play != null);
             _scene.LoadLevel(play.level, play.userLevelData);
             yield return UntilSpawned();
-        }
-
-        IEnumerator Move(Direction direction)
-        {
-            yield return Swipe(gameplayManager, direction);
-            yield return new WaitForFixedUpdate();
-            yield return Until(() => !RabbitComponent.localPlayerEntity.IsMoving(), 3);
         }
 
         JToken ServerUserLevelData() => _player.Send(HttpMethod.Get, "/levels/" + _level.id + "/play")["userLevelData"];
@@ -78,7 +58,7 @@ namespace KR2.Tests
             Assert.AreEqual(_level.id, _scene.level.id);
             for (int i = 0; i < 3; i++)
             {
-                yield return Move(Direction.East);
+                yield return Move(gameplayManager, Direction.East);
             }
             yield return Until(() => ModalDisplayer.SceneInstance.IsDisplayingModal, 3);
             Assert.AreEqual("WinLevelModal", ModalDisplayer.SceneInstance.displayedModal.name);
@@ -102,7 +82,7 @@ namespace KR2.Tests
         public IEnumerator Restart_PlaysTheLevelAgain()
         {
             yield return Quickplay();
-            yield return Move(Direction.East);
+            yield return Move(gameplayManager, Direction.East);
             var gameState = gameplayManager.gameState;
             PressButton("RestartButton");
             yield return UntilSpawned();

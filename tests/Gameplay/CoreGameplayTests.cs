@@ -20,18 +20,11 @@ namespace KR2.Tests
             yield return UntilSpawned();
         }
 
-        IEnumerator Move(Direction direction)
-        {
-            yield return Swipe(gameplayManager, direction);
-            yield return new WaitForFixedUpdate();
-            yield return Until(() => rabbit == null || !rabbit.IsMoving(), 3);
-        }
-
         [UnityTest]
         public IEnumerator RabbitMovesOntoTheNextGround()
         {
             yield return Play(GroundTile(0, 0, "rabbit"), GroundTile(1, 0), GroundTile(2, 0));
-            yield return Move(Direction.East);
+            yield return Move(gameplayManager, Direction.East);
             Assert.AreEqual("ground-1-0", rabbit.CurrentLandingEntity().tileObject.id);
             Assert.AreEqual(new Vector2(1.5f, 0.5f), rabbit.WorldCenter());
             Assert.IsTrue(gameplayManager.isRoundActive);
@@ -42,12 +35,12 @@ namespace KR2.Tests
         {
             yield return Play(GroundTile(0, 0, "rabbit"), GroundTile(1, 0, "gold", "gold-1"), GroundTile(2, 0, "key_cage_lock_metal"),
                 GroundTile(3, 0, "cage_lock_metal"));
-            yield return Move(Direction.East);
+            yield return Move(gameplayManager, Direction.East);
             Assert.AreEqual(1, gameplayManager.gameState.goldIndexesFoundThisRound.Count);
             Assert.IsNull(gameplayManager.environment.EntityWithObjectId("gold-1"));
-            yield return Move(Direction.East);
+            yield return Move(gameplayManager, Direction.East);
             Assert.IsNotNull(rabbit.itemInventoryComponent.ItemWithName("key_cage_lock_metal"));
-            yield return Move(Direction.East);
+            yield return Move(gameplayManager, Direction.East);
             yield return Until(() => gameplayManager.gameState.HasEnded && !gameplayManager.isRoundActive, 3);
             Assert.AreEqual(RoundResult.EndResult.Win, gameplayManager.gameState.roundResult.endResult);
             Assert.IsFalse(rabbit.IsDestroyed());

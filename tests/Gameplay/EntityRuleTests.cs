@@ -7,7 +7,8 @@ using UnityEngine.TestTools;
 
 namespace KR2.Tests
 {
-    // The rules the entities rest on (as the first commit's SwitchTests, BombTests, CrownTests and LevelEntityFactoryTests show them).
+    // The rules the entities rest on (as the first commit's SwitchTests, BombTests, CrownTests, LevelEntityFactoryTests
+    // and FollowComponentTests show them).
     public class EntityRuleTests : PlaySceneFixture
     {
         GameplayScene _scene;
@@ -82,6 +83,20 @@ namespace KR2.Tests
             yield return Move(Direction.East);
             Assert.AreEqual(new Vector2(2.5f, 0.5f), rabbit.WorldCenter());
             Assert.AreEqual(pushed, rabbit.CurrentLandingEntity());
+        }
+
+        [UnityTest]
+        public IEnumerator Reaper_FollowsTheRabbitItSenses_AndStrikesIt()
+        {
+            yield return Play(GroundTile(0, 0, "rabbit"), GroundTile(1, 0), GroundTile(2, 0), GroundTile(3, 0), GroundTile(4, 0, "reaper", "reaper"));
+            var reaper = environment.EntityWithObjectId("reaper");
+            yield return Move(Direction.East);   // the round starts, and the reaper senses the rabbit three tiles away
+            yield return Until(() => reaper.WorldCenter() == new Vector2(2.5f, 0.5f), 3);
+            Assert.AreEqual(rabbit, reaper.followComponent.entityToFollow);
+            yield return Until(() => gameplayManager.gameState.HasEnded, 3);   // it turns west and strikes
+            Assert.AreEqual(RoundResult.EndResult.Lose, gameplayManager.gameState.roundResult.endResult);
+            Assert.AreEqual("reaper", gameplayManager.gameState.roundResult.destroyer.id);
+            Assert.IsFalse(reaper.followComponent.ShouldUseAI());
         }
 
         [UnityTest]

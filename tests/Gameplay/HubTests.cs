@@ -1,6 +1,5 @@
 using System.Collections;
 using BravoNo;
-using KR2.Stubs;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.TestTools;
@@ -8,30 +7,21 @@ using Object = UnityEngine.Object;
 
 namespace KR2.Tests
 {
-    // J8: the hub level (Data/master_level): the rabbit walks into the holes that lead to the game's parts.
+    // J8 (and J16's way in): the hub level (Data/master_level): the rabbit walks into the holes that lead to the game's parts.
     public class HubTests : PlaySceneFixture
     {
-        GameServer _server;
         MasterLevelScene _hub;
 
         [SetUp]
-        public void StartServer()
+        public void StartHubServer()
         {
-            _server = new GameServer();
-            _server.Start();
-        }
-
-        [TearDown]
-        public void StopServer()
-        {
-            _server.Stop();
+            StartServer();
         }
 
         IEnumerator OpenHub()
         {
             _hub = OpenScene<MasterLevelScene>();
-            AppInitializer.Instance.LoadConfig(Env.Type.Test);
-            ServerContext.Instance.url = _server.Url;
+            server.Connect();
             yield return Until(() => _hub.pulloutMenuDisplayState == PulloutMenuScene.DisplayState.Shown);
             _hub.DismissPulloutMenu();
             yield return Until(() => _hub.pulloutMenuDisplayState == PulloutMenuScene.DisplayState.Hidden);
@@ -70,16 +60,28 @@ namespace KR2.Tests
         [UnityTest]
         public IEnumerator CommunityHole_SignedIn_PlaysACommunityLevel()
         {
-            var level = new ServerAccount(_server, "builder").Publish(LevelWith(4, GroundTile(0, 0, "rabbit"), GroundTile(1, 0, "cage_lock_metal")));
-            new ServerAccount(_server, "player");
+            var level = new ServerAccount(server, "builder").Publish(LevelWith(4, GroundTile(0, 0, "rabbit"), GroundTile(1, 0, "cage_lock_metal")));
+            new ServerAccount(server, "player");
             yield return OpenHub();
-            bool signedIn = false;
-            AppInitializer.Instance.userManager.Login("player@kr2.example", "password", null, (response, error, status) => signedIn = true);
-            yield return Until(() => signedIn);
+            yield return SignIn("player");
             yield return WalkNorthIntoTheCommunityHole();
             yield return Until(() => Object.FindObjectOfType<CommunityPlayScene>()?.level != null, 10);
             Assert.AreEqual(level.id, Object.FindObjectOfType<CommunityPlayScene>().level.id);
             Assert.IsNull(Object.FindObjectOfType<MasterLevelScene>());
+        }
+
+        [UnityTest]
+        public IEnumerator CreateLevelHole_SignedIn_OpensANewTemplateLevelInTheBuilder()
+        {
+            new ServerAccount(server, "builder");
+            yield return OpenHub();
+            yield return SignIn("builder");
+            yield return Swipe(_hub.gameplayManager, Direction.South);   // the create-level hole is south of the rabbit
+            yield return Until(() => Object.FindObjectOfType<BuilderScene>()?.level != null, 10);
+            var builder = Object.FindObjectOfType<BuilderScene>();
+            Assert.IsNotNull(builder.level.id, "the level made on the server");
+            Assert.AreEqual(new Coordinate(20, 20), builder.builderManager.levelDefinition.gridSize);
+            Assert.AreEqual(1, builder.builderManager.entityPlacer.EntityCount("rabbit"), "the template's rabbit in the builder");
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using BravoNo;
 using BravoNo.UI;
+using KR2.Stubs;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -15,6 +16,8 @@ namespace KR2.Tests
     // scene asset), and levels built with LevelDefinition and loaded by the scene's own LoadLevel.
     public abstract class PlaySceneFixture
     {
+        protected GameServer server;
+
         static void BuildScene(Scene scene) => Program.BuildScene(scene.name);
 
         [SetUp]
@@ -30,6 +33,21 @@ namespace KR2.Tests
         {
             Engine.Reset();
             Engine.sceneLoading -= BuildScene;
+            server?.Stop();
+            server = null;
+        }
+
+        // The game server stand-in for this test, stopped after it.
+        protected void StartServer()
+        {
+            server = TestServer.Start();
+        }
+
+        // A player of the server (a ServerAccount) signs in through the game, pointed at the server.
+        protected IEnumerator SignIn(string username)
+        {
+            server.Connect();
+            yield return Until(TestServer.LogIn(username + "@kr2.example", "password"));
         }
 
         protected static T OpenScene<T>() where T : MonoBehaviour
@@ -104,6 +122,14 @@ namespace KR2.Tests
             yield return new WaitForEndOfFrame();
             gameplayManager.controls.Swipe(direction);
             yield return null;
+        }
+
+        // A swipe, then the rabbit's move to its end (or its death).
+        protected static IEnumerator Move(GameplayManager gameplayManager, Direction direction)
+        {
+            yield return Swipe(gameplayManager, direction);
+            yield return new WaitForFixedUpdate();
+            yield return Until(() => RabbitComponent.localPlayerEntity == null || !RabbitComponent.localPlayerEntity.IsMoving(), 3);
         }
     }
 }

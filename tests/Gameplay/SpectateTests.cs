@@ -1,9 +1,7 @@
 using System.Collections;
-using System.Collections.Generic;
 using System.Net.Http;
 using BravoNo;
 using BravoNo.UI;
-using KR2.Stubs;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.TestTools;
@@ -15,32 +13,15 @@ namespace KR2.Tests
     // and another player spectates it: the recorded inputs play the level again.
     public class SpectateTests : PlaySceneFixture
     {
-        GameServer _server;
         Level _level;
 
         [SetUp]
-        public void StartServer()
+        public void PublishLevel()
         {
-            _server = new GameServer();
-            _server.Start();
-            _level = new ServerAccount(_server, "builder").Publish(LevelWith(6, GroundTile(0, 0, "rabbit"), GroundTile(1, 0, "gold", "gold-1"),
+            StartServer();
+            _level = new ServerAccount(server, "builder").Publish(LevelWith(6, GroundTile(0, 0, "rabbit"), GroundTile(1, 0, "gold", "gold-1"),
                 GroundTile(2, 0, "key_cage_lock_metal"), GroundTile(3, 0, "cage_lock_metal")));
-            new ServerAccount(_server, "player");
-        }
-
-        [TearDown]
-        public void StopServer()
-        {
-            _server.Stop();
-        }
-
-        IEnumerator SignIn(string username)
-        {
-            AppInitializer.Instance.LoadConfig(Env.Type.Test);
-            ServerContext.Instance.url = _server.Url;
-            bool signedIn = false;
-            AppInitializer.Instance.userManager.Login(username + "@kr2.example", "password", null, (response, error, status) => signedIn = true);
-            yield return Until(() => signedIn);
+            new ServerAccount(server, "player");
         }
 
         [UnityTest]
@@ -56,16 +37,14 @@ namespace KR2.Tests
             yield return UntilSpawned();
             for (int i = 0; i < 3; i++)
             {
-                yield return Swipe(scene.gameplayManager, Direction.East);
-                yield return new WaitForFixedUpdate();
-                yield return Until(() => !RabbitComponent.localPlayerEntity.IsMoving(), 3);
+                yield return Move(scene.gameplayManager, Direction.East);
             }
             yield return Until(() => ModalDisplayer.SceneInstance.IsDisplayingModal, 3);
             yield return null;
             PressButton("HomeButton");
             yield return Until(() => Object.FindObjectOfType<MasterLevelScene>() != null, 10);
 
-            var spectator = new ServerAccount(_server, "spectator");
+            var spectator = new ServerAccount(server, "spectator");
             var session = spectator.Send(HttpMethod.Get, "/userLevelSessions/spectate")["session"];
             Assert.AreEqual("player", (string)session["username"]);
             Assert.AreEqual((int)RoundResult.EndResult.Win, (int)session["replays"][0]["endResult"]);

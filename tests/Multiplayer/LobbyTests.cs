@@ -8,6 +8,7 @@ using System.Threading;
 using BravoNo;
 using KR2.Networking;
 using NUnit.Framework;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 
@@ -94,6 +95,24 @@ namespace KR2.Tests.Multiplayer
 			Assert.IsFalse(theirs.isLocalPlayer);
 			Assert.AreNotEqual(mine.connectionId, theirs.connectionId);
 			Assert.AreSame(theirs, scene.gameplayManager.environment.EntityWithObjectId(theirs.tileObject.id), "in this player's level");
+
+			// Both close the pullout menu (the lobby plays under it), and the other player walks east (its arrow key, on
+			// its stdin; every start has ground there): its move reaches the server as a command, and this player's copy
+			// of its rabbit replays it.
+			Click("PulloutMenuBase(Clone)");
+			var from = theirs.WorldCenter();
+			_otherPlayer.StandardInput.WriteLine("PulloutMenuBase(Clone)");
+			var pressed = new Stopwatch();
+			RunUntil(() =>
+			{
+				if (theirs.WorldCenter() == from && (!pressed.IsRunning || pressed.Elapsed.TotalSeconds > 2))
+				{
+					_otherPlayer.StandardInput.WriteLine("RightArrow");   // again, while its rabbit is still spawning
+					pressed.Restart();
+				}
+				return theirs.WorldCenter() != from && !theirs.IsMoving();
+			}, "the other player's rabbit moving", 30);
+			Assert.AreEqual(from + new Vector2(1, 0), theirs.WorldCenter());
 		}
 
 		[Test]

@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 using BravoNo;
 using BravoNo.Networking;
-using Newtonsoft.Json;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -27,8 +26,6 @@ namespace KR2.Tests
 			dataPath = Path.Combine(Path.GetTempPath(), "KR2Tests", Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dataPath);
 			Engine.persistentDataPath = dataPath;
-			var jsonSettings = new JsonSerializerSettings();
-			JsonConvert.DefaultSettings = JsonConvert.DefaultSettings ?? (() => jsonSettings);
 			// What a new app process starts with: no listeners left by an earlier test's app, nobody logged in.
 			RemoteUserManager.OnLogin.RemoveAllListeners();
 			RemoteUserManager.OnLogout.RemoveAllListeners();

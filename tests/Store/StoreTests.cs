@@ -1,14 +1,7 @@
 using System;
-using System.Linq;
-using System.Net;
 using System.Net.Http;
-using System.Text;
 using BravoNo;
-using BravoNo.Networking;
 using BravoNo.UI;
-using KR2.Stubs;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.UI;
@@ -19,66 +12,17 @@ namespace KR2.Tests
 	// The stores, the rabbit collection, the settings and the links, through their pullout pages, for a confirmed user
 	// logged in to the game server stand-in (new accounts have 100 gold; the hint store sells 1 hint free, 5 for 50
 	// gold and 12 for 100 gold; the gold store sells gold for real money).
-	public class StoreTests : AppSceneTests
+	public class StoreTests : MenuPageTests
 	{
-		const string PASSWORD = "password123";
-
-		GameServer _server;
-		PulloutMenu _menu;
-		string _email;
-
-		protected override string FirstScene => "PulloutMenuScene";
-
-		[OneTimeSetUp]
-		public void StartServer()
-		{
-			_server = new GameServer();
-			_server.Start(0);
-		}
-
-		[OneTimeTearDown]
-		public void StopServer() => _server.Stop();
-
 		public override void SetUpScene()
 		{
 			base.SetUpScene();
-			AppInitializer.Instance.LoadConfig(Env.Type.Test);
-			ServerContext.Instance.url = _server.Url;
-			var scene = Object.FindObjectOfType<PulloutMenuScene>();
-			scene.DisplayPulloutMenu();
-			_menu = scene.pulloutMenu;
-
 			var name = "shopper" + Guid.NewGuid().ToString("N").Substring(0, 8);
-			_email = name + "@mail.example";
-			var users = AppInitializer.Instance.userManager;
-			bool signedUp = false;
-			users.CreateAccount(_email, name, PASSWORD, null, (user, error, status) => signedUp = true);
-			RunUntil(() => signedUp, "the sign-up");
-			_server.ConfirmEmail(_email);
-			users.Login(_email, PASSWORD, null, null);
-			RunUntil(() => User.Current.IsConfirmed, "the login");
+			SignUp(name + "@mail.example", name, "password123");
+			LogIn(name + "@mail.example", "password123");
 		}
 
 		#region Helpers
-
-		T LoadPage<T>(PulloutPageData pageData) where T : PulloutPageContent
-		{
-			var content = _menu.LoadPageData(pageData) as T;
-			Assert.IsNotNull(content);
-			Frames(1);
-			WaitForRequest();
-			return content;
-		}
-
-		// The rabbit pages have no page asset: their page data as the inspector would set it.
-		static KRPageData PageData(string pageContentName)
-		{
-			var pageData = ScriptableObject.CreateInstance<KRPageData>();
-			pageData.pageContentPrefab = Resources.Load<GameObject>("Prefabs/PulloutMenu/Pages/" + pageContentName);
-			return pageData;
-		}
-
-		void WaitForRequest() => RunUntil(() => !_menu.gameObject.IsActivityViewDisplayed() && !UICamera.canvas.gameObject.IsActivityViewDisplayed(), "the server's answer");
 
 		void Buy(StorePageContent store, int productIndex)
 		{
@@ -101,17 +45,9 @@ namespace KR2.Tests
 		// The admin puts a rabbit on sale, as the rabbit manager scene does.
 		void SellRabbit(string skinName, int price)
 		{
-			var http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(_server.Url) };
-			Func<HttpMethod, string, object, JObject> send = (method, path, body) =>
-			{
-				var request = new HttpRequestMessage(method, path) { Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json") };
-				var response = http.SendAsync(request).Result;
-				Assert.IsTrue(response.IsSuccessStatusCode, path);
-				return JObject.Parse(response.Content.ReadAsStringAsync().Result);
-			};
-			send(HttpMethod.Post, "/users/login", new { email = GameServer.ADMIN_EMAIL, password = GameServer.ADMIN_PASSWORD });
-			var id = (string)send(HttpMethod.Post, "/rabbits", new { skinName })["id"];
-			send(HttpMethod.Put, "/rabbits/" + id, new { isSellable = true, price, currencyType = (int)CurrencyType.Gold });
+			var admin = new ServerAccount(server, "admin");
+			var id = (string)admin.Send(HttpMethod.Post, "/rabbits", new { skinName })["id"];
+			admin.Send(HttpMethod.Put, "/rabbits/" + id, new { isSellable = true, price, currencyType = (int)CurrencyType.Gold });
 		}
 
 		#endregion
@@ -128,7 +64,7 @@ namespace KR2.Tests
 			Assert.AreEqual("12", store.inventoryCountText.text);
 
 			Buy(store, 1);
-			StringAssert.AreEqualIgnoringCase("Errors/PURCHASE_FAILED", _menu.pulloutPage.notificationPanel.text.text);
+			StringAssert.AreEqualIgnoringCase("Errors/PURCHASE_FAILED", menu.pulloutPage.notificationPanel.text.text);
 			Assert.AreEqual("12", store.inventoryCountText.text);
 			Assert.AreEqual(0, ServerUserData().goldRemaining);
 		}
@@ -157,23 +93,30 @@ namespace KR2.Tests
 			var store = LoadPage<HintStorePageContent>(KRPageData.HintStorePageData);
 			Assert.AreEqual("FREE", store.storeProducts[0].displayPrice);
 			Buy(store, 0);
-			Assert.AreEqual("ITEM_REDEEMED", _menu.pulloutPage.notificationPanel.text.text);
+			Assert.AreEqual("ITEM_REDEEMED", menu.pulloutPage.notificationPanel.text.text);
 			Assert.AreEqual("1", store.inventoryCountText.text);
 
 			Buy(store, 0);
-			StringAssert.AreEqualIgnoringCase("Errors/PURCHASE_FAILED", _menu.pulloutPage.notificationPanel.text.text);
+			StringAssert.AreEqualIgnoringCase("Errors/PURCHASE_FAILED", menu.pulloutPage.notificationPanel.text.text);
 			Assert.AreEqual(1, ServerUserData().inventory.hintsRemaining);
 		}
 
 		[Test]
 		public void EquippingARabbit_SavesIt()
 		{
+			// The nav bar's rabbits: the collection, and the rabbit store on its other tab.
 			SellRabbit("queen", 0);
-			var store = LoadPage<RabbitStorePageContent>(PageData("RabbitStorePageContent"));
+			Click(menu.navBar.transform.Find("RabbitsButton").gameObject);
+			ShownPage<RabbitCollectionPageContent>();
+			Assert.AreEqual(Resources.Load<KRPageData>("Pages/rabbit_collection_page"), menu.currentPageData);
+			Click(menu.pulloutPage.GetComponentInChildren<TogglePageNav>().toggle2.gameObject);
+			var store = ShownPage<RabbitStorePageContent>();
+			Assert.AreEqual(Resources.Load<KRPageData>("Pages/rabbit_store_page"), menu.currentPageData);
 			Buy(store, 0);
-			Assert.AreEqual("ITEM_REDEEMED", _menu.pulloutPage.notificationPanel.text.text);
+			Assert.AreEqual("ITEM_REDEEMED", menu.pulloutPage.notificationPanel.text.text);
 
-			var collection = LoadPage<RabbitCollectionPageContent>(PageData("RabbitCollectionPageContent"));
+			Click(menu.pulloutPage.GetComponentInChildren<TogglePageNav>().toggle1.gameObject);
+			var collection = ShownPage<RabbitCollectionPageContent>();
 			var toggles = collection.rabbitsCollectionView.GetComponentsInChildren<Toggle>();
 			Assert.AreEqual(1, toggles.Length);
 			Assert.AreEqual("queen", toggles[0].GetComponent<RabbitSkeletonGraphic>().skeletonGraphic.Skeleton.Skin.Name, "the rabbit in its skin");
@@ -195,7 +138,7 @@ namespace KR2.Tests
 			float musicVolume;
 			Assert.IsTrue(AudioHelper.MasterMixer.GetFloat("musicVolume", out musicVolume));
 			Assert.AreEqual(20 * Mathf.Log(0.5f), musicVolume, 0.01f);
-			Click(_menu.pulloutPage.actionButton.gameObject);
+			Click(menu.pulloutPage.actionButton.gameObject);
 			Assert.IsTrue(Engine.quitRequested, "the action button quits");
 
 			Object.FindObjectOfType<PulloutMenuScene>().DismissPulloutMenu();

@@ -42,6 +42,8 @@ namespace UnityEngine
 				_enabled = value;
 				if (this is MonoBehaviour mb)
 					Runtime.EnabledChanged(mb);
+				else if (!value && this is Collider2D)
+					Physics2D.EndContacts();
 			}
 		}
 

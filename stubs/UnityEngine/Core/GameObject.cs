@@ -60,7 +60,7 @@ namespace UnityEngine
 			bool was = activeInHierarchy;
 			_activeSelf = value;
 			if (isLive && was != activeInHierarchy)
-				Runtime.ActivationChanged(this, !was);
+				Runtime.ActiveChanged(this, !was);
 		}
 
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));

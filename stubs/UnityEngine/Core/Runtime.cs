@@ -170,6 +170,14 @@ namespace UnityEngine
 				Activate(mb);
 		}
 
+		// An object's activeInHierarchy changed (SetActive, SetParent): the messages, then the 2D contacts that end.
+		internal static void ActiveChanged(GameObject go, bool active)
+		{
+			ActivationChanged(go, active);
+			if (!active)
+				Physics2D.EndContacts();
+		}
+
 		// Sends Awake/OnEnable (active) or OnDisable (not active) down the tree; a callback that flips the state
 		// again ends the walk. On destroy the object is still active while its behaviours get OnDisable.
 		internal static void ActivationChanged(GameObject go, bool active, bool destroying = false)
@@ -254,6 +262,7 @@ namespace UnityEngine
 						ActivationChanged(go, false, true);
 					if (go._destroyed)
 						return;
+					Physics2D.EndContacts(go);
 					var parent = go.transform._parent;
 					parent?._children.RemoveAll(t => ReferenceEquals(t, go.transform));
 					DestroyTree(go);
@@ -270,6 +279,8 @@ namespace UnityEngine
 					}
 					c._gameObject._components.RemoveAll(x => ReferenceEquals(x, c));
 					c._destroyed = true;
+					if (c is Collider2D)
+						Physics2D.EndContacts();
 					break;
 				default:
 					obj._destroyed = true;

@@ -75,7 +75,7 @@ namespace UnityEngine
 				_localScale = new Vector3(ps.x == 0f ? 0f : scale.x / ps.x, ps.y == 0f ? 0f : scale.y / ps.y, ps.z == 0f ? 0f : scale.z / ps.z);
 			}
 			if (go.isLive && wasActive != go.activeInHierarchy)
-				Runtime.ActivationChanged(go, !wasActive);
+				Runtime.ActiveChanged(go, !wasActive);
 		}
 
 		public void DetachChildren()

@@ -4,7 +4,9 @@
 // IgnoreCollision pairs never touch), keeps them as the contacts that IsTouching/GetContacts answer from, and sends
 // OnTriggerEnter2D/Stay2D/Exit2D(other) to both GameObjects of a pair when either collider is a trigger. Unity
 // also wants a Rigidbody2D on one of them; the game's code has none, so that rule is not applied. Nothing simulates
-// on its own (the game calls Simulate); Exit for a collider disabled or destroyed comes at the next Simulate.
+// on its own (the game calls Simulate). As with Unity's Physics2D.callbacksOnDisable (on by default), a collider that
+// is disabled, deactivated or destroyed ends its contacts at once, with OnTriggerExit2D; like every message, it goes
+// only to a GameObject that is active and not being destroyed.
 // Queries (Overlap*, *CastAll) use the current transforms and, unlike contacts, see IgnoreCollision pairs.
 using System;
 using System.Collections.Generic;
@@ -74,22 +76,49 @@ namespace UnityEngine
 			var beforeKeys = s_contactKeys;
 			s_contacts = contacts;
 			s_contactKeys = keys;
-			foreach (var (a, b) in contacts)
-				Send(a, b, beforeKeys.Contains(Key(a, b)) ? "OnTriggerStay2D" : "OnTriggerEnter2D");
+			foreach (var (a, b) in contacts.ToArray())
+				if (s_contactKeys.Contains(Key(a, b)))   // not ended by a message before it
+					Send(a, b, beforeKeys.Contains(Key(a, b)) ? "OnTriggerStay2D" : "OnTriggerEnter2D");
 			foreach (var (a, b) in before)
 				if (!keys.Contains(Key(a, b)))
 					Send(a, b, "OnTriggerExit2D");
 			return true;
 		}
 
-		static void Send(Collider2D a, Collider2D b, string message)
+		// Ends the contacts of the colliders that stopped (called by Behaviour.enabled, SetActive and Destroy);
+		// destroying: the object being destroyed, whose colliders count as stopped.
+		internal static void EndContacts(GameObject destroying = null)
+		{
+			var ended = s_contacts.FindAll(p => Stopped(p.a, destroying) || Stopped(p.b, destroying));
+			foreach (var (a, b) in ended)
+			{
+				s_contacts.Remove((a, b));
+				s_contactKeys.Remove(Key(a, b));
+			}
+			foreach (var (a, b) in ended)
+				Send(a, b, "OnTriggerExit2D", destroying);
+		}
+
+		static bool Stopped(Collider2D c, GameObject destroying)
+		{
+			return c._destroyed || !c.enabled || !c._gameObject.activeInHierarchy || Within(c._gameObject, destroying);
+		}
+
+		static bool Within(GameObject go, GameObject root)
+		{
+			for (var t = go.transform; root != null && t != null; t = t._parent)
+				if (ReferenceEquals(t, root.transform))
+					return true;
+			return false;
+		}
+
+		static void Send(Collider2D a, Collider2D b, string message, GameObject destroying = null)
 		{
 			if (!a.isTrigger && !b.isTrigger)
 				return;
-			if (!a._gameObject._destroyed)
-				Runtime.SendToAll(a._gameObject, message, b);
-			if (!b._gameObject._destroyed)
-				Runtime.SendToAll(b._gameObject, message, a);
+			foreach (var (to, other) in new[] { (a, b), (b, a) })
+				if (!to._gameObject._destroyed && to._gameObject.activeInHierarchy && !Within(to._gameObject, destroying))
+					Runtime.SendToAll(to._gameObject, message, other);
 		}
 
 		public static bool IsTouching(Collider2D collider1, Collider2D collider2)

@@ -151,13 +151,13 @@ public partial class MovementComponent : EntityComponent, ISyncedUpdatable, ISta
     [Command]
     public void CmdSetCurrentLandingStruct(MoveLandingStruct moveLandingStruct)
     {
-        _currentLandingStruct = moveLandingStruct;
+        Network_currentLandingStruct = moveLandingStruct;
     }
 
     [Client]
     void OnCurrentLandingStructChanged(MoveLandingStruct moveLandingStruct)
     {
-        _currentLandingStruct = moveLandingStruct;
+        Network_currentLandingStruct = moveLandingStruct;
         if (!isLocalPlayer)
         {
             if (currentLandingStruct.tileObjectId.IsEmpty())
@@ -186,7 +186,7 @@ public partial class MovementComponent : EntityComponent, ISyncedUpdatable, ISta
     [Command]
     void CmdSetCurrentOperationStruct(MoveOperationStruct moveOperationStruct)
     {
-        _currentOperationStruct = moveOperationStruct;
+        Network_currentOperationStruct = moveOperationStruct;
     }
 
     [Client]
@@ -194,7 +194,7 @@ public partial class MovementComponent : EntityComponent, ISyncedUpdatable, ISta
     {
         if (!isLocalPlayer)
         {
-            _currentOperationStruct = moveOperationStruct;
+            Network_currentOperationStruct = moveOperationStruct;
             MoveOperation networkedMoveOperation = new MoveOperation(entity, _currentOperationStruct);
 
             if (networkedMoveOperation.type == MoveOperation.Type.Recoil)
@@ -391,7 +391,7 @@ public partial class MovementComponent : EntityComponent, ISyncedUpdatable, ISta
             MoveOperationStruct moveOperationStruct = operation.ToStruct();
             moveOperationStruct.currentLanding = currentLanding.ToStruct();
 
-            CmdSetCurrentOperationStruct(moveOperationStruct); // Server has my move!
+            CallCmdSetCurrentOperationStruct(moveOperationStruct); // Server has my move!
         }
 
         // Proceed with beginning the operation
