@@ -387,8 +387,9 @@ namespace UnityEngine
 
 		Object Reference(string s, Type t, GameObject prefab)
 		{
+			// A bundle's asset may refer to the game's Resources, which Unity would have built into the bundle.
 			if (s.StartsWith("res:"))
-				return Load(s.Substring(4), t);
+				return (this == resources || Index().ContainsKey(Key(s.Substring(4))) ? this : resources).Load(s.Substring(4), t);
 			if (s.StartsWith("#") && prefab != null)
 			{
 				int colon = s.IndexOf(':');
