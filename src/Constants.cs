@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using BravoNo;
 
 public static class Constants
 {

@@ -567,7 +567,7 @@ namespace KR2.Stubs
 			CheckCanOwn(user, product);
 			var purchase = (JObject)r.body.DeepClone();
 			purchase["id"] = NewId("o");
-			var record = new PurchaseRecord { userId = user.id, purchase = purchase, product = product };
+			var record = new PurchaseRecord { userId = user.id, purchase = purchase };
 			switch ((int)product["currencyType"])
 			{
 				case CURRENCY_GOLD:

@@ -35,7 +35,7 @@ namespace KR2.Stubs
 		class SessionRecord { public string userId, levelId; public JObject session; }
 		class PackRecord { public string id, name; public List<string> levelIds = new List<string>(); }
 		class ProductRecord { public string store; public JObject product; }
-		class PurchaseRecord { public string userId; public JObject purchase, product; public bool paid; }
+		class PurchaseRecord { public string userId; public JObject purchase; public bool paid; }
 
 		readonly object _lock = new object();
 		readonly List<UserRecord> _users = new List<UserRecord>();
@@ -130,22 +130,6 @@ namespace KR2.Stubs
 		public List<string> SentMail(string email)
 		{
 			lock (_lock) return UserWithEmail(email)?.sentMail.ToList() ?? new List<string>();
-		}
-
-		/// Billing is not rebuilt: marks the user's unpaid real-money purchases as paid and grants them. Returns how many.
-		public int MarkPurchasesPaid(string email)
-		{
-			lock (_lock)
-			{
-				var user = UserWithEmail(email);
-				var unpaid = _purchases.Where(p => p.userId == user?.id && !p.paid).ToList();
-				foreach (var purchase in unpaid)
-				{
-					purchase.paid = true;
-					Grant(user, purchase.product);
-				}
-				return unpaid.Count;
-			}
 		}
 
 		#endregion

@@ -3,10 +3,6 @@ namespace BravoNo {
     public static class Random {
         private static System.Random _random = new System.Random(0);
 
-        public static void InitState(int seed) {
-            _random = new System.Random(seed);
-        }
-
         public static float Range(float min, float max) {
             return min + (float)_random.NextDouble() * (max - min);
         }

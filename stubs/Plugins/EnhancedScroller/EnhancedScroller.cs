@@ -45,9 +45,6 @@ namespace EnhancedUI.EnhancedScroller
 			{
 				float size = _delegate.GetCellViewSize(this, dataIndex);
 				var cellView = _delegate.GetCellView(this, dataIndex, dataIndex);
-				cellView.cellIndex = dataIndex;
-				cellView.dataIndex = dataIndex;
-				cellView.active = true;
 				cellView.transform.SetParent(_container, false);
 				cellView.transform.SetAsLastSibling();
 				if (cellView.transform is RectTransform rect)
@@ -78,9 +75,6 @@ namespace EnhancedUI.EnhancedScroller
 			if (cellView == null)
 				return;
 			cellView.transform.SetParent(_recycledContainer, false);
-			cellView.dataIndex = 0;
-			cellView.cellIndex = 0;
-			cellView.active = false;
 			_recycledCellViews.Add(cellView);
 		}
 

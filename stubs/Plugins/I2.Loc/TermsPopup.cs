@@ -5,11 +5,6 @@ namespace I2.Loc
 {
 	public class TermsPopup : PropertyAttribute
 	{
-		public string Filter;
-
-		public TermsPopup(string filter = "")
-		{
-			Filter = filter;
-		}
+		public TermsPopup(string filter = "") { }
 	}
 }

@@ -78,7 +78,7 @@ namespace PlayFab
 
 		static void Fail(Action<PlayFabError> errorCallback, string endpoint, string message)
 		{
-			errorCallback?.Invoke(new PlayFabError { ApiEndpoint = endpoint, HttpCode = 400, HttpStatus = "BadRequest", ErrorMessage = message });
+			errorCallback?.Invoke(new PlayFabError { ApiEndpoint = endpoint, ErrorMessage = message });
 		}
 	}
 }

@@ -4,8 +4,6 @@ namespace PlayFab
 	public class PlayFabError
 	{
 		public string ApiEndpoint;
-		public int HttpCode;
-		public string HttpStatus;
 		public string ErrorMessage;
 
 		public override string ToString() => ApiEndpoint + ": " + ErrorMessage;

@@ -3,12 +3,7 @@ namespace Steamworks
 {
 	public struct AppId_t
 	{
-		public uint m_AppId;
-
-		public AppId_t(uint value)
-		{
-			m_AppId = value;
-		}
+		public AppId_t(uint value) { }
 	}
 
 	public struct CSteamID

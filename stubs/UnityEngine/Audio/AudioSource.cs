@@ -1,5 +1,5 @@
 // Stand-in for Unity's AudioSource, AudioClip, UnityEngine.Audio.AudioMixer and AudioMixerGroup (nothing is heard):
-// a source plays for its clip's length in unscaled time (a placeholder clip is 0 s long), or until Stop.
+// a source plays for its clip's length in unscaled time (a placeholder clip is 0 s long).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Audio;
@@ -31,8 +31,6 @@ namespace UnityEngine
 			_playing = true;
 			_playStart = Time.s_unscaledTime;
 		}
-
-		public void Stop() => _playing = false;
 	}
 
 	public sealed class AudioClip : Object
@@ -53,14 +51,6 @@ namespace UnityEngine.Audio
 		[NonSerialized] Dictionary<string, float> _values = new Dictionary<string, float>();
 
 		internal AudioMixer() { }
-
-		// For the loader: a group by its path in the mixer ("Master/Sound FX").
-		internal AudioMixerGroup AddGroup(string path)
-		{
-			var group = new AudioMixerGroup { name = path.Substring(path.LastIndexOf('/') + 1), _path = path, _audioMixer = this };
-			_groups.Add(group);
-			return group;
-		}
 
 		public bool SetFloat(string name, float value)
 		{
@@ -87,7 +77,5 @@ namespace UnityEngine.Audio
 		[SerializeField] internal string _path = "";
 
 		internal AudioMixerGroup() { }
-
-		public AudioMixer audioMixer => _audioMixer;
 	}
 }

@@ -40,7 +40,6 @@ namespace UnityEngine
 
 	public enum RuntimePlatform
 	{
-		WindowsPlayer = 2,
 		IPhonePlayer = 8,
 		Android = 11,
 		LinuxPlayer = 13,
@@ -67,10 +66,7 @@ namespace UnityEngine
 
 	public enum FullScreenMode
 	{
-		ExclusiveFullScreen,
-		FullScreenWindow,
-		MaximizedWindow,
-		Windowed,
+		FullScreenWindow = 1,
 	}
 
 	public static class Cursor
@@ -98,10 +94,7 @@ namespace UnityEngine
 
 	public enum DeviceType
 	{
-		Unknown,
-		Handheld,
-		Console,
-		Desktop,
+		Desktop = 3,
 	}
 
 	public static class PlayerPrefs { }

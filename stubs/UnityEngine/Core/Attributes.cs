@@ -36,8 +36,7 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field, Inherited = true)]
 	public class TooltipAttribute : PropertyAttribute
 	{
-		public readonly string tooltip;
-		public TooltipAttribute(string tooltip) => this.tooltip = tooltip;
+		public TooltipAttribute(string tooltip) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]

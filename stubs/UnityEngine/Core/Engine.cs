@@ -7,7 +7,7 @@
 //                              "Untitled", resets time, input, quit request and opened URLs.
 //   Engine.persistentDataPath, dataPath, streamingAssetsPath   what Application reports (settable).
 //   Engine.quitRequested       set by Application.Quit(). Engine.openedURLs: every Application.OpenURL.
-//   Engine.SetKey / SetMouseButton / mousePosition: input state; GetKeyDown/GetMouseButtonDown are true
+//   Engine.SetKey / mousePosition: input state; GetKeyDown/GetMouseButtonDown are true
 //                              during the next frame only.
 //   Engine.sceneLoading        raised when a loaded scene starts (empty), before activeSceneChanged and
 //                              sceneLoaded; new GameObjects made in it go into that scene. The host builds
@@ -40,7 +40,6 @@ namespace UnityEngine
 		public static List<string> openedURLs { get; } = new List<string>();
 
 		public static void SetKey(KeyCode key, bool down) => Input.Set(key, down);
-		public static void SetMouseButton(int button, bool down) => Input.Set(KeyCode.Mouse0 + button, down);
 		public static Vector3 mousePosition { get => Input.mousePosition; set => Input.s_mousePosition = value; }
 
 		public static event Action<SceneManagement.Scene> sceneLoading;

@@ -11,8 +11,8 @@
 //   Runtime.LiveObjects()                 live GameObjects (all scenes incl. DontDestroyOnLoad, inactive too).
 //   Runtime.AllComponents()               their components.
 //   Runtime.fixedStep                     raised in each fixed step after FixedUpdate (physics, triggers).
-//   Placeholder assets: new TextAsset(byte[]), new AudioClip() (+ _length), new Material(), new Font(name),
-//   new Texture2D(w, h), Sprite.Create(...), new AudioMixer() + AddGroup("Master/Sound FX"),
+//   Placeholder assets: new TextAsset(byte[]), new AudioClip() (+ _length), new Material(), new Font(),
+//   new Texture2D(w, h), Sprite.Create(...), new AudioMixer(),
 //   UnityEventBase.AddPersistentListener(target, method) for listeners set up in a prefab.
 using System;
 using System.Collections;

@@ -5,7 +5,7 @@ namespace UnityEngine
 	{
 		internal const double FrameDelta = 1.0 / 60.0;
 		internal static double s_time, s_fixedTime, s_unscaledTime;
-		static float s_deltaTime, s_unscaledDeltaTime;
+		static float s_deltaTime;
 		static float s_fixedDeltaTime = 0.02f;
 		static float s_timeScale = 1f;
 		static int s_frameCount;
@@ -13,10 +13,7 @@ namespace UnityEngine
 
 		public static float time => (float)(s_inFixedStep ? s_fixedTime : s_time);
 		public static float deltaTime => s_inFixedStep ? s_fixedDeltaTime : s_deltaTime;
-		public static float unscaledTime => (float)s_unscaledTime;
-		public static float unscaledDeltaTime => s_unscaledDeltaTime;
 		public static float realtimeSinceStartup => (float)s_unscaledTime;
-		public static float fixedTime => (float)s_fixedTime;
 		public static float fixedDeltaTime { get => s_fixedDeltaTime; set => s_fixedDeltaTime = value > 0.0001f ? value : 0.0001f; }
 		public static float timeScale { get => s_timeScale; set => s_timeScale = value < 0f ? 0f : value; }
 		public static int frameCount => s_frameCount;
@@ -24,7 +21,6 @@ namespace UnityEngine
 		internal static void BeginFrame()
 		{
 			s_frameCount++;
-			s_unscaledDeltaTime = (float)FrameDelta;
 			s_unscaledTime += FrameDelta;
 			s_deltaTime = (float)(FrameDelta * s_timeScale);
 			s_time += FrameDelta * s_timeScale;
@@ -46,7 +42,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			s_time = s_fixedTime = s_unscaledTime = 0;
-			s_deltaTime = s_unscaledDeltaTime = 0f;
+			s_deltaTime = 0f;
 			s_fixedDeltaTime = 0.02f;
 			s_timeScale = 1f;
 			s_frameCount = 0;

@@ -79,15 +79,12 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		internal bool _isDone;
-		internal float _progress;
 		public bool isDone => _isDone;
-		public float progress => _progress;
 		public bool allowSceneActivation { get; set; } = true;
 
 		internal void Complete()
 		{
 			_isDone = true;
-			_progress = 1f;
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Events: UnityAction delegates, UnityEventBase and UnityEvent (0-3 arguments).
+// Stand-in for Unity's UnityEngine.Events: UnityAction delegates, UnityEventBase and UnityEvent (0-2 arguments).
 // Persistent listeners (those a prefab sets up: target object + method name) are kept beside the runtime ones.
 using System;
 using System.Collections.Generic;
@@ -10,14 +10,12 @@ namespace UnityEngine.Events
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
 	public abstract class UnityEventBase
 	{
 		internal readonly List<KeyValuePair<Object, string>> _persistent = new List<KeyValuePair<Object, string>>();
 		internal readonly List<Delegate> _listeners = new List<Delegate>();
 
-		public int GetPersistentEventCount() => _persistent.Count;
 		public string GetPersistentMethodName(int index) => _persistent[index].Value;
 		public Object GetPersistentTarget(int index) => _persistent[index].Key;
 
@@ -99,18 +97,6 @@ namespace UnityEngine.Events
 		{
 			foreach (UnityAction<T0, T1> call in InvokePersistent(arg0, arg1))
 				call(arg0, arg1);
-		}
-	}
-
-	[Serializable]
-	public class UnityEvent<T0, T1, T2> : UnityEventBase
-	{
-		public void AddListener(UnityAction<T0, T1, T2> call) => AddDelegate(call);
-		public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveDelegate(call);
-		public void Invoke(T0 arg0, T1 arg1, T2 arg2)
-		{
-			foreach (UnityAction<T0, T1, T2> call in InvokePersistent(arg0, arg1, arg2))
-				call(arg0, arg1, arg2);
 		}
 	}
 }

@@ -1,6 +1,4 @@
 // Stand-in for Unity's UnityEngine.Bounds (partial: the Physics2D part may add members beside it).
-using System;
-
 namespace UnityEngine
 {
 	public partial struct Bounds
@@ -14,9 +12,7 @@ namespace UnityEngine
 			_extents = size * 0.5f;
 		}
 
-		public Vector3 center { get => _center; set => _center = value; }
 		public Vector3 size { get => _extents * 2f; set => _extents = value * 0.5f; }
-		public Vector3 extents { get => _extents; set => _extents = value; }
 		public Vector3 min => _center - _extents;
 		public Vector3 max => _center + _extents;
 

@@ -24,7 +24,6 @@ namespace UnityEngine
 		public static Color white => new Color(1f, 1f, 1f, 1f);
 		public static Color black => new Color(0f, 0f, 0f, 1f);
 
-		public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
 		public static implicit operator Color32(Color c)
 		{
 			return new Color32(To8(c.r), To8(c.g), To8(c.b), To8(c.a));

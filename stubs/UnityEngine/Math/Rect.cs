@@ -19,11 +19,9 @@ namespace UnityEngine
 		public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
 
 		public float x { get => _x; set => _x = value; }
-		public float y { get => _y; set => _y = value; }
 		public float width { get => _width; set => _width = value; }
 		public float height { get => _height; set => _height = value; }
 		public Vector2 position => new Vector2(_x, _y);
-		public Vector2 size => new Vector2(_width, _height);
 		public Vector2 center => new Vector2(_x + _width / 2f, _y + _height / 2f);
 		public Vector2 min => new Vector2(xMin, yMin);
 		public Vector2 max => new Vector2(xMax, yMax);

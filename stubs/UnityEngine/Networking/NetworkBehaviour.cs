@@ -21,11 +21,9 @@ namespace UnityEngine.Networking
 
 		NetworkIdentity identity => GetComponent<NetworkIdentity>();
 		public bool isServer => identity != null && identity.isServer;
-		public bool isClient => identity != null && identity.isClient;
 		public bool isLocalPlayer => identity != null && identity.isLocalPlayer;
 		public bool hasAuthority => identity != null && identity.hasAuthority;
 		public NetworkInstanceId netId => identity != null ? identity.netId : new NetworkInstanceId(0);
-		public NetworkConnection connectionToClient => identity?.connectionToClient;
 
 		protected uint syncVarDirtyBits => _dirtyBits;
 		protected bool syncVarHookGuard { get => _hookGuard; set => _hookGuard = value; }

@@ -1,6 +1,5 @@
 // Stand-in for Unity's UNet NetworkClient (a link to a server: the host's in-process local client, or TCP) and the
 // frame pump that runs the server and the clients at the start of every engine frame.
-using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Threading.Tasks;

@@ -16,7 +16,6 @@ namespace UnityEngine.Networking
 
 		public NetworkInstanceId netId => new NetworkInstanceId(_netId);
 		public bool isServer => _isServer && NetworkServer.active;
-		public bool isClient => _isClient;
 		public bool isLocalPlayer => _isLocalPlayer;
 		public bool hasAuthority => _hasAuthority;
 		public bool localPlayerAuthority { get => m_LocalPlayerAuthority; set => m_LocalPlayerAuthority = value; }

@@ -20,9 +20,7 @@ namespace UnityEngine.Networking
 		public NetworkWriter() : this(new byte[64]) { }
 		public NetworkWriter(byte[] buffer) => _buffer = buffer;
 
-		public short Position => (short)_pos;
 		public byte[] ToArray() => _buffer.AsSpan(0, _pos).ToArray();
-		public byte[] AsArray() => _buffer;
 		public void SeekZero() => _pos = 0;
 
 		public void StartMessage(short msgType)
@@ -57,8 +55,6 @@ namespace UnityEngine.Networking
 		public void Write(bool value) => Write((byte)(value ? 1 : 0));
 		public void Write(short value) => WriteLE((ushort)value, 2);
 		public void Write(ushort value) => WriteLE(value, 2);
-		public void Write(int value) => WriteLE((uint)value, 4);
-		public void Write(uint value) => WriteLE(value, 4);
 		public void Write(float value) => WriteLE(BitConverter.SingleToUInt32Bits(value), 4);
 
 		public void WritePackedUInt32(uint value)
@@ -115,9 +111,6 @@ namespace UnityEngine.Networking
 			WriteLE(value._lo, 8);
 			WriteLE(value._hi, 8);
 		}
-		public void Write(NetworkIdentity value) => WritePackedUInt32(value == null ? 0u : value._netId);
-		public void Write(GameObject value) => Write(value == null ? null : value.GetComponent<NetworkIdentity>());
-		public void Write(MessageBase msg) => msg.Serialize(this);
 	}
 
 	public class NetworkReader
@@ -125,9 +118,7 @@ namespace UnityEngine.Networking
 		readonly byte[] _buffer;
 		int _pos;
 
-		public NetworkReader() : this(new byte[0]) { }
 		public NetworkReader(byte[] buffer) => _buffer = buffer ?? new byte[0];
-		public NetworkReader(NetworkWriter writer) : this(writer.ToArray()) { }
 
 		public uint Position => (uint)_pos;
 		public int Length => _buffer.Length;
@@ -150,8 +141,6 @@ namespace UnityEngine.Networking
 		public bool ReadBoolean() => ReadByte() != 0;
 		public short ReadInt16() => (short)ReadLE(2);
 		public ushort ReadUInt16() => (ushort)ReadLE(2);
-		public int ReadInt32() => (int)ReadLE(4);
-		public uint ReadUInt32() => (uint)ReadLE(4);
 		public float ReadSingle() => BitConverter.UInt32BitsToSingle((uint)ReadLE(4));
 
 		public uint ReadPackedUInt32()
@@ -185,18 +174,7 @@ namespace UnityEngine.Networking
 		public Vector2 ReadVector2() => new Vector2(ReadSingle(), ReadSingle());
 		public Vector3 ReadVector3() => new Vector3(ReadSingle(), ReadSingle(), ReadSingle());
 		public Quaternion ReadQuaternion() => new Quaternion(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-		public NetworkInstanceId ReadNetworkId() => new NetworkInstanceId(ReadPackedUInt32());
 		public NetworkHash128 ReadNetworkHash128() => new NetworkHash128(ReadLE(8), ReadLE(8));
-
-		// A netId names the object on this side: the server's objects while a server runs, else the client's.
-		public NetworkIdentity ReadNetworkIdentity()
-		{
-			uint netId = ReadPackedUInt32();
-			var objects = NetworkServer.active ? NetworkServer.s_objects : ClientScene.s_objects;
-			return netId != 0 && objects.TryGetValue(netId, out var identity) && identity != null ? identity : null;
-		}
-
-		public GameObject ReadGameObject() => ReadNetworkIdentity()?.gameObject;
 
 		public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
 		{

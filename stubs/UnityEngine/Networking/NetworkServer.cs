@@ -1,7 +1,6 @@
 // Stand-in for Unity's UNet NetworkServer: listens on TCP 127.0.0.1:port, keeps the connections (the host's local
 // client is connection 0, TCP clients 1, 2, ...) and the spawned objects, and carries spawn, destroy, owner,
 // SyncVar (UpdateVars) and command messages.
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Net;
@@ -62,7 +61,6 @@ namespace UnityEngine.Networking
 		}
 
 		public static void RegisterHandler(short msgType, NetworkMessageDelegate handler) => s_handlers[msgType] = handler;
-		public static void ClearHandlers() => s_handlers.Clear();
 
 		public static bool SendToAll(short msgType, MessageBase msg)
 		{

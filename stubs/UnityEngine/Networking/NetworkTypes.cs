@@ -15,10 +15,7 @@ namespace UnityEngine.Networking
 		public NetworkInstanceId(uint value) => _value = value;
 
 		public uint Value => _value;
-		public bool IsEmpty() => _value == 0;
 
-		public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) => a._value == b._value;
-		public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) => a._value != b._value;
 		public override bool Equals(object obj) => obj is NetworkInstanceId other && other._value == _value;
 		public override int GetHashCode() => (int)_value;
 		public override string ToString() => _value.ToString();
@@ -35,8 +32,6 @@ namespace UnityEngine.Networking
 			_lo = lo;
 			_hi = hi;
 		}
-
-		public bool IsValid() => _lo != 0 || _hi != 0;
 
 		public static NetworkHash128 Parse(string text)
 		{
@@ -81,8 +76,7 @@ namespace UnityEngine.Networking
 
 	public enum NetworkError
 	{
-		Ok, WrongHost, WrongConnection, WrongChannel, NoResources, BadMessage, Timeout, MessageToLong, WrongOperation,
-		VersionMismatch, CRCMismatch, DNSFailure, UsageError
+		Ok, Timeout = 6
 	}
 
 	public class LogFilter
@@ -102,13 +96,11 @@ namespace UnityEngine.Networking
 	public class PlayerController
 	{
 		public short playerControllerId = -1;
-		public NetworkIdentity unetView;
 		public GameObject gameObject;
 
 		internal PlayerController(GameObject go, short playerControllerId)
 		{
 			gameObject = go;
-			unetView = go.GetComponent<NetworkIdentity>();
 			this.playerControllerId = playerControllerId;
 		}
 	}
@@ -120,10 +112,7 @@ namespace UnityEngine.Networking
 	}
 
 	[AttributeUsage(AttributeTargets.Method)]
-	public class CommandAttribute : Attribute
-	{
-		public int channel;
-	}
+	public class CommandAttribute : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Method)]
 	public class ClientAttribute : Attribute { }

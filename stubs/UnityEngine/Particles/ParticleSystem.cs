@@ -86,7 +86,6 @@ namespace UnityEngine
 			[SerializeField] Color _color;
 
 			public MinMaxGradient(Color color) => _color = color;
-			public Color color { get => _color; set => _color = value; }
 			public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
 		}
 	}
@@ -101,6 +100,5 @@ namespace UnityEngine
 	{
 		Local,
 		World,
-		Custom,
 	}
 }

@@ -7,7 +7,6 @@ namespace UnityEngine
 		[SerializeField] Vector2 _offset;
 
 		public bool isTrigger { get => _isTrigger; set => _isTrigger = value; }
-		public Vector2 offset { get => _offset; set => _offset = value; }
 
 		public Bounds bounds
 		{

@@ -8,7 +8,6 @@
 // is disabled, deactivated or destroyed ends its contacts at once, with OnTriggerExit2D; like every message, it goes
 // only to a GameObject that is active and not being destroyed.
 // Queries (Overlap*, *CastAll) use the current transforms and, unlike contacts, see IgnoreCollision pairs.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -202,10 +201,7 @@ namespace UnityEngine
 				}
 				if (t > distance)
 					continue;
-				Vector2 centroid = origin + d * t, toCentroid = centroid - center;
-				float gap = Vector2.Distance(Vector2.zero, toCentroid);
-				Vector2 point = k <= 0f || gap == 0f ? origin : center + toCentroid * (c.worldRadius / gap);
-				hits.Add(new RaycastHit2D { _collider = c, _point = point, _distance = t });
+				hits.Add(new RaycastHit2D { _collider = c, _distance = t });
 			}
 			return hits.OrderBy(h => h.distance).ToArray();
 		}
@@ -237,18 +233,15 @@ namespace UnityEngine
 
 		public int value { get => _mask; set => _mask = value; }
 
-		public static implicit operator int(LayerMask mask) => mask._mask;
 		public static implicit operator LayerMask(int intVal) => new LayerMask { _mask = intVal };
 	}
 
 	public struct RaycastHit2D
 	{
 		internal Collider2D _collider;
-		internal Vector2 _point;
 		internal float _distance;
 
 		public Collider2D collider => _collider;
-		public Vector2 point => _point;
 		public float distance => _distance;
 	}
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
 		[NonSerialized] Dictionary<string, object> _properties = new Dictionary<string, object>();
 
 		internal Material() { }
-		public Material(Shader shader) => _shader = shader;
 
 		public Shader shader { get => _shader; set => _shader = value; }
 		public Texture mainTexture { get => _mainTexture; set => _mainTexture = value; }
@@ -118,9 +117,6 @@ namespace UnityEngine
 	{
 		[SerializeField] Material _material;
 
-		public Font() { }
-		public Font(string name) => this.name = name;
-
 		public Material material { get => _material ?? (_material = new Material { name = name }); set => _material = value; }
 	}
 
@@ -128,13 +124,11 @@ namespace UnityEngine
 	{
 		Point,
 		Bilinear,
-		Trilinear,
 	}
 
 	public enum TextureWrapMode
 	{
-		Repeat,
-		Clamp,
+		Clamp = 1,
 	}
 
 	public enum TextureFormat
@@ -151,13 +145,6 @@ namespace UnityEngine
 	public enum TextAnchor
 	{
 		UpperLeft,
-		UpperCenter,
-		UpperRight,
-		MiddleLeft,
-		MiddleCenter,
-		MiddleRight,
-		LowerLeft,
-		LowerCenter,
-		LowerRight,
+		MiddleCenter = 4,
 	}
 }

@@ -15,7 +15,6 @@ namespace UnityEngine.SceneManagement
 
 		public string name => _data?.name;
 		public bool isLoaded => _data != null && _data.loaded;
-		public bool IsValid() => isLoaded;
 
 		public static bool operator ==(Scene a, Scene b) => ReferenceEquals(a._data, b._data);
 		public static bool operator !=(Scene a, Scene b) => !ReferenceEquals(a._data, b._data);

@@ -8,7 +8,6 @@ namespace UnityEngine.SceneManagement
 	public enum LoadSceneMode
 	{
 		Single,
-		Additive,
 	}
 
 	public static class SceneManager
@@ -80,7 +79,7 @@ namespace UnityEngine.SceneManagement
 
 		static AsyncOperation Queue(string name, LoadSceneMode mode)
 		{
-			var op = new AsyncOperation { _progress = 0.9f };
+			var op = new AsyncOperation();
 			s_pending.Add(new PendingLoad { name = name, mode = mode, operation = op, frame = Time.frameCount });
 			return op;
 		}

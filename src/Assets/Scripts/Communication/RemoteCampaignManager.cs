@@ -1,5 +1,3 @@
-using BravoNo;
-using BravoNo.Networking;
 using UnityEngine;
 
 public class RemoteCampaignManager : RemoteObjectManager

@@ -1,5 +1,3 @@
-using BravoNo;
-using BravoNo.Networking;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using BravoNo;
-using BravoNo.Networking;
 using System.Collections.Generic;
 using UnityEngine;
 

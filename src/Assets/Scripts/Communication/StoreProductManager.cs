@@ -1,6 +1,4 @@
 // RemoteStoreProductManager: the file name leaves out "Remote", because the build takes every file whose name holds "test" (remoTESTore) for a test.
-using BravoNo;
-using BravoNo.Networking;
 using System.Collections.Generic;
 using UnityEngine;
 

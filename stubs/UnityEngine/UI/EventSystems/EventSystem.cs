@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.EventSystems.EventSystem with the pointer part of its StandaloneInputModule.
 // Each Update the current EventSystem (the first enabled one) reads the pointer that the host or a test sets
-// (Engine.mousePosition, Engine.SetMouseButton(0..2, down)) and, as Unity does, sends pointer enter/exit (left
+// (Engine.mousePosition, Engine.SetKey(KeyCode.Mouse0..Mouse2, down)) and, as Unity does, sends pointer enter/exit (left
 // pointer), down/up/click and begin-drag/drag/end-drag (each button) to the object under the pointer: the first
 // hit of RaycastAll (GraphicRaycaster, the raycaster enabled last on top). A press deselects unless it lands on the
 // selected object; the handler of each event is the first object up the parent chain that implements it.
