@@ -214,6 +214,7 @@ namespace KR2.Stubs
 			var level = (JObject)r.body.DeepClone();
 			foreach (var key in new[] { "publishedAt", "sharingToken", "validatedGroundIds", "hasHint" }) level.Remove(key);
 			level["id"] = NewId("l");
+			if (string.IsNullOrEmpty((string)level["name"])) level["name"] = "Level " + (_levels.Count(l => l.ownerId == user.id) + 1);   // a new level's name
 			level["username"] = user.username;
 			level["isCampaign"] = isCampaign;
 			level["rating"] = 0;

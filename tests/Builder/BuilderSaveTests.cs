@@ -10,8 +10,6 @@ namespace KR2.Tests
 	{
 		static readonly Coordinate A = new Coordinate(4, 4);
 
-		Level ServerLevel() => Request<Level>(done => builderScene.levelManager.GetLevel(level.id, builderScene, done));
-
 		void Save()
 		{
 			Click(builderScene.saveButton.GetComponentInChildren<Button>().gameObject);

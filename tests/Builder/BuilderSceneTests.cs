@@ -15,6 +15,7 @@ namespace KR2.Tests
 		protected const string EMAIL = "builder@kr2.example", PASSWORD = "builder-password";
 
 		protected Level level;
+		protected RemoteLevelManager levelManager;   // the app's (it outlives the scenes)
 		protected BuilderScene builderScene;
 
 		protected override string FirstScene => "PulloutMenuScene";
@@ -26,7 +27,7 @@ namespace KR2.Tests
 			base.SetUpScene();
 			SignUp(EMAIL, "builder", PASSWORD);
 			LogIn(EMAIL, PASSWORD);
-			var levelManager = AppInitializer.Instance.userManager.gameObject.AddComponent<RemoteLevelManager>();
+			levelManager = AppInitializer.Instance.userManager.gameObject.AddComponent<RemoteLevelManager>();
 			level = Request<Level>(done => levelManager.CreateLevel(LevelFactory.TemplateLevel(20), levelManager, done));
 
 			SceneTransitioner.TransitionToBuilderScene(level);
@@ -38,6 +39,9 @@ namespace KR2.Tests
 		}
 
 		#region Helpers
+
+		// The level as the server keeps it.
+		protected Level ServerLevel() => Request<Level>(done => levelManager.GetLevel(level.id, levelManager, done));
 
 		// The screen point over the centre of a level coordinate.
 		protected Vector2 ScreenPoint(Coordinate coordinate)

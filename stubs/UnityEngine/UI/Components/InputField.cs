@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.UI.InputField: the text, onValueChanged when it changes, and focus as selection.
+// Stand-in for Unity's UnityEngine.UI.InputField: the text (shown by its text component), onValueChanged when it
+// changes, and focus as selection.
 // Keyboard typing is not modelled: the host or a test sets text.
 using System;
 using UnityEngine.Events;
@@ -13,6 +14,9 @@ namespace UnityEngine.UI
 
 		[SerializeField] string _text = "";
 		[SerializeField] OnChangeEvent _onValueChanged = new OnChangeEvent();
+		[SerializeField] Text _textComponent;
+
+		public Text textComponent { get => _textComponent; set => _textComponent = value; }
 
 		public OnChangeEvent onValueChanged { get => _onValueChanged; set => _onValueChanged = value; }
 
@@ -25,6 +29,8 @@ namespace UnityEngine.UI
 				if (_text == value)
 					return;
 				_text = value;
+				if (_textComponent != null)
+					_textComponent.text = value;
 				_onValueChanged.Invoke(_text);
 			}
 		}
