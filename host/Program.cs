@@ -3,9 +3,10 @@
 // frames, and prints the game's log (Debug.Log goes to stdout) with what the screen shows (the modal, the pullout
 // page, the level in the builder).
 //   dotnet run --project host -- [SceneClass] [frames] [--data DIR] [--env development|test]
-// Without a frame count it runs in real time until Application.Quit. Each line on stdin is a user action: a key
-// name (Escape, Alpha1, Return...) is pressed for a frame; any other name clicks the active object of that name as
-// soon as there is one (echo CloseButton | dotnet run --project host -- 600).
+// Without a frame count it runs in real time until Application.Quit. Each line on stdin is a user action: "x y" moves
+// the pointer to that screen point; a key name (Escape, Alpha1, Return, Mouse0 for the pointer's button...) is pressed
+// for a frame; any other name clicks the active object of that name as soon as there is one
+// (echo CloseButton | dotnet run --project host -- 600).
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -154,6 +155,13 @@ public static class Program
 	{
 		if (!_actions.TryPeek(out var action))
 			return null;
+		var point = action.Split(' ');
+		if (point.Length == 2 && float.TryParse(point[0], out var x) && float.TryParse(point[1], out var y))
+		{
+			_actions.TryDequeue(out _);
+			Engine.mousePosition = new Vector3(x, y, 0f);   // the pointer moves there (Mouse0 then presses it)
+			return null;
+		}
 		if (Enum.TryParse(action, out KeyCode key))
 		{
 			_actions.TryDequeue(out _);
