@@ -33,8 +33,11 @@ namespace UnityEngine.SceneManagement
 		// Where new GameObjects go: the scene being built, else the active scene.
 		internal static SceneData ActiveSceneData => s_building ?? s_active;
 
+		// A fresh app (Engine.Reset): no scene, no pending load and no subscriber left from the last one.
 		internal static void Reset()
 		{
+			activeSceneChanged = null;
+			sceneLoaded = null;
 			foreach (var s in s_loaded)
 				s.loaded = false;
 			s_loaded.Clear();
