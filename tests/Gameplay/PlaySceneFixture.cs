@@ -18,7 +18,7 @@ namespace KR2.Tests
     {
         protected GameServer server;
 
-        static void BuildScene(Scene scene) => Program.BuildScene(scene.name);
+        static void BuildScene(Scene scene) => TestServer.BuildScene(scene);
 
         [SetUp]
         public void ResetEngine()

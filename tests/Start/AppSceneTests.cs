@@ -46,7 +46,7 @@ namespace KR2.Tests
 			Directory.Delete(dataPath, true);
 		}
 
-		static void BuildScene(Scene scene) => Program.BuildScene(scene.name);
+		static void BuildScene(Scene scene) => TestServer.BuildScene(scene);
 
 		protected static void Frames(int count)
 		{

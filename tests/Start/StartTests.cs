@@ -20,6 +20,7 @@ namespace KR2.Tests
 			Assert.AreEqual(Env.Type.Test, app.environment);
 			var testConfig = Resources.Load<TextAsset>("Config/test").text.FromJSON<Config>();
 			Assert.AreEqual(testConfig.appServerURL, app.config.appServerURL);
+			app.LoadConfig(app.environment);   // as at its start (the tests then point it at no server or their own)
 			Assert.AreEqual(testConfig.appServerURL, ServerContext.Instance.url);
 			Assert.IsTrue(File.Exists(Path.Combine(dataPath, "app_info")));
 			Assert.IsTrue(File.Exists(Path.Combine(dataPath, "device")));
