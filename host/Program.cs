@@ -5,10 +5,12 @@
 //   dotnet run --project host -- [SceneClass] [frames] [--data DIR] [--env development|test]
 // Without a frame count it runs in real time until Application.Quit. Each line on stdin is a user action: "x y" moves
 // the pointer to that screen point; a key name (Escape, Alpha1, Return, Mouse0 for the pointer's button...) is pressed
-// for a frame; any other name clicks the active object of that name as soon as there is one
-// (echo CloseButton | dotnet run --project host -- 600).
+// for a frame, "+Key" holds it down until "-Key"; any other name clicks the active object of that name as soon as there
+// is one ("Name#N": the N-th of that name), "@Name" moves the pointer onto it, "Name=value" types into it (an input
+// field, a slider, a dropdown's option) (echo CloseButton | dotnet run --project host -- 600).
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -24,7 +26,8 @@ public static class Program
 {
 	public static Env.Type environment = Env.Type.Development;   // the AppInitializer's (its inspector value)
 	static readonly ConcurrentQueue<string> _actions = new ConcurrentQueue<string>();
-	static string _shownModal, _shownPage, _shownLevel;
+	static string _shownModal, _shownPage, _shownLevel, _shownRabbits;
+	static List<string> _shownTexts = new List<string>();
 
 	static void Main(string[] args)
 	{
@@ -41,7 +44,7 @@ public static class Program
 		// The builder opened on its own has no level: as a developer does, click its New Level button (the template level).
 		if (firstScene == "BuilderScene")
 			_actions.Enqueue("NewLevelButton");
-		new Thread(() => { string line; while ((line = Console.ReadLine()) != null) _actions.Enqueue(line.Trim()); }) { IsBackground = true }.Start();
+		new Thread(() => { string line; while ((line = Console.ReadLine()) != null) if (line.Trim() != "") _actions.Enqueue(line.Trim()); }) { IsBackground = true }.Start();
 
 		Engine.sceneLoading += scene => BuildScene(scene.name);
 		SceneManager.LoadScene(firstScene);
@@ -93,7 +96,7 @@ public static class Program
 			var navBar = UIObject("NavBar", canvas);
 			var menuButton = UIObject("MenuButton", navBar.transform);
 			menuButton.tag = "PulloutMenuButton";
-			menuButton.AddComponent<Image>();
+			menuButton.AddComponent<Image>().raycastTarget = false;   // the host's: clicked by its name, the pointer goes through
 			menuButton.AddComponent<Button>();
 			navBar.AddComponent<PulloutSceneNavBar>();
 			var entry = new OnKeyDownActions.Entry { keyCodes = new[] { KeyCode.Escape }, onKeyDown = new OnKeyDownActions.Entry.Event() };
@@ -101,7 +104,10 @@ public static class Program
 			sceneObject.AddComponent<OnKeyDownActions>().keyDownActionEntries.Add(entry);
 		}
 		if (scene is MasterLevelScene masterLevelScene)
+		{
 			masterLevelScene.tutorialGraphic = UIObject("TutorialGraphic", canvas).AddComponent<SkeletonGraphic>();
+			masterLevelScene.tutorialGraphic.raycastTarget = false;   // an animation over the screen: the pointer goes through
+		}
 		Wake(holder, canvas);
 		// A level canvas (world space) takes pointers through the scene's camera (Unity's default: the stand-in needs it set).
 		foreach (var environment in UnityEngine.Object.FindObjectsOfType<LevelEnvironment>())
@@ -150,7 +156,9 @@ public static class Program
 
 	#region The user and the screen
 
-	// Presses the next key (returned: released after the frame) or clicks the next object once it is there.
+	// Presses the next key (returned: released after the frame), holds or releases one ("+Key", "-Key"), moves the
+	// pointer ("x y", or "@Name" onto that object), sets a control ("Name=value") or clicks an object ("Name"), the
+	// last three once the object is there. "Name#N" is the N-th active object of that name in hierarchy order.
 	static KeyCode? DoUserAction()
 	{
 		if (!_actions.TryPeek(out var action))
@@ -168,13 +176,76 @@ public static class Program
 			Engine.SetKey(key, true);
 			return key;
 		}
-		var target = GameObject.Find(action);
-		if (target != null && _actions.TryDequeue(out _))
+		if ((action[0] == '+' || action[0] == '-') && Enum.TryParse(action.Substring(1), out KeyCode heldKey))
+		{
+			_actions.TryDequeue(out _);
+			Engine.SetKey(heldKey, action[0] == '+');
+			return null;
+		}
+		int equals = action.IndexOf('=');
+		string name = (equals < 0 ? action : action.Substring(0, equals)).TrimStart('@');
+		var target = Find(name);
+		if (target == null || !_actions.TryDequeue(out _))
+			return null;
+		if (action[0] == '@')
+			Engine.mousePosition = ScreenCentre(target);
+		else if (equals >= 0)
+			SetControl(target, action.Substring(equals + 1));
+		else
 		{
 			Debug.Log("[Host] Click " + action);
 			ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 		}
 		return null;
+	}
+
+	// "Name" (or a path, as GameObject.Find takes it), or "Name#N": the N-th active object of that name, from 1.
+	static GameObject Find(string name)
+	{
+		int hash = name.LastIndexOf('#');
+		if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out var n))
+			return GameObject.Find(name);
+		name = name.Substring(0, hash);
+		var found = new List<GameObject>();
+		void Walk(Transform t)
+		{
+			if (t.name == name)
+				found.Add(t.gameObject);
+			foreach (Transform child in t)
+				if (child.gameObject.activeInHierarchy)
+					Walk(child);
+		}
+		foreach (var root in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null))
+			Walk(root);
+		return n >= 1 && n <= found.Count ? found[n - 1] : null;
+	}
+
+	// Where the object's centre shows on screen: through its canvas's camera (none: an overlay canvas, a pixel a unit),
+	// or the main camera for an object of the world.
+	static Vector3 ScreenCentre(GameObject target)
+	{
+		var rectTransform = target.transform as RectTransform;
+		var world = rectTransform != null ? rectTransform.TransformPoint(rectTransform.rect.center) : target.transform.position;
+		var canvas = target.GetComponentInParent<Canvas>();
+		var camera = canvas != null ? canvas.worldCamera : Camera.main;
+		return camera != null ? camera.WorldToScreenPoint(world) : new Vector3(world.x, world.y, 0f);
+	}
+
+	// Typing into an input field (a click on it selects it first), a slider's value, a dropdown's option by its text.
+	static void SetControl(GameObject target, string value)
+	{
+		Debug.Log("[Host] Set " + target.name + " to " + value);
+		if (target.GetComponent<InputField>() is InputField inputField)
+		{
+			EventSystem.current.SetSelectedGameObject(target);
+			inputField.text = value;
+		}
+		else if (target.GetComponent<Slider>() is Slider slider)
+			slider.value = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+		else if (target.GetComponent<Dropdown>() is Dropdown dropdown)
+			dropdown.value = dropdown.options.FindIndex(option => option.text == value);
+		else
+			Debug.LogWarning("[Host] " + target.name + " is no input field, slider or dropdown");
 	}
 
 	static void PrintScreen()
@@ -193,6 +264,16 @@ public static class Program
 			+ ", " + string.Join(" ", definition.TileObjectEnumerator().Select(o => o.name + "@" + o.startCoordinate.x + "," + o.startCoordinate.y));
 		if (shownLevel != _shownLevel && (_shownLevel = shownLevel) != null)
 			Debug.Log("[Host] Level in the builder: " + shownLevel);
+		string shownRabbits = string.Join(", ", UnityEngine.Object.FindObjectsOfType<RabbitComponent>().Where(r => r.isPlayerRabbit && r.entity.environment != null)
+			.Select(r => (r.entity == RabbitComponent.localPlayerEntity ? "yours" : "player " + r.entity.connectionId) + " at " + r.entity.WorldCenter().LevelEnvironmentCoordinate().Description));
+		if (shownRabbits != _shownRabbits && (_shownRabbits = shownRabbits) != "")
+			Debug.Log("[Host] Rabbits: " + shownRabbits);
+		// The texts shown: a notification while it is slid in, a status or error text while it is active.
+		var shownTexts = UnityEngine.Object.FindObjectsOfType<NotificationPanel>().Where(p => p.rectTransform.anchoredPosition != p.startPosition).Select(p => p.text.text)
+			.Concat(UnityEngine.Object.FindObjectsOfType<LocalizedStatusText>().Select(t => t.text.text)).ToList();
+		foreach (var text in shownTexts.Except(_shownTexts))
+			Debug.Log("[Host] Text shown: " + text);
+		_shownTexts = shownTexts;
 	}
 
 	#endregion

@@ -36,7 +36,7 @@ namespace UnityEngine
 
 		internal Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
 
-		internal Vector3 TransformPoint(Vector3 local) => position + rotation * Vector3.Scale(lossyScale, local);
+		public Vector3 TransformPoint(Vector3 local) => position + rotation * Vector3.Scale(lossyScale, local);
 
 		internal Vector3 InverseTransformPoint(Vector3 world)
 		{

@@ -1,12 +1,21 @@
 // Stand-in for Unity's UnityEngine.UI.Dropdown: its options and the chosen index (the list it opens is not modelled).
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.UI
 {
 	public class Dropdown : Selectable
 	{
-		[SerializeField] List<string> _options = new List<string>();
+		[Serializable]
+		public class OptionData
+		{
+			public string text;
+		}
+
+		[SerializeField] List<OptionData> _options = new List<OptionData>();
 		[SerializeField] int _value;
+
+		public List<OptionData> options => _options;
 
 		// Clamped to the options; ignored while there are none, as in Unity.
 		public int value
@@ -19,6 +28,6 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public void AddOptions(List<string> options) => _options.AddRange(options);
+		public void AddOptions(List<string> options) => _options.AddRange(options.ConvertAll(text => new OptionData { text = text }));
 	}
 }
