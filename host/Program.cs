@@ -81,7 +81,6 @@ public static class Program
 		var cameras = SceneAsset("Cameras");
 		var canvas = (RectTransform)cameras.Find("UICamera/Canvas");
 		canvas.sizeDelta = new Vector2(Screen.width, Screen.height);
-		canvas.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
 		Wake(cameras, null);
 		if (sceneType == null)
 			return;
@@ -109,9 +108,6 @@ public static class Program
 			masterLevelScene.tutorialGraphic.raycastTarget = false;   // an animation over the screen: the pointer goes through
 		}
 		Wake(holder, canvas);
-		// A level canvas (world space) takes pointers through the scene's camera (Unity's default: the stand-in needs it set).
-		foreach (var environment in UnityEngine.Object.FindObjectsOfType<LevelEnvironment>())
-			environment.levelCanvas.worldCamera = Camera.main;
 	}
 
 	// A copy of the scene asset: an inactive holder of the scene's root objects, in the order they wake (null if none).
@@ -220,14 +216,15 @@ public static class Program
 		return n >= 1 && n <= found.Count ? found[n - 1] : null;
 	}
 
-	// Where the object's centre shows on screen: through its canvas's camera (none: an overlay canvas, a pixel a unit),
-	// or the main camera for an object of the world.
+	// Where the object's centre shows on screen: through its canvas's camera (none: an overlay canvas, a pixel a unit;
+	// a world space one without its own: the main camera), or the main camera for an object of the world.
 	static Vector3 ScreenCentre(GameObject target)
 	{
 		var rectTransform = target.transform as RectTransform;
 		var world = rectTransform != null ? rectTransform.TransformPoint(rectTransform.rect.center) : target.transform.position;
 		var canvas = target.GetComponentInParent<Canvas>();
-		var camera = canvas != null ? canvas.worldCamera : Camera.main;
+		var camera = canvas == null || canvas.renderMode == RenderMode.WorldSpace && canvas.worldCamera == null ? Camera.main
+			: canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
 		return camera != null ? camera.WorldToScreenPoint(world) : new Vector3(world.x, world.y, 0f);
 	}
 

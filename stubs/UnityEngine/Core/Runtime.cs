@@ -344,6 +344,7 @@ namespace UnityEngine
 			Each("Update");
 			Coroutines.ResumeFrame();
 			Each("LateUpdate");
+			Canvas.Render();
 			Coroutines.ResumeEndOfFrame();
 			RunDestroyQueue();
 			Input.EndFrame();

@@ -31,5 +31,7 @@ namespace UnityEngine.EventSystems
 	public struct RaycastResult
 	{
 		public GameObject gameObject { get; set; }
+		internal BaseRaycaster module { get; set; }
+		internal float distance { get; set; }
 	}
 }

@@ -2,11 +2,12 @@
 // Each Update the current EventSystem (the first enabled one) reads the pointer that the host or a test sets
 // (Engine.mousePosition, Engine.SetKey(KeyCode.Mouse0..Mouse2, down)) and, as Unity does, sends pointer enter/exit (left
 // pointer), down/up/click and begin-drag/drag/end-drag (each button) to the object under the pointer: the first
-// hit of RaycastAll (GraphicRaycaster, the raycaster enabled last on top). A press deselects unless it lands on the
+// hit of RaycastAll (GraphicRaycasters, ranked as Unity ranks them). A press deselects unless it lands on the
 // selected object; the handler of each event is the first object up the parent chain that implements it.
 // To send an event straight to an object: ExecuteEvents.Execute(go, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.EventSystems
 {
@@ -49,8 +50,29 @@ namespace UnityEngine.EventSystems
 		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
 		{
 			raycastResults.Clear();
-			for (int i = BaseRaycaster.s_enabled.Count - 1; i >= 0; i--)
-				BaseRaycaster.s_enabled[i].Raycast(eventData, raycastResults);
+			foreach (var raycaster in BaseRaycaster.s_enabled)
+				raycaster.Raycast(eventData, raycastResults);
+			var ranked = raycastResults.OrderBy(hit => hit, Comparer<RaycastResult>.Create(RaycastComparer)).ToList();
+			raycastResults.Clear();
+			raycastResults.AddRange(ranked);
+		}
+
+		// Unity's order of two raycasters' hits: first those of the camera that draws later (higher depth), then of the
+		// higher sort order priority (an overlay canvas's sorting order, above camera and world space canvases), of the
+		// overlay canvas drawn later, then the nearer to their camera. One raycaster's hits keep its order (the sort is
+		// stable), and so do equal raycasters' (in the order they were enabled).
+		static int RaycastComparer(RaycastResult lhs, RaycastResult rhs)
+		{
+			if (lhs.module == rhs.module)
+				return 0;
+			Camera lhsCamera = lhs.module.eventCamera, rhsCamera = rhs.module.eventCamera;
+			if (lhsCamera != null && rhsCamera != null && lhsCamera.depth != rhsCamera.depth)
+				return rhsCamera.depth.CompareTo(lhsCamera.depth);
+			if (lhs.module.sortOrderPriority != rhs.module.sortOrderPriority)
+				return rhs.module.sortOrderPriority.CompareTo(lhs.module.sortOrderPriority);
+			if (lhs.module.renderOrderPriority != rhs.module.renderOrderPriority)
+				return rhs.module.renderOrderPriority.CompareTo(lhs.module.renderOrderPriority);
+			return lhs.distance.CompareTo(rhs.distance);
 		}
 
 		protected override void OnEnable()

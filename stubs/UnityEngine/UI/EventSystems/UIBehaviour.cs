@@ -19,6 +19,11 @@ namespace UnityEngine.EventSystems
 
 		public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
 
+		// What the EventSystem ranks the raycasters' hits by, as Unity's.
+		internal virtual Camera eventCamera => null;
+		internal virtual int sortOrderPriority => int.MinValue;
+		internal virtual int renderOrderPriority => int.MinValue;
+
 		protected override void OnEnable()
 		{
 			base.OnEnable();
