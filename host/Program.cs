@@ -257,8 +257,13 @@ public static class Program
 			Debug.Log("[Host] Pullout page shown: " + shownPage);
 		var builder = UnityEngine.Object.FindObjectOfType<BuilderScene>();
 		var definition = builder?.level == null ? null : builder.builderManager.levelDefinition;
+		// Each object at its tile, with its turn, the end of its path and the objects it switches, if it has them.
+		string Place(TileObject o) => o.name + "@" + o.startCoordinate.x + "," + o.startCoordinate.y;
+		string Describe(TileObject o) => Place(o) + (o.StartRotation != 0f ? "(turned " + o.StartRotation + ")" : "")
+			+ (definition.HasPositionalMovement(o) ? "(moving to " + definition.PositionalMovement(o).EndCoordinate(o.startCoordinate).Description + ")" : "")
+			+ (definition.HasLinkedObjects(o) ? "(switching " + string.Join(" ", definition.LinkedTileObjectIds(o).Select(id => Place(definition.TileObjectWithId(id)))) + ")" : "");
 		string shownLevel = definition == null ? null : builder.level.name + ", " + definition.gridSize.x + "x" + definition.gridSize.y
-			+ ", " + string.Join(" ", definition.TileObjectEnumerator().Select(o => o.name + "@" + o.startCoordinate.x + "," + o.startCoordinate.y));
+			+ ", " + string.Join(" ", definition.TileObjectEnumerator().Select(Describe));
 		if (shownLevel != _shownLevel && (_shownLevel = shownLevel) != null)
 			Debug.Log("[Host] Level in the builder: " + shownLevel);
 		string shownRabbits = string.Join(", ", UnityEngine.Object.FindObjectsOfType<RabbitComponent>().Where(r => r.isPlayerRabbit && r.entity.environment != null)

@@ -31,6 +31,26 @@ namespace KR2.Tests
 			Assert.IsFalse(builderScene.HasChanges());
 		}
 
+		// Through the EventSystem as the user's pointer: the main toolbox's card dragged onto a tile; a card of a family
+		// clicked, which shows the family, one of them picked in that popup and put on a tile with a click.
+		[Test]
+		public void ToolboxCards_DraggedOrPickedOntoTiles_PlaceTheirEntities()
+		{
+			Coordinate C = new Coordinate(7, 9), D = new Coordinate(13, 9);
+			var mainToolbox = builderManager.mainToolbox;
+			Vector2 Card(EntityToolbox toolbox, string entityName) => ScreenPoint(toolbox.ToolboxItem(entityName).transform.position);
+
+			PointerDrag(Card(mainToolbox.entityToolbox, "gold"), ScreenPoint(C));
+			Assert.IsNotNull(ObjectAt(C, "gold"), "dragged onto the tile");
+
+			PointerDrag(Card(mainToolbox.entityToolbox, "saw_metal"), Card(mainToolbox.entityToolbox, "saw_metal"));
+			Assert.IsTrue(mainToolbox.IsFamilyPopupDisplayed, "the saws' family");
+			PointerDrag(Card(mainToolbox.entityFamilyToolboxPopup.entityToolbox, "saw_wood"), ScreenPoint(D));
+			PointerDrag(ScreenPoint(D), ScreenPoint(D));
+			Assert.IsNotNull(ObjectAt(D, "saw_wood"), "picked in the family and put on the tile");
+			Assert.IsFalse(mainToolbox.IsFamilyPopupDisplayed);
+		}
+
 		[Test]
 		public void PlaceMoveAndErase_UpdateTheDefinition()
 		{

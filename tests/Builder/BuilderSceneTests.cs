@@ -44,12 +44,14 @@ namespace KR2.Tests
 		protected Level ServerLevel() => Request<Level>(done => levelManager.GetLevel(level.id, levelManager, done));
 
 		// The screen point over the centre of a level coordinate.
-		protected Vector2 ScreenPoint(Coordinate coordinate)
+		protected Vector2 ScreenPoint(Coordinate coordinate) => ScreenPoint(builderManager.environment.CenterForCoordinate(coordinate));
+
+		// The screen point over a world position (of the level, or of the UI, whose camera follows the level's).
+		protected static Vector2 ScreenPoint(Vector2 worldPosition)
 		{
 			var camera = Camera.main;
 			float pixelsPerUnit = Screen.height / (2f * camera.orthographicSize);
-			Vector2 offset = builderManager.environment.CenterForCoordinate(coordinate) - (Vector2)camera.transform.position;
-			return offset * pixelsPerUnit + new Vector2(Screen.width / 2f, Screen.height / 2f);
+			return (worldPosition - (Vector2)camera.transform.position) * pixelsPerUnit + new Vector2(Screen.width / 2f, Screen.height / 2f);
 		}
 
 		// Places an entity as the toolbox does: it starts the move on pointer down, and the click on the level drops it.
@@ -67,6 +69,19 @@ namespace KR2.Tests
 			var data = new PointerEventData(EventSystem.current) { position = ScreenPoint(coordinate), button = button };
 			Engine.mousePosition = data.position;
 			ExecuteEvents.Execute(listener.gameObject, data, ExecuteEvents.pointerClickHandler);
+			Frames(2);
+		}
+
+		// The pointer's button pressed at one screen point and released at another (a click if the same), as the
+		// EventSystem reads the pointer.
+		protected static void PointerDrag(Vector2 from, Vector2 to)
+		{
+			Engine.mousePosition = from;
+			Engine.SetKey(KeyCode.Mouse0, true);
+			Frames(2);
+			Engine.mousePosition = to;
+			Frames(2);
+			Engine.SetKey(KeyCode.Mouse0, false);
 			Frames(2);
 		}
 
