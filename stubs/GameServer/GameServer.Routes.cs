@@ -26,6 +26,7 @@ namespace KR2.Stubs
 			if (Is(r, "POST", "users/login")) return Login(r);
 			if (Is(r, "GET", "users/logout")) return Logout(r);
 			if (Is(r, "POST", "users/resendConfirmation")) return ResendConfirmation(r);
+			if (Is(r, "GET", "users/confirm/*")) return Confirm(r);
 			if (Is(r, "POST", "users/forgotPassword")) return ForgotPassword(r);
 			// User data
 			if (Is(r, "GET", "userData")) return UserDataJson(SignedIn(r));
@@ -92,8 +93,8 @@ namespace KR2.Stubs
 			if (UserWithEmail(email) != null) throw Error(409, "An account already uses this e-mail address");
 			if (_users.Any(u => string.Equals(u.username, username, StringComparison.OrdinalIgnoreCase))) throw Error(409, "This username is taken");
 			var user = new UserRecord { id = NewId("u"), username = username, email = email, password = password };
-			user.sentMail.Add("confirmation");
 			_users.Add(user);
+			SendMail(user, "confirmation");
 			return UserJson(user);
 		}
 
@@ -123,15 +124,30 @@ namespace KR2.Stubs
 		{
 			var user = WithCredentials(r);
 			if (user.confirmedAt != null) throw Error(409, "This e-mail address is already confirmed");
-			user.sentMail.Add("confirmation");
+			SendMail(user, "confirmation");
 			return new JObject();
+		}
+
+		/// The confirmation mail's link.
+		object Confirm(Request r)
+		{
+			var user = Found(_users.Find(u => u.confirmationToken == r.args[0]), "Confirmation link");
+			user.confirmedAt = user.confirmedAt ?? DateTime.UtcNow;
+			return new JObject { ["message"] = "Your e-mail address is confirmed: you can log in" };
 		}
 
 		object ForgotPassword(Request r)
 		{
 			var user = UserWithEmail(Required(r.body, "email")) ?? throw Error(404, "No account uses this e-mail address");
-			user.sentMail.Add("passwordReset");
+			SendMail(user, "passwordReset");
 			return new JObject();
+		}
+
+		/// Sends the mail ("confirmation", "passwordReset"): kept for the tests and printed on the console, a confirmation with its link.
+		void SendMail(UserRecord user, string mail)
+		{
+			user.sentMail.Add(mail);
+			Console.WriteLine($"[Mail] To {user.email}: {mail}" + (mail == "confirmation" ? $" {Url}/users/confirm/{user.confirmationToken}" : ""));
 		}
 
 		JObject UserJson(UserRecord user) => new JObject

@@ -22,7 +22,7 @@ namespace KR2.Stubs
 
 		class UserRecord
 		{
-			public string id, username, email, password;
+			public string id, username, email, password, confirmationToken = Guid.NewGuid().ToString("N");
 			public DateTime? confirmedAt;
 			public bool isAdmin;
 			public JObject prefs = new JObject { ["bloodEnabled"] = true, ["spectateEnabled"] = true, ["emailNotificationsEnabled"] = true, ["hasSeenBuilderTutorial"] = false };
