@@ -116,7 +116,7 @@ namespace KR2.Stubs
 
 		object Logout(Request r)
 		{
-			foreach (var token in _userIdBySession.Where(s => s.Value == r.user?.id).Select(s => s.Key).ToList()) _userIdBySession.Remove(token);
+			if (r.session != null) _userIdBySession.Remove(r.session);
 			return new JObject();
 		}
 

@@ -144,7 +144,7 @@ namespace KR2.Stubs
 			public System.Collections.Specialized.NameValueCollection query;
 			public JObject body;
 			public UserRecord user;
-			public string setCookie;
+			public string session, setCookie;
 		}
 
 		class ServerError : Exception
@@ -166,8 +166,8 @@ namespace KR2.Stubs
 				lock (_lock)
 				{
 					string userId;
-					var token = context.Request.Cookies[SESSION_COOKIE]?.Value;
-					if (token != null && _userIdBySession.TryGetValue(token, out userId)) request.user = _users.Find(u => u.id == userId);
+					request.session = context.Request.Cookies[SESSION_COOKIE]?.Value;
+					if (request.session != null && _userIdBySession.TryGetValue(request.session, out userId)) request.user = _users.Find(u => u.id == userId);
 					result = Route(request);
 				}
 			}
