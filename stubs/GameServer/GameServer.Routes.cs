@@ -234,6 +234,8 @@ namespace KR2.Stubs
 			level["username"] = user.username;
 			level["isCampaign"] = isCampaign;
 			level["rating"] = 0;
+			level["objectCountByName"] = ObjectCountByName((string)level["jsonDefinition"]);   // as the builder counts its tile objects
+			level["price"] = PriceOf(level);
 			_levels.Add(new LevelRecord { ownerId = user.id, level = level });
 			return level;
 		}
@@ -274,6 +276,15 @@ namespace KR2.Stubs
 			if (IsPublished(level)) throw Error(409, "Unpublish the level to edit it");
 			CopyContent(r.body, level.level);
 			return new JObject();
+		}
+
+		/// The count of each name among the tiles' objects (not their contained objects) of the level definition.
+		static JObject ObjectCountByName(string jsonDefinition)
+		{
+			var counts = new JObject();
+			var names = JObject.Parse(jsonDefinition ?? "{}").SelectTokens("tiles[*].objects[*].name").Select(n => (string)n);
+			foreach (var group in names.GroupBy(n => n)) counts[group.Key] = group.Count();
+			return counts;
 		}
 
 		int PriceOf(JObject level)

@@ -1,10 +1,12 @@
 using System.Linq;
+using System.Net.Http;
+using BravoNo;
 using NUnit.Framework;
 using UnityEngine;
 
 namespace KR2.Tests.Admin
 {
-	// J37: an admin adds a level pack to the campaign, opens it and adds a level to it.
+	// J37: an admin adds a level pack to the campaign, opens it, adds a level to it and plays that level.
 	public class CampaignManagerTests : AdminSceneTests
 	{
 		protected override string FirstScene => "CampaignManagerScene";
@@ -41,6 +43,17 @@ namespace KR2.Tests.Admin
 			var levelCell = panel.GetComponentsInChildren<LevelCell>().Single();
 			Assert.AreEqual(new BravoNo.Coordinate(20, 20), levelCell.level.gridSize);
 			Assert.AreEqual(cell.levelPack.id, CampaignManagerScene.lastOpenedLevelPackId, "the pack is remembered");
+
+			// Played in the ValidationScene, the new level is priced by its objects: the template's three grounds.
+			var admin = new ServerAccount(server, "admin");
+			admin.Send(HttpMethod.Put, "/builderItems/" + admin.Send(HttpMethod.Post, "/builderItems", new { name = "ground" })["id"], new { price = 1 });
+			Click(levelCell.levelButton.gameObject);
+			Frames(1);
+			Click(levelCell.GetComponentInChildren<LevelOptions>().transform.Find("PlayButton").gameObject);
+			ValidationScene validation = null;
+			RunUntil(() => (validation = Object.FindObjectOfType<ValidationScene>())?.level != null && GameplayManager.IsEntitiesSpawnComplete
+				&& !UICamera.canvas.gameObject.IsActivityViewDisplayed(), "the level in the ValidationScene");
+			Assert.AreEqual(3, validation.level.price);
 		}
 	}
 }
