@@ -469,7 +469,7 @@ namespace KR2.Stubs
 			var id = NewId("r");
 			var rabbit = new JObject
 			{
-				["id"] = id, ["productId"] = "rabbit." + id, ["skinName"] = skinName, ["variation"] = _rabbits.Count(i => (string)i["skinName"] == skinName),
+				["id"] = id, ["productId"] = "rabbit." + id, ["skinName"] = skinName, ["variation"] = _rabbits.Where(i => (string)i["skinName"] == skinName).Select(i => (int)i["variation"] + 1).DefaultIfEmpty(0).Max(),
 				["family"] = 0, ["rarity"] = 0, ["isSellable"] = false, ["price"] = 0, ["currencyType"] = 0, ["initialQuantity"] = -1
 			};
 			_rabbits.Add(rabbit);
