@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
 using BravoNo;
 using BravoNo.UI;
 using KR2.Stubs;
@@ -100,13 +102,17 @@ namespace KR2.Tests
             return new Level(definition.ToJSON(), gridSize) { name = "Test level" };
         }
 
-        // Runs frames until the condition holds (or fails after the given gameplay seconds).
+        // Runs frames until the condition holds, or fails once as many gameplay seconds and real seconds have passed
+        // (the game's steps take gameplay time, the server's answers real time).
         protected static IEnumerator Until(Func<bool> condition, float seconds = 10)
         {
             float end = Time.time + seconds;
+            var clock = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.Less(Time.time, end, "Timed out");
+                if (Time.time > end && clock.Elapsed.TotalSeconds > seconds)
+                    Assert.Fail("Timed out");
+                Thread.Sleep(1);
                 yield return null;
             }
         }
