@@ -28,7 +28,6 @@ namespace UnityEngine.Networking
 			try
 			{
 				s_listener = new TcpListener(IPAddress.Loopback, serverPort);
-				s_listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 				s_listener.Start();
 			}
 			catch (SocketException e)
