@@ -122,13 +122,16 @@ namespace UnityEngine.Networking
 				if (identity != null && !identity._isServer)
 					foreach (var b in identity.GetComponents<NetworkBehaviour>())
 						b.NetworkUpdate();
+			if (_connection?._peer != null)
+				_connection._due = _connection._inbox.Count;   // a host's local client: what its server sent in this pump too
 			_connection?.Deliver(_handlers);
 		}
 	}
 
 	// Runs the network at the start of each frame: what has arrived is read, then the server sends the SyncVar
 	// changes that are due and handles its messages, then the clients handle theirs. A message sent during this
-	// is handled in the next frame, in process as over TCP.
+	// is handled in the next frame, in process as over TCP, but for what the server sends its host's local client:
+	// that client handles it in the same pump, as UNet's LocalClient does after NetworkServer.Update.
 	internal static class NetworkLoop
 	{
 		static bool s_hooked;
