@@ -1,6 +1,4 @@
-using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -20,7 +18,7 @@ namespace KR2.Tests.Multiplayer
 	// player's LobbyClientScene. Each connects over TCP to the Test config's lobby (127.0.0.1:7777).
 	public class LobbyTests : AppSceneTests
 	{
-		Process _server, _otherPlayer;
+		HostProgram _server, _otherPlayer;
 
 		protected override string FirstScene => "LobbyTests";   // no scene class: the app's root objects only
 
@@ -28,9 +26,8 @@ namespace KR2.Tests.Multiplayer
 		{
 			base.TearDownScene();
 			LoginPageContent.OnLoginWillComplete.RemoveAllListeners();   // the lobby's, which outlives its scene
-			foreach (var process in new[] { _otherPlayer, _server })
-				if (process != null && !process.HasExited)
-					process.Kill(true);
+			_otherPlayer?.Stop();
+			_server?.Stop();
 		}
 
 		LobbyClientScene OpenLobby()
@@ -38,23 +35,6 @@ namespace KR2.Tests.Multiplayer
 			SceneManager.LoadScene("LobbyClientScene");
 			Frames(2);
 			return Object.FindObjectOfType<LobbyClientScene>();
-		}
-
-		// The host program running a scene, once its output shows the line.
-		Process StartHostProgram(string sceneName, string readyLine)
-		{
-			var data = Path.Combine(Path.GetTempPath(), "KR2Tests", "host-" + Guid.NewGuid().ToString("N"));
-			var info = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Host.dll")}\" {sceneName} --env test --data \"{data}\"")
-			{ RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false };
-			var process = Process.Start(info);
-			bool ready = false;
-			process.OutputDataReceived += (sender, line) => { if (line.Data != null && line.Data.Contains(readyLine)) ready = true; };
-			process.BeginOutputReadLine();
-			var clock = Stopwatch.StartNew();
-			while (!ready && !process.HasExited && clock.Elapsed.TotalSeconds < 30)
-				Thread.Sleep(50);
-			Assert.IsTrue(ready, sceneName + " did not start");
-			return process;
 		}
 
 		static bool PortIsFree(int port)
@@ -81,14 +61,15 @@ namespace KR2.Tests.Multiplayer
 			var clock = Stopwatch.StartNew();
 			while (!PortIsFree(AppInitializer.Config.lobby.port) && clock.Elapsed.TotalSeconds < 60)
 				Thread.Sleep(200);
-			_server = StartHostProgram("LobbyHostScene", "OnEnvironmentSetupComplete");   // serving the landing level
+			_server = new HostProgram("LobbyHostScene");
+			RunUntil(() => _server.Printed("OnEnvironmentSetupComplete"), "the lobby server's landing level", 30);
 			var scene = OpenLobby();
 			RunUntil(() => RabbitComponent.localPlayerEntity != null, "this player's rabbit");
 			RunUntil(() => ((ISceneReadyProvider)scene).IsSceneReady(), "the lobby");
 			var mine = RabbitComponent.localPlayerEntity;
 			Assert.AreEqual(KRNetworkManager.Instance.clientConnectionId, mine.connectionId);
 
-			_otherPlayer = StartHostProgram("LobbyClientScene", "OnStartLocalPlayer");
+			_otherPlayer = new HostProgram("LobbyClientScene");
 			RunUntil(() => Rabbits().Length == 2, "the other player's rabbit", 30);
 
 			var theirs = Rabbits().Single(r => r.entity != mine).entity;
@@ -101,13 +82,13 @@ namespace KR2.Tests.Multiplayer
 			// of its rabbit replays it.
 			Click("PulloutMenuBase(Clone)");
 			var from = theirs.WorldCenter();
-			_otherPlayer.StandardInput.WriteLine("PulloutMenuBase(Clone)");
+			_otherPlayer.Do("PulloutMenuBase(Clone)");
 			var pressed = new Stopwatch();
 			RunUntil(() =>
 			{
 				if (theirs.WorldCenter() == from && (!pressed.IsRunning || pressed.Elapsed.TotalSeconds > 2))
 				{
-					_otherPlayer.StandardInput.WriteLine("RightArrow");   // again, while its rabbit is still spawning
+					_otherPlayer.Do("RightArrow");   // again, while its rabbit is still spawning
 					pressed.Restart();
 				}
 				return theirs.WorldCenter() != from && !theirs.IsMoving();

@@ -56,6 +56,8 @@ public class RacePlayScene : GameplayScene, IKRNetworkManagerDelegate, IRaceNetw
         networkManager.RaceDelegate = this;
         gameplayManager.environment.Delegate = networkManager;
         networkManager.environment = gameplayManager.environment; // the scene's play area (an inspector link in Unity)
+        networkManager.StartMatchMaker();
+        networkManager.matchMaker.ListMatches(0, 20, "race", true, 0, 0, networkManager.OnMatchList);
     }
 
     public override void OnEnvironmentSetUpComplete()
