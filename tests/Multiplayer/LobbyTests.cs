@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Threading;
 using BravoNo;
 using KR2.Networking;
+using KR2.Stubs;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -19,6 +20,7 @@ namespace KR2.Tests.Multiplayer
 	public class LobbyTests : AppSceneTests
 	{
 		HostProgram _server, _otherPlayer;
+		GameServer _appServer;
 
 		protected override string FirstScene => "LobbyTests";   // no scene class: the app's root objects only
 
@@ -28,6 +30,7 @@ namespace KR2.Tests.Multiplayer
 			LoginPageContent.OnLoginWillComplete.RemoveAllListeners();   // the lobby's, which outlives its scene
 			_otherPlayer?.Stop();
 			_server?.Stop();
+			_appServer?.Stop();
 		}
 
 		LobbyClientScene OpenLobby()
@@ -35,6 +38,16 @@ namespace KR2.Tests.Multiplayer
 			SceneManager.LoadScene("LobbyClientScene");
 			Frames(2);
 			return Object.FindObjectOfType<LobbyClientScene>();
+		}
+
+		// A port nobody listens on: the lobby plays its offline copy.
+		static int FreePort()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
 		}
 
 		static bool PortIsFree(int port)
@@ -99,10 +112,7 @@ namespace KR2.Tests.Multiplayer
 		[Test]
 		public void NoServer_FallsBackToTheOfflineLevel()
 		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			AppInitializer.Config.lobby.port = ((IPEndPoint)probe.LocalEndpoint).Port;   // a port nobody listens on
-			probe.Stop();
+			AppInitializer.Config.lobby.port = FreePort();
 			var scene = OpenLobby();
 			RunUntil(() => ((ISceneReadyProvider)scene).IsSceneReady(), "the offline lobby");
 
@@ -110,6 +120,26 @@ namespace KR2.Tests.Multiplayer
 			Assert.AreEqual(1, Rabbits().Length, "this player's rabbit only");
 			Assert.IsNotNull(RabbitComponent.localPlayerEntity);
 			Assert.IsNotNull(scene.gameplayManager.environment.EntityWithObjectId("hole-tutorial"));
+		}
+
+		// Logged in in the lobby (its offline copy here), the pullout's Play page lists the campaign's level packs.
+		[Test]
+		public void LoggedIn_PlayPageListsTheCampaignPacks()
+		{
+			_appServer = TestServer.Start();
+			new ServerAccount(_appServer, "admin").PublishCampaign(new Level(new LevelDefinition(new Coordinate(4, 4)).ToJSON(), 4) { name = "First", isCampaign = true });
+			new ServerAccount(_appServer, "player");
+			_appServer.Connect();
+			AppInitializer.Config.lobby.port = FreePort();
+			var scene = OpenLobby();
+			RunUntil(() => scene.pulloutMenu.pulloutPage.pageContent is LoginPageContent, "the login page");
+
+			var login = (LoginPageContent)scene.pulloutMenu.pulloutPage.pageContent;
+			login.emailInput.text = "player@kr2.example";
+			login.passwordInput.text = "password";
+			Click(scene.pulloutMenu.pulloutPage.actionButton.gameObject);
+			RunUntil(() => scene.pulloutMenu.pulloutPage.pageContent is PlayPageContent && scene.pulloutMenu.GetComponentInChildren<PlayLevelPackCell>() != null, "the Play page");
+			Assert.AreEqual("Level Pack 1", scene.pulloutMenu.GetComponentInChildren<PlayLevelPackCell>().nameText.text);
 		}
 	}
 }

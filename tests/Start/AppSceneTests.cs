@@ -29,6 +29,7 @@ namespace KR2.Tests
 			// What a new app process starts with: no listeners left by an earlier test's app, nobody logged in.
 			RemoteUserManager.OnLogin.RemoveAllListeners();
 			RemoteUserManager.OnLogout.RemoveAllListeners();
+			LoginPageContent.OnLoginWillComplete.RemoveAllListeners();
 			User.Current = new User();
 			ServerContext.Instance.ClearCookie();
 			Program.environment = Env.Type.Test;

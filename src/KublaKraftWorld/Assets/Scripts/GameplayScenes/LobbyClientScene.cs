@@ -9,6 +9,7 @@ using I2.Loc;
 using UnityEngine;
 using UnityEngine.Networking;
 
+[RequireComponent(typeof(RemoteCampaignManager))]
 [RequireComponent(typeof(RemoteUserDataManager), typeof(RemoteLevelManager), typeof(RemoteBuilderItemManager))]
 public class LobbyClientScene : GameplayScene, IKRNetworkManagerDelegate, ISceneReadyProvider {
     //---------------------------------------------------------------------------------------------
@@ -122,7 +123,13 @@ public class LobbyClientScene : GameplayScene, IKRNetworkManagerDelegate, IScene
     private void OnLoginComplete(RemoteUserManager.LoginResponse response) {
         canvas.DisplayActivityView();
 
-        pulloutMenu.LoadPageData(KRPageData.PlayPageData);
+        GetComponent<RemoteCampaignManager>().GetCampaignData(this, (campaign, error, status) => {
+            if (error == null) {
+                CampaignIndexCache.CacheCampaignIndex(campaign.campaignIndex);
+                CampaignProgressCache.CacheCampaignProgress(campaign.campaignProgress);
+                pulloutMenu.LoadPageData(KRPageData.PlayPageData);
+            }
+        });
 
         // Now that we have a logged in user, login to PlayFab to save data
         PlayFabHelper.LoginToPlayFab(userDataManager, response.user.id, OnPlayFabLoginComplete);
