@@ -1,12 +1,11 @@
-using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using BravoNo;
 using KR2.Networking;
+using KR2.Stubs;
 using NUnit.Framework;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -20,7 +19,8 @@ namespace KR2.Tests.Multiplayer
 	// player's LobbyClientScene. Each connects over TCP to the Test config's lobby (127.0.0.1:7777).
 	public class LobbyTests : AppSceneTests
 	{
-		Process _server, _otherPlayer;
+		HostProgram _server, _otherPlayer;
+		GameServer _appServer;
 
 		protected override string FirstScene => "LobbyTests";   // no scene class: the app's root objects only
 
@@ -28,9 +28,9 @@ namespace KR2.Tests.Multiplayer
 		{
 			base.TearDownScene();
 			LoginPageContent.OnLoginWillComplete.RemoveAllListeners();   // the lobby's, which outlives its scene
-			foreach (var process in new[] { _otherPlayer, _server })
-				if (process != null && !process.HasExited)
-					process.Kill(true);
+			_otherPlayer?.Stop();
+			_server?.Stop();
+			_appServer?.Stop();
 		}
 
 		LobbyClientScene OpenLobby()
@@ -40,21 +40,14 @@ namespace KR2.Tests.Multiplayer
 			return Object.FindObjectOfType<LobbyClientScene>();
 		}
 
-		// The host program running a scene, once its output shows the line.
-		Process StartHostProgram(string sceneName, string readyLine)
+		// A port nobody listens on: the lobby plays its offline copy.
+		static int FreePort()
 		{
-			var data = Path.Combine(Path.GetTempPath(), "KR2Tests", "host-" + Guid.NewGuid().ToString("N"));
-			var info = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Host.dll")}\" {sceneName} --env test --data \"{data}\"")
-			{ RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false };
-			var process = Process.Start(info);
-			bool ready = false;
-			process.OutputDataReceived += (sender, line) => { if (line.Data != null && line.Data.Contains(readyLine)) ready = true; };
-			process.BeginOutputReadLine();
-			var clock = Stopwatch.StartNew();
-			while (!ready && !process.HasExited && clock.Elapsed.TotalSeconds < 30)
-				Thread.Sleep(50);
-			Assert.IsTrue(ready, sceneName + " did not start");
-			return process;
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
 		}
 
 		static bool PortIsFree(int port)
@@ -81,14 +74,15 @@ namespace KR2.Tests.Multiplayer
 			var clock = Stopwatch.StartNew();
 			while (!PortIsFree(AppInitializer.Config.lobby.port) && clock.Elapsed.TotalSeconds < 60)
 				Thread.Sleep(200);
-			_server = StartHostProgram("LobbyHostScene", "OnEnvironmentSetupComplete");   // serving the landing level
+			_server = new HostProgram("LobbyHostScene");
+			RunUntil(() => _server.Printed("OnEnvironmentSetupComplete"), "the lobby server's landing level", 30);
 			var scene = OpenLobby();
 			RunUntil(() => RabbitComponent.localPlayerEntity != null, "this player's rabbit");
 			RunUntil(() => ((ISceneReadyProvider)scene).IsSceneReady(), "the lobby");
 			var mine = RabbitComponent.localPlayerEntity;
 			Assert.AreEqual(KRNetworkManager.Instance.clientConnectionId, mine.connectionId);
 
-			_otherPlayer = StartHostProgram("LobbyClientScene", "OnStartLocalPlayer");
+			_otherPlayer = new HostProgram("LobbyClientScene");
 			RunUntil(() => Rabbits().Length == 2, "the other player's rabbit", 30);
 
 			var theirs = Rabbits().Single(r => r.entity != mine).entity;
@@ -101,13 +95,13 @@ namespace KR2.Tests.Multiplayer
 			// of its rabbit replays it.
 			Click("PulloutMenuBase(Clone)");
 			var from = theirs.WorldCenter();
-			_otherPlayer.StandardInput.WriteLine("PulloutMenuBase(Clone)");
+			_otherPlayer.Do("PulloutMenuBase(Clone)");
 			var pressed = new Stopwatch();
 			RunUntil(() =>
 			{
 				if (theirs.WorldCenter() == from && (!pressed.IsRunning || pressed.Elapsed.TotalSeconds > 2))
 				{
-					_otherPlayer.StandardInput.WriteLine("RightArrow");   // again, while its rabbit is still spawning
+					_otherPlayer.Do("RightArrow");   // again, while its rabbit is still spawning
 					pressed.Restart();
 				}
 				return theirs.WorldCenter() != from && !theirs.IsMoving();
@@ -118,10 +112,7 @@ namespace KR2.Tests.Multiplayer
 		[Test]
 		public void NoServer_FallsBackToTheOfflineLevel()
 		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			AppInitializer.Config.lobby.port = ((IPEndPoint)probe.LocalEndpoint).Port;   // a port nobody listens on
-			probe.Stop();
+			AppInitializer.Config.lobby.port = FreePort();
 			var scene = OpenLobby();
 			RunUntil(() => ((ISceneReadyProvider)scene).IsSceneReady(), "the offline lobby");
 
@@ -129,6 +120,26 @@ namespace KR2.Tests.Multiplayer
 			Assert.AreEqual(1, Rabbits().Length, "this player's rabbit only");
 			Assert.IsNotNull(RabbitComponent.localPlayerEntity);
 			Assert.IsNotNull(scene.gameplayManager.environment.EntityWithObjectId("hole-tutorial"));
+		}
+
+		// Logged in in the lobby (its offline copy here), the pullout's Play page lists the campaign's level packs.
+		[Test]
+		public void LoggedIn_PlayPageListsTheCampaignPacks()
+		{
+			_appServer = TestServer.Start();
+			new ServerAccount(_appServer, "admin").PublishCampaign(new Level(new LevelDefinition(new Coordinate(4, 4)).ToJSON(), 4) { name = "First", isCampaign = true });
+			new ServerAccount(_appServer, "player");
+			_appServer.Connect();
+			AppInitializer.Config.lobby.port = FreePort();
+			var scene = OpenLobby();
+			RunUntil(() => scene.pulloutMenu.pulloutPage.pageContent is LoginPageContent, "the login page");
+
+			var login = (LoginPageContent)scene.pulloutMenu.pulloutPage.pageContent;
+			login.emailInput.text = "player@kr2.example";
+			login.passwordInput.text = "password";
+			Click(scene.pulloutMenu.pulloutPage.actionButton.gameObject);
+			RunUntil(() => scene.pulloutMenu.pulloutPage.pageContent is PlayPageContent && scene.pulloutMenu.GetComponentInChildren<PlayLevelPackCell>() != null, "the Play page");
+			Assert.AreEqual("Level Pack 1", scene.pulloutMenu.GetComponentInChildren<PlayLevelPackCell>().nameText.text);
 		}
 	}
 }
