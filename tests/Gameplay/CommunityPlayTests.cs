@@ -40,7 +40,6 @@ namespace KR2.Tests
         IEnumerator Quickplay()
         {
             _scene = OpenScene<CommunityPlayScene>();
-            AddPlayHud(typeof(RestartButton), typeof(RetryButton), typeof(NextButton), typeof(SkipButton), typeof(HintButton));
             yield return SignIn("player");
             RemoteLevelManager.PlayLevelResponse play = null;
             _scene.levelManager.QuickplayLevel(null, (response, error, status) => play = response);

@@ -71,6 +71,17 @@ namespace KR2.Tests
         }
 
         [UnityTest]
+        public IEnumerator CommunityHole_NoLevelsYet_TheHubSaysSo()
+        {
+            new ServerAccount(server, "player");
+            yield return OpenHub();
+            yield return SignIn("player");
+            yield return WalkNorthIntoTheCommunityHole();
+            yield return Until(() => _hub.notificationPanel.text.text == "THERE ARE NO COMMUNITY LEVELS TO PLAY YET", 5);
+            Assert.IsTrue(_hub.notificationPanel.isActiveAndEnabled, "the hub's own panel, on screen");
+        }
+
+        [UnityTest]
         public IEnumerator CreateLevelHole_SignedIn_OpensANewTemplateLevelInTheBuilder()
         {
             new ServerAccount(server, "builder");

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using BravoNo;
-using BravoNo.UI;
 using KR2.Stubs;
 using NUnit.Framework;
 using UnityEngine;
@@ -55,25 +54,6 @@ namespace KR2.Tests
             SceneManager.LoadScene(typeof(T).Name);
             Engine.Frame();
             return Object.FindObjectOfType<T>();
-        }
-
-        // The play screen's own UI (its scene asset's): the notification panel and the nav bar's play buttons.
-        protected static void AddPlayHud(params Type[] buttons)
-        {
-            var canvas = UICamera.canvas.transform;
-            var panel = new GameObject("NotificationPanel", typeof(RectTransform));
-            panel.SetActive(false);
-            panel.transform.SetParent(canvas, false);
-            var notificationPanel = panel.AddComponent<NotificationPanel>();
-            notificationPanel.text = new GameObject("Text", typeof(RectTransform)).AddComponent<Text>();
-            notificationPanel.text.transform.SetParent(panel.transform, false);
-            panel.SetActive(true);
-            foreach (var button in buttons)
-            {
-                var go = new GameObject(button.Name, typeof(RectTransform), typeof(Image), typeof(Button));
-                go.transform.SetParent(canvas, false);
-                go.AddComponent(button);
-            }
         }
 
         protected static void PressButton(string name)
