@@ -1,28 +1,29 @@
 using System.IO;
 using BravoNo;
 using NUnit.Framework;
+using UnityEngine;
+using UnityEngine.UI;
 
 namespace KR2.Tests.Admin
 {
 	// J40: the developer's local level files: a level built in the BuilderScene is saved in the data folder and loaded
-	// back into it (the BuilderScene's BuilderLocalLevelManager).
+	// back into it with the scene's developer buttons (the BuilderScene's BuilderLocalLevelManager).
 	public class LocalLevelTests : BuilderSceneTests
 	{
 		[Test]
 		public void LevelSavedLocally_LoadsBack()
 		{
 			LevelFileManager.basePath = "levels".AsPersistentDataPath();   // set once per process: this app's data folder
-			var localLevels = builderScene.GetComponent<BuilderLocalLevelManager>();
 			Place("gold", new Coordinate(4, 4));
-			localLevels.SaveLevelLocally();
+			Click("SaveLevelLocallyButton");
 			string savedJson = builderScene.level.jsonDefinition;
 			string path = LevelFileManager.basePath + "/" + level.id;
 			Assert.IsTrue(File.Exists(path));
 
-			localLevels.CreateNewLevel();
+			Click("NewLevelButton");
 			Frames(2);
 			Assert.AreNotEqual(level.id, builderScene.level.id, "another level is open");
-			localLevels.LoadLocalLevel(path);
+			GameObject.Find("LocalLevelPathField").GetComponent<InputField>().text = path;
 			Frames(2);
 
 			Assert.AreEqual(level.id, builderScene.level.id);
