@@ -55,6 +55,7 @@ namespace KR2.Tests
         {
             yield return Quickplay();
             Assert.AreEqual(_level.id, _scene.level.id);
+            Assert.AreEqual("builder", Object.FindObjectOfType<LevelIntroBanner>().creatorNameText.text, "the banner names the level's builder");
             for (int i = 0; i < 3; i++)
             {
                 yield return Move(gameplayManager, Direction.East);
