@@ -40,7 +40,6 @@ namespace KR2.Tests
         IEnumerator Quickplay()
         {
             _scene = OpenScene<CommunityPlayScene>();
-            AddPlayHud(typeof(RestartButton), typeof(RetryButton), typeof(NextButton), typeof(SkipButton), typeof(HintButton));
             yield return SignIn("player");
             RemoteLevelManager.PlayLevelResponse play = null;
             _scene.levelManager.QuickplayLevel(null, (response, error, status) => play = response);
@@ -56,6 +55,7 @@ namespace KR2.Tests
         {
             yield return Quickplay();
             Assert.AreEqual(_level.id, _scene.level.id);
+            Assert.AreEqual("builder", Object.FindObjectOfType<LevelIntroBanner>().creatorNameText.text, "the banner names the level's builder");
             for (int i = 0; i < 3; i++)
             {
                 yield return Move(gameplayManager, Direction.East);
