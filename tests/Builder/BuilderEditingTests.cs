@@ -51,6 +51,27 @@ namespace KR2.Tests
 			Assert.IsFalse(mainToolbox.IsFamilyPopupDisplayed);
 		}
 
+		// A right-drag pans the view (J23): a card then dragged lands on a tile that was off screen.
+		[Test]
+		public void RightDrag_PansTheView()
+		{
+			var far = new Coordinate(11, 17);
+			Assert.Greater(ScreenPoint(far).y, Screen.height, "off screen at first");
+			Engine.mousePosition = new Vector2(960, 700);
+			Engine.SetKey(KeyCode.Mouse1, true);
+			Frames(2);
+			foreach (var y in new[] { 680, 160 })   // the drag begins past the EventSystem's threshold, then pans
+			{
+				Engine.mousePosition = new Vector2(960, y);
+				Frames(2);
+			}
+			Engine.SetKey(KeyCode.Mouse1, false);
+			Frames(2);
+
+			PointerDrag(ScreenPoint(builderManager.mainToolbox.entityToolbox.ToolboxItem("gold").transform.position), ScreenPoint(far));
+			Assert.IsNotNull(ObjectAt(far, "gold"));
+		}
+
 		[Test]
 		public void PlaceMoveAndErase_UpdateTheDefinition()
 		{
@@ -122,6 +143,11 @@ namespace KR2.Tests
 			Click(menu.GetComponentInChildren<RotateOption>().GetComponentInChildren<Button>().gameObject);
 			Frames(2);
 			Assert.AreNotEqual(rotation, ObjectAt(A, "saw_rotating_metal").StartRotation);
+
+			Click(menu.GetComponentInChildren<RotationSpeedOption>().GetComponentInChildren<Button>().gameObject);
+			Frames(2);
+			ClickSpeedButton(3);
+			Assert.AreEqual(3, ObjectAt(A, "saw_rotating_metal").rotationalMovement.Speed, "the speed editor's 3");
 
 			Click(menu.GetComponentInChildren<DeleteOption>().GetComponentInChildren<Button>().gameObject);
 			Frames(2);

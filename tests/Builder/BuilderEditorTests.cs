@@ -50,7 +50,7 @@ namespace KR2.Tests
 			var speedDot = Object.FindObjectOfType<SpeedDot>();
 			Assert.AreEqual(builderManager.environment.CenterForCoordinate(B), (Vector2)speedDot.transform.position, "the speed dot at the end");
 			ClickLevel(B);   // the dot: its speed editor
-			Object.FindObjectOfType<SpeedEditor>().SpeedButtonPressed(3);
+			ClickSpeedButton(3);
 			Assert.AreEqual(3, definition.PositionalMovement(ground).Speed);
 			Assert.AreEqual("3", speedDot.text.text);
 

@@ -105,6 +105,14 @@ namespace KR2.Tests
 			Frames(1);
 		}
 
+		// The speed editor's button of that speed, as the user presses it.
+		protected static void ClickSpeedButton(int speed)
+		{
+			Click(Object.FindObjectOfType<SpeedEditor>().GetComponentsInChildren<UnityEngine.UI.Button>()
+				.Single(button => button.GetComponentInChildren<UnityEngine.UI.Text>().text == speed.ToString()).gameObject);
+			Frames(2);
+		}
+
 		protected TileObject ObjectAt(Coordinate coordinate, string name)
 		{
 			var tile = definition.TileAtCoordinate(coordinate);

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UnityEngine.Events: UnityAction delegates, UnityEventBase and UnityEvent (0-2 arguments).
-// Persistent listeners (those a prefab sets up: target object + method name) are kept beside the runtime ones.
+// Persistent listeners (those a prefab sets up: target object + method name, and the static argument that Unity's
+// inspector can give a call of a one-parameter method) are kept beside the runtime ones.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -13,22 +14,22 @@ namespace UnityEngine.Events
 
 	public abstract class UnityEventBase
 	{
-		internal readonly List<KeyValuePair<Object, string>> _persistent = new List<KeyValuePair<Object, string>>();
+		internal readonly List<(Object target, string method, object argument)> _persistent = new List<(Object, string, object)>();
 		internal readonly List<Delegate> _listeners = new List<Delegate>();
 
-		public string GetPersistentMethodName(int index) => _persistent[index].Value;
-		public Object GetPersistentTarget(int index) => _persistent[index].Key;
+		public string GetPersistentMethodName(int index) => _persistent[index].method;
+		public Object GetPersistentTarget(int index) => _persistent[index].target;
 
 		// Removes the runtime listeners; persistent ones stay, as in Unity.
 		public void RemoveAllListeners() => _listeners.Clear();
 
 		// For the prefab loader: a listener set up in the asset.
-		internal void AddPersistentListener(Object target, string methodName) => _persistent.Add(new KeyValuePair<Object, string>(target, methodName));
+		internal void AddPersistentListener(Object target, string methodName, object argument = null) => _persistent.Add((target, methodName, argument));
 
 		internal void CopyPersistent(UnityEventBase from, Func<Object, Object> remap)
 		{
 			foreach (var p in from._persistent)
-				_persistent.Add(new KeyValuePair<Object, string>(remap(p.Key), p.Value));
+				_persistent.Add((remap(p.target), p.method, p.argument));
 		}
 
 		internal void AddDelegate(Delegate listener) => _listeners.Add(listener);
@@ -39,7 +40,7 @@ namespace UnityEngine.Events
 		internal Delegate[] InvokePersistent(params object[] args)
 		{
 			foreach (var p in _persistent.ToArray())
-				CallPersistent(p.Key, p.Value, args);
+				CallPersistent(p.target, p.method, p.argument == null ? args : new[] { p.argument });
 			return _listeners.ToArray();
 		}
 

@@ -31,6 +31,12 @@ public class CameraPanInputListener : EnvironmentInputListener
         _cameraPositionOnDragBegin = Camera.main.transform.position;
     }
 
+    protected override void OnRightDrag(Vector2 screenPosition, Coordinate coordinate)
+    {
+        base.OnRightDrag(screenPosition, coordinate);
+        if (isPanningCamera) builderManager.MoveCameraTo(PanningCameraPosition());
+    }
+
     public override void OnEndDrag(PointerEventData eventData)
     {
         base.OnEndDrag(eventData);
