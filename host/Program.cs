@@ -186,7 +186,10 @@ public static class Program
 		if (action[0] == '@')
 			Engine.mousePosition = ScreenCentre(target);
 		else if (equals >= 0)
-			SetControl(target, action.Substring(equals + 1));
+		{
+			try { SetControl(target, action.Substring(equals + 1)); }
+			catch (Exception e) { Debug.LogException(e); }   // as Unity logs an exception in a callback (the control's events), and goes on
+		}
 		else
 		{
 			Debug.Log("[Host] Click " + action);

@@ -189,6 +189,11 @@ namespace KR2.Stubs
 			else r.body.Remove("builderTip");
 			r.body.Remove("id");
 			record.data.Merge(r.body);
+			// A result for a level of the published campaign is where the player starts again, as CampaignPlayScene keeps
+			// it: that level, or once it is won the campaign's next level.
+			var campaignLevelIds = _publishedPacks.SelectMany(p => p.levelIds).Where(id => _levels.Any(l => (string)l.level["id"] == id)).ToList();
+			var index = campaignLevelIds.IndexOf(record.levelId);
+			if (index >= 0) user.prefs["startingCampaignLevelId"] = record.data["wonAt"] != null && index + 1 < campaignLevelIds.Count ? campaignLevelIds[index + 1] : record.levelId;
 			var rated = _levels.Find(l => (string)l.level["id"] == record.levelId);
 			if (rated != null) rated.level["rating"] = _userLevelData.Where(d => d.levelId == record.levelId).Sum(d => (int?)d.data["rating"] ?? 0);
 			return record.data;
