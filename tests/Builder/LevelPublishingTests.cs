@@ -120,5 +120,20 @@ namespace KR2.Tests
 			RunUntil(() => Object.FindObjectsOfType<LevelCell>().Length == 1 && !menu.gameObject.IsActivityViewDisplayed(), "the level list again");
 			Assert.AreEqual(level.id, Request<List<Level>>(done => levelManager.GetUserLevels(levelManager, done)).Single().id);
 		}
+
+		[Test]
+		public void MyLevels_RenamesALevelAsItsNameFieldEndsItsEdit()
+		{
+			Click("MenuButton");
+			var menu = builderScene.pulloutMenu;
+			RunUntil(() => Object.FindObjectsOfType<LevelCell>().Length == 1 && !menu.gameObject.IsActivityViewDisplayed(), "My Levels");
+			PressLevelOption(level, "RenameButton");
+			Frames(1);
+			Cell(level).levelNameInputField.text = "Rafters";
+			PressKey(KeyCode.Return);
+			RunUntil(() => !menu.gameObject.IsActivityViewDisplayed(), "the renaming");
+
+			Assert.AreEqual("Rafters", ServerLevel().name);
+		}
 	}
 }
