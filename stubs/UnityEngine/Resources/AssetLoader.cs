@@ -35,8 +35,9 @@
 //   numbers, strings, bools; enums by name ("Up", "A, B") or number; Vector2/3/4, Color, Quaternion, Rect as
 //   [x, y, ...] (Color [r, g, b(, a)], Quaternion [x, y, z] = Euler degrees) or {"x": 1, "y": 2}; arrays and
 //   List<T> as [...]; [Serializable] classes and structs as {"field": value}; UnityEvent as a list of persistent
-//   listeners [{"target": <reference>, "method": "Name"}] (with "argument": <value>, the static argument of a
-//   one-parameter method, as Unity's inspector sets it: [{"target": "#:X", "method": "SetSpeed", "argument": 2}]); a UnityEngine.Object as null or
+//   listeners [{"target": <reference>, "method": "Name"}] (with "argument": <value>, the static argument that
+//   Unity's inspector gives a one-parameter method: {"target": "#:X", "method": "SetSpeed", "argument": 2}); a
+//   UnityEngine.Object as null or
 //     "#<path>[:Type]"  an object of this prefab: "#" its root, "#Child/Sub" below the root, ":Type" a component
 //                       of it; a field of a component type takes that object's component of the field's type;
 //     "res:<path>"      another asset, loaded as the field's type ("res:Sprites/Buttons/gold", "res:Prefabs/X").
@@ -344,8 +345,11 @@ namespace UnityEngine
 				{
 					var target = Reference(l.GetProperty("target").GetString(), typeof(Object), prefab);
 					var method = l.GetProperty("method").GetString();
-					var parameter = l.TryGetProperty("argument", out var argument) && target != null ? target.GetType().GetMethods().First(m => m.Name == method && m.GetParameters().Length == 1).GetParameters()[0].ParameterType : null;
-					e.AddPersistentListener(target, method, parameter == null ? null : Value(argument, parameter, null, prefab));
+					object value = null;
+					if (l.TryGetProperty("argument", out var argument) && target != null)
+						value = Value(argument, target.GetType().GetMethods().First(m => m.Name == method && m.GetParameters().Length == 1)
+							.GetParameters()[0].ParameterType, null, prefab);
+					e.AddPersistentListener(target, method, value);
 				}
 				return e;
 			}
