@@ -287,6 +287,13 @@ public class MasterLevelScene : GameplayScene, ISceneReadyProvider
                     {
                         levelManager.CreateLevel(LevelFactory.TemplateLevel(20), this, CreateLevelCompletion);
                     }
+                    else
+                    {
+                        canvas.DismissActivityView();
+                        DisplayPulloutMenu(KRPageData.MyLevelsPageData, () => {
+                            ReverseLocalRabbitFromHole();
+                        });
+                    }
                 }
                 else
                 {
