@@ -87,7 +87,7 @@ public class SpectateScene : GameplayScene, ISkippableGameplay
                 session = response.session,
                 replayIndex = -1,
             };
-            LoadLevel(response.level, null, NextReplay().Replay);
+            LoadLevel(response.level, null, NextReplay()?.Replay);
         } else {
             notificationPanel.DisplayError(error.message);
         }
