@@ -38,7 +38,7 @@ public class PlayPageContent : PulloutPageContent, IEnhancedScrollerDelegate, IP
 	}
 
     private void UpdateCampaignLevelHighlight() {
-        if (LevelContext.Instance.level != null && _selectedLevelPackIndex != null && _selectedLevelPackIndex.levelIds.Contains(LevelContext.Instance.level.id)) {
+        if (LevelContext.Instance.level != null && _selectedLevelPackIndex != null && _selectedLevelPackCell != null && _selectedLevelPackCell.levelPackIndex == _selectedLevelPackIndex && _selectedLevelPackIndex.levelIds.Contains(LevelContext.Instance.level.id)) {
             int levelIndex = _selectedLevelPackIndex.levelIds.IndexOf(LevelContext.Instance.level.id);
             _selectedLevelPackCell.HighlightLevelIndex(levelIndex);
         }
