@@ -43,7 +43,7 @@ namespace BravoNo {
 		}
 
 		public static IEnumerator AnimateLoopRoutine(VectorEaser toEaser, VectorEaser froEaser, Transform transform, System.Action<Vector3> UpdateCallback) {
-			while (true) {
+			while (transform != null) {
 				while (transform != null && !toEaser.IsComplete()) {
 					UpdateCallback(toEaser.Update(1));
 					yield return new WaitForFixedUpdate();
