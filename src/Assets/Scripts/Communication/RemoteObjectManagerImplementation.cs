@@ -90,9 +90,18 @@ namespace BravoNo.Networking
                 }
                 if (response != null)
                 {
-                    using (var reader = new StreamReader(response.GetResponseStream()))
+                    try
                     {
-                        responseString = reader.ReadToEnd();
+                        using (var reader = new StreamReader(response.GetResponseStream()))
+                        {
+                            responseString = reader.ReadToEnd();
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        response.Close();
+                        response = null;
+                        responseString = null;
                     }
                 }
                 _finishedRequests.Enqueue(() => Complete(context, response, responseString));
