@@ -77,7 +77,7 @@ public class MoveLandingProjector : MonoBehaviour {
             }
 
             foreach (var linkedEntity in landingEntity.linkableComponent.LinkedEntities) {
-                if (linkedEntity.tileObject.startCoordinate == targetCoordinate && !landingEntity.IsDestroyed()) {
+                if (linkedEntity.tileObject.startCoordinate == targetCoordinate && !linkedEntity.IsDestroyed()) {
                     var position = FutureGroundPosition(linkedEntity, entity, ticksFromNow / 2, true);
                     var landingProj = new MoveLanding(position, linkedEntity);
                     Log(entity, "Found linked landing: " + landingProj.Description);
