@@ -57,8 +57,8 @@ public class ContainedTileObject
         {
             return false;
         }
-        return ((id != null && id.Equals(other.id)) || (other.id == null)) &&
-            ((name != null && name.Equals(other.name)) || (other.name == null)) &&
+        return string.Equals(id, other.id) &&
+            string.Equals(name, other.name) &&
             (startCoordinate == other.startCoordinate) &&
             (StartFeatureMask == other.StartFeatureMask);
     }
