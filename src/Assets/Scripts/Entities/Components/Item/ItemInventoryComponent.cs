@@ -152,7 +152,7 @@ public class ItemInventoryComponent : EntityComponent, IEnvironmentRemoveListene
         
         if(item.displayInHUD)
         {
-            entity.environment.hudCanvas.AddItem(item);
+            entity.environment?.hudCanvas?.AddItem(item);
         }
         
         item.DidAddToInventory(entity);
@@ -193,7 +193,7 @@ public class ItemInventoryComponent : EntityComponent, IEnvironmentRemoveListene
         _items.Remove(item);
         if(item.displayInHUD)
         {
-            entity.environment.hudCanvas.RemoveItem(item, worldPosition);
+            entity.environment?.hudCanvas?.RemoveItem(item, worldPosition);
         }
 
         if(item.usageSound != null)
