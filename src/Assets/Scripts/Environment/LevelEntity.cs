@@ -369,7 +369,7 @@ public partial class LevelEntity : ComponentBehavior, ISyncedUpdatable, IEnviron
         PositionalMovement positionalMovement = this.PositionalMovement();
         if (positionalMovement.IsValid())
         {
-            return !positionalMovement.StartsOff;
+            return positionalMovement.StartsOff;
         }
         else
         {
