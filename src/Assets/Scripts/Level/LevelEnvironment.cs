@@ -780,7 +780,7 @@ public class LevelEnvironment : MonoBehaviour, ILevelEnvironmentDelegate, ILevel
     {
       return entity.groundComponent.isGround;
     });
-    return entities.First();
+    return entities.FirstOrDefault();
   }
 
   /// <summary>
@@ -793,7 +793,7 @@ public class LevelEnvironment : MonoBehaviour, ILevelEnvironmentDelegate, ILevel
     {
       return entity.IsGrounded() && entity.movementComponent == null;
     });
-    return entities.First();
+    return entities.FirstOrDefault();
   }
 
   public List<LevelEntity> GroundedEntitiesAtCoordinate(Coordinate coordinate)
