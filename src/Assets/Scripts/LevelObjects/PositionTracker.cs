@@ -65,6 +65,7 @@ public class PositionTracker : EntityComponent, ISyncedUpdatable
 	public void ClearTranslation()
 	{
 		this.UpdatePosition(this.entity.transform.position);
+		_lastFramePosition = this.entity.transform.position;
 	}
 
 	public bool HasTranslation()
