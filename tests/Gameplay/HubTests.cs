@@ -60,7 +60,9 @@ namespace KR2.Tests
         [UnityTest]
         public IEnumerator CommunityHole_SignedIn_PlaysACommunityLevel()
         {
-            var level = new ServerAccount(server, "builder").Publish(LevelWith(4, GroundTile(0, 0, "rabbit"), GroundTile(1, 0, "cage_lock_metal")));
+            var level = LevelWith(4, GroundTile(0, 0, "rabbit"), GroundTile(1, 0, "cage_lock_metal"));
+            level.Theme_ = Level.Theme.Snow;
+            level = new ServerAccount(server, "builder").Publish(level);
             new ServerAccount(server, "player");
             yield return OpenHub();
             yield return SignIn("player");

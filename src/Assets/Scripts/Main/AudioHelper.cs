@@ -49,8 +49,12 @@ public class AudioHelper : MonoBehaviour {
 		if (gameplayScene != null && !_backgroundAudioByTheme.IsEmpty()) {
 			if (gameplayScene.GetType() == typeof(CommunityPlayScene) || gameplayScene.GetType().IsSubclassOf(typeof(CommunityPlayScene))) {
 				Level level = gameplayScene.level;
-				AudioClip[] themeBackgroundClips = _backgroundAudioByTheme[level.Theme_];
-				PlayBackgroundMusic(themeBackgroundClips.RandomObject());
+				AudioClip[] themeBackgroundClips;
+				if (_backgroundAudioByTheme.TryGetValue(level.Theme_, out themeBackgroundClips)) {
+					PlayBackgroundMusic(themeBackgroundClips.RandomObject());
+				} else {
+					PlayDefaultBackgroundMusic();
+				}
 			} else {
 				PlayDefaultBackgroundMusic();
 			}
