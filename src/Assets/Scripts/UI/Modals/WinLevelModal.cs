@@ -68,7 +68,7 @@ public class WinLevelModal : MonoBehaviour {
     // MARK: -
 
     private void Start() {
-        var goldCount = _userLevelData.GoldIndexesFound().Count;
+        var goldCount = _userLevelData != null ? _userLevelData.GoldIndexesFound().Count : 0;
         StartCoroutine(_modalContent.PlayGoldFoundAnimations(goldCount));
     }
 
