@@ -9,12 +9,12 @@ public class LevelOptions : MonoBehaviour
 
 	void Awake()
 	{
-		SetButtonClickAction("EditButton", Delegate.OptionsDidPressEdit);
-		SetButtonClickAction("PlayButton", Delegate.OptionsDidPressPlay);
-		SetButtonClickAction("RenameButton", Delegate.OptionsDidPressRename);
-		publishButton = SetButtonClickAction("PublishButton", Delegate.OptionsDidPressPublish);
-		SetButtonClickAction("UnpublishButton", Delegate.OptionsDidPressUnpublish);
-		SetButtonClickAction("DeleteButton", Delegate.OptionsDidPressDelete);
+		SetButtonClickAction("EditButton", () => Delegate.OptionsDidPressEdit());
+		SetButtonClickAction("PlayButton", () => Delegate.OptionsDidPressPlay());
+		SetButtonClickAction("RenameButton", () => Delegate.OptionsDidPressRename());
+		publishButton = SetButtonClickAction("PublishButton", () => Delegate.OptionsDidPressPublish());
+		SetButtonClickAction("UnpublishButton", () => Delegate.OptionsDidPressUnpublish());
+		SetButtonClickAction("DeleteButton", () => Delegate.OptionsDidPressDelete());
 	}
 
 	private Button SetButtonClickAction(string buttonName, UnityEngine.Events.UnityAction action)
