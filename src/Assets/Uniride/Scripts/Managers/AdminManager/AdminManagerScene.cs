@@ -25,9 +25,7 @@ public class AdminManagerScene: PulloutMenuScene, IPulloutMenuDelegate {
 		base.Start();
 
 		_sceneName = SceneManager.GetActiveScene().name;
-		RemoteUserManager.OnLogout.AddListener((User user) => {
-			ResetScene();
-		});
+		RemoteUserManager.OnLogout.AddListener(HandleLogout);
 		pulloutMenu.onPageContentLoaded.AddListener(OnPageContentLoaded);
 		pulloutMenu.Delegate = this;
 
@@ -42,6 +40,14 @@ public class AdminManagerScene: PulloutMenuScene, IPulloutMenuDelegate {
 
 	void OnDisable() {
 		pulloutMenu.onPageContentLoaded.RemoveListener(OnPageContentLoaded);
+	}
+
+	void OnDestroy() {
+		RemoteUserManager.OnLogout.RemoveListener(HandleLogout);
+	}
+
+	private void HandleLogout(User user) {
+		ResetScene();
 	}
 
 	protected override void OnPageContentLoaded(PulloutPageContent pageContent) {
