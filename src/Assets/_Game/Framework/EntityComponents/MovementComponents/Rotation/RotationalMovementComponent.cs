@@ -202,7 +202,7 @@ public class RotationalMovementComponent : EntityComponent, ISyncedUpdatable, IS
 			else
 			{
 				var percentElapsed  = Quadratic.Out((float)_easeTicksElapsed / _easeTickDuration);
-				var newEasedRotation = _easeStartRotation + (_easeDiffToDesired * percentElapsed);
+				var newEasedRotation = NormalizedRotation(_easeStartRotation + (_easeDiffToDesired * percentElapsed));
 
 				if (newEasedRotation < 0 || newEasedRotation > 360)
 				{
