@@ -157,6 +157,7 @@ namespace KR2.Tests
 		[Test]
 		public void LinkingASwitch_LinksBothWays()
 		{
+			Coordinate A = new Coordinate(7, 9), B = new Coordinate(13, 9);   // on screen, where the erase mode takes the pointer
 			Place("lever_wood", A);
 			Place("piston", B);
 			var lever = ObjectAt(A, "lever_wood");
@@ -177,6 +178,14 @@ namespace KR2.Tests
 			Assert.IsFalse(definition.IsLinkedToSwitch(piston.id));
 			ClickNavBarButton(builderScene.undoButton);
 			Assert.IsTrue(definition.IsLinkedToSwitch(piston.id), "undo relinks");
+
+			Click(Object.FindObjectOfType<EraseToggle>().toggle.gameObject);
+			Frames(2);
+			ClickLevel(B);
+			Assert.IsNull(ObjectAt(B, "piston"), "the erase mode erases the tile");
+			Assert.IsFalse(definition.IsLinkedToSwitch(piston.id), "erasing the piston unlinks it");
+			ClickNavBarButton(builderScene.undoButton);
+			Assert.IsTrue(definition.IsLinkedToSwitch(piston.id), "undoing the erase relinks it");
 		}
 
 		[Test]

@@ -106,6 +106,8 @@ public class EraseTilesOperation : BuilderOperation
             entityPlacer.Place(tileToPlace);
         }
 
+        _unlinkFromSwitchOperation.Undo();
+
         if (hasOriginalLinkedGroundGroupById)
         {
             builderManager.levelDefinition.RestoreLinkedGroundGroupById(

@@ -21,6 +21,7 @@ public class EraseModeInputListener : EnvironmentInputListener
     private Dictionary<string, LinkedGroundGroup> _originalLinkedGroupGroupById;
     private HashSet<Coordinate> _touchedCoordinates = new HashSet<Coordinate>();
     private HashSet<Tile> _touchedTiles = new HashSet<Tile>();
+    private List<IUndoableOperation> _unlinkFromSwitchOperations = new List<IUndoableOperation>();
 
     protected override void OnBeginLeftDrag(Vector2 screenPosition, Coordinate coordinate)
     {
@@ -88,6 +89,10 @@ public class EraseModeInputListener : EnvironmentInputListener
             // Add the tile to the list of touched tiles
             _touchedTiles.Add(tile.Clone<Tile>());
 
+            // The switches' links to its objects, which the erase removes, go back on undo
+            _unlinkFromSwitchOperations.AddRange(LinkHelper.UnlinkFromSwitchesOperations(
+                builderManager.environment, tile.objects.Select(tileObject => tileObject.id).ToList()));
+
             // Erase the tile from the environment
             var eraseTilesOp = new EraseTilesOperation(new Tile[] { tile });
             eraseTilesOp.Do();
@@ -101,11 +106,13 @@ public class EraseModeInputListener : EnvironmentInputListener
         {
             DebugLog($"Erasing {_touchedTiles.Count} tiles");
             var eraseAllTilesOperation = new EraseTilesOperation(_touchedTiles, _originalLinkedGroupGroupById);
-            builderManager.undoManager.AddOperation(eraseAllTilesOperation);
+            _unlinkFromSwitchOperations.Add(eraseAllTilesOperation);
+            builderManager.undoManager.AddOperation(new GroupedBuilderOperation(_unlinkFromSwitchOperations));
         }
 
         _originalLinkedGroupGroupById = null;
         _touchedCoordinates.Clear();
         _touchedTiles.Clear();
+        _unlinkFromSwitchOperations = new List<IUndoableOperation>();
     }
 }
