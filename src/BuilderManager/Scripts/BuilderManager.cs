@@ -114,7 +114,7 @@ public class BuilderManager : MonoBehaviour, IEntityPlacerDelegate
 		{
 			var undoManagerObject = undoManagerPrefab != null ? Instantiate(undoManagerPrefab) : new GameObject();
 			undoManagerObject.name = UndoManager.UNDO_MANAGER_NAME;
-			_UndoManager = undoManagerObject.GetComponent<UndoManager>() ?? undoManagerObject.AddComponent<UndoManager>();
+			_UndoManager = undoManagerObject.GetComponent<UndoManager>() != null ? undoManagerObject.GetComponent<UndoManager>() : undoManagerObject.AddComponent<UndoManager>();
 			_UndoManager.context = BuilderContext.ResetInstance();
 		}
 		return _UndoManager;
