@@ -231,6 +231,11 @@ public class CommunityPlayScene : GameplayScene, ISkippableGameplay, INeedAHintN
 		}
 		gameState.End( RoundResult.EndResult.Skip );
 		gameplayManager.EndRound();
+		if ( _userLevelData == null )
+		{
+			LoadNextLevel();
+			return;
+		}
 		_userLevelData.skippedAt = DateTime.UtcNow;
 		UpdateUserLevelData( new List<string> { "skippedAt" }, LoadNextLevel );
 	}
