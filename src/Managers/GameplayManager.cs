@@ -179,7 +179,7 @@ public class GameplayManager : MonoBehaviour
         background.SetGridSize(level.gridSize);
         
         this.replayModule.Reset();
-        randomSeedUsed = this.replayModule.ReplaySaveOrRestoreRandomState((int)DateTimeHelper.UTCTimestamp());
+        randomSeedUsed = this.replayModule.ReplaySaveOrRestoreRandomState((int)DateTimeHelper.UTCTimestamp(), replay);
         this.replayModule.ticksUntilHashCheck = 0;
         
         PrepareEnvironment(level, userLevelData, sessionId, replay);
