@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using BravoNo.UI;
 using UnityEngine;
@@ -45,7 +46,15 @@ public class EntityFamilyToolboxPopup : MonoBehaviour
 
     private void SelectEntityName(string entityName)
     {
-        var entityToolboxItem = entityToolbox.ToolboxItem(entityName);
+        EntityToolboxItem entityToolboxItem;
+        try
+        {
+            entityToolboxItem = entityToolbox.ToolboxItem(entityName);
+        }
+        catch (KeyNotFoundException)
+        {
+            return;
+        }
         OnSelectEntityItem(entityToolboxItem);
     }
 
