@@ -126,6 +126,7 @@ public class EntityToolbox : MonoBehaviour
         for (var i = itemsPerRow; i > 1 && horizontalSpacing < minimumHorizontalSpacing; i--)
         {
             horizontalSpacing = (availableWidth - horizontalPaddingTotal - (i * gridLayoutGroup.cellSize.x)) / (i - 1);
+            itemsPerRow = i;
         }
 
         var availableHeight       = rectTransformRect.height;
@@ -136,6 +137,7 @@ public class EntityToolbox : MonoBehaviour
         for (var i = itemsPerColumn; i > 1 && verticalSpacing < minimumVerticalSpacing; i--)
         {
             verticalSpacing = (availableHeight - verticalPaddingTotal - (i * gridLayoutGroup.cellSize.y)) / (i - 1);
+            itemsPerColumn = i;
         }
 
         gridLayoutGroup.spacing = new Vector2(horizontalSpacing, verticalSpacing);
