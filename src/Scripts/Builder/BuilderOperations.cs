@@ -375,6 +375,7 @@ public class ToggleLinkedGroundIdsOperation : BuilderOperation {
     HashSet<Coordinate> _affectedCoordinates;
     bool _toggleOn;
     Dictionary<string, LinkedGroundGroup> _originalLinkedGroundGroupById;
+    BuilderOperation _adjustMovementOperation;
 
     public ToggleLinkedGroundIdsOperation(TileObject groundObject, string masterGroundId, PositionalMovement positionalMovement) 
         : base(groundObject) {
@@ -426,6 +427,7 @@ public class ToggleLinkedGroundIdsOperation : BuilderOperation {
             _originalLinkedGroundGroupById = builderManager.levelDefinition.linkedGroundGroupById.Clone();
             builderManager.levelDefinition.LinkGroundIds(new List<string> { tileObject.id }, _otherGroundId, _positionalMovement);
             BuilderOperation operation = builderManager.levelDefinition.AdjustPositionalMovementOperation(tileObject);
+            _adjustMovementOperation = operation;
             if (operation != null) {
                 operation.Do();
             }
@@ -442,6 +444,10 @@ public class ToggleLinkedGroundIdsOperation : BuilderOperation {
             builderManager.levelDefinition.UnlinkGroundIds(new List<string> { tileObject.id });
         }
         else {
+            if (_adjustMovementOperation != null) {
+                _adjustMovementOperation.Undo();
+                _adjustMovementOperation = null;
+            }
             builderManager.levelDefinition.RestoreLinkedGroundGroupById(_originalLinkedGroundGroupById);
             _originalLinkedGroundGroupById = null;
         }
