@@ -14,7 +14,7 @@ namespace BravoNo {
             float count_all = width * r.height;
             for (int x = x_min; x < x_max; x++) {
                 for (int y = y_min; y < y_max; y++) {
-                    int i = width * y + x;
+                    int i = self.texture.width * y + x;
                     if (pixels[i].a > 0) {
                         count_transparent++;
                     }
