@@ -30,7 +30,7 @@ public class CollisionComponent : EntityComponent
         var entities = EntitiesInContact();
         foreach (var entity in entities)
         {
-            if (entity.gameObject.activeSelf)
+            if (entity.gameObject.activeSelf && entity.collisionComponent != null)
             {
                 entity.collisionComponent.CollisionExit(this.entity.tileObject.id);
             }
