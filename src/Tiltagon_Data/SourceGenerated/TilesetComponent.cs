@@ -20,7 +20,7 @@ public partial class TilesetComponent : EntityComponent, ISortedRendererProvider
     }
     public override void OnPool() {
         base.OnPool();
-        _cornerSpriteDisplayByDirection.Clear();
+        RemoveCornerSpriteDisplays();
     }
     public virtual void UpdateTileset(IEntityTracker tracker, Level.Theme theme) {
         this.directionsString = DirectionsString(tracker);
