@@ -92,7 +92,7 @@ public class DestroyComponent : EntityComponent, ISyncedUpdatable {
         this._ticksSinceDestroy = 0;
         this.onWillDestroy.Invoke(destroyer, this.entity);
 
-        if (destroyer.OffGroundType() == OffGroundComponent.Type.Water && this.entity.IsSinkable()) {
+        if (destroyer != null && destroyer.OffGroundType() == OffGroundComponent.Type.Water && this.entity.IsSinkable()) {
             this.entity.sinkableComponent.SinkAndVanish(() => this.onDidDestroy.Invoke(destroyer, this.entity));
         }
         else if (this.playDeathAnimation) {
@@ -106,7 +106,7 @@ public class DestroyComponent : EntityComponent, ISyncedUpdatable {
         }
 
         if (this.logDestroy) {
-            GameplayManager.TickLog(this, "Destroyed by " + destroyer.Description);
+            GameplayManager.TickLog(this, "Destroyed by " + destroyer?.Description);
         }
     }
 
