@@ -38,7 +38,7 @@ public class EntityAudioSource
         unchecked 
         {
             int hash = 13;
-            hash = hash * 7 + (entities.IsEmpty() ? 0 : entities.GetHashCode());
+            hash = hash * 7 + (entities.IsEmpty() ? 0 : entities.GetSequenceHashCode());
             hash = hash * 7 + (audioSource == null ? 0 : audioSource.GetHashCode());
             return hash;
         }
