@@ -70,6 +70,12 @@ public class EntityMessageDisplay : MonoBehaviour
 
     public void DisplayMessage(string message, Color? color = null)
     {
+        if (_fadeOutCoroutine != null)
+        {
+            StopCoroutine(_fadeOutCoroutine);
+            _fadeOutCoroutine = null;
+        }
+
         color ??= AppInitializer.ColorPalette?.altTextColor;
 
         text.text = message;
