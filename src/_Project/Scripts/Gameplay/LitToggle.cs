@@ -12,6 +12,12 @@ public class LitToggle : MonoBehaviour
 
     public string unlitShaderName = "Spine/Sprite/Unlit";
 
+    private static bool s_isLit = true;
+
+    private static string s_unlitShaderName = "Spine/Sprite/Unlit";
+
+    private static string s_spriteShaderName = "Sprites/Default";
+
     public static void Reshade(LevelEntity entity)
     {
         GameObject display = entity.display;
@@ -40,8 +46,8 @@ public class LitToggle : MonoBehaviour
     {
         Material[] materials = renderer.sharedMaterials;
 
-        Shader shader = Shader.Find("Spine/Sprite/Pixel Lit");
-        Shader spriteShader = Shader.Find("Sprite (Pixel Lit)");
+        Shader shader = Shader.Find(s_isLit ? "Spine/Sprite/Pixel Lit" : s_unlitShaderName);
+        Shader spriteShader = Shader.Find(s_isLit ? "Sprite (Pixel Lit)" : s_spriteShaderName);
 
         foreach (var material in materials)
         {
@@ -58,6 +64,10 @@ public class LitToggle : MonoBehaviour
 
     public void UpdatePrefabs()
     {
+        s_isLit = isLit;
+        s_unlitShaderName = unlitShaderName;
+        s_spriteShaderName = spriteShaderName;
+
         foreach (var prefab in levelEntityFactory.entityPrefabs)
         {
             LevelEntity entity = prefab.GetComponent<LevelEntity>();
