@@ -2,7 +2,7 @@ using NUnit.Framework;
 
 namespace KR2.Tests.Admin
 {
-	// J36: an admin scene lets only admins past its login page.
+	// An admin scene lets only admins past its login page.
 	public class AdminGateTests : AdminSceneTests
 	{
 		protected override string FirstScene => "CampaignManagerScene";

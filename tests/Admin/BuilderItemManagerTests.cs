@@ -3,7 +3,7 @@ using NUnit.Framework;
 
 namespace KR2.Tests.Admin
 {
-	// J39: an admin prices a toolbox entity that has no builder item yet (a family's members are listed one by one).
+	// An admin prices a toolbox entity that has no builder item yet (a family's members are listed one by one).
 	public class BuilderItemManagerTests : AdminSceneTests
 	{
 		protected override string FirstScene => "BuilderItemManagerScene";

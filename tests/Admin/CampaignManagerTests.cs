@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace KR2.Tests.Admin
 {
-	// J37: an admin adds a level pack to the campaign, opens it, adds a level to it and plays that level.
+	// An admin adds a level pack to the campaign, opens it, adds a level to it and plays that level.
 	public class CampaignManagerTests : AdminSceneTests
 	{
 		protected override string FirstScene => "CampaignManagerScene";

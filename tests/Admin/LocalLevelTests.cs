@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace KR2.Tests.Admin
 {
-	// J40: the developer's local level files: a level built in the BuilderScene is saved in the data folder and loaded
+	// The developer's local level files: a level built in the BuilderScene is saved in the data folder and loaded
 	// back into it with the scene's developer buttons (the BuilderScene's BuilderLocalLevelManager).
 	public class LocalLevelTests : BuilderSceneTests
 	{

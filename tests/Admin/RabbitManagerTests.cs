@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 namespace KR2.Tests.Admin
 {
-	// J38: an admin makes a rabbit of a skin that has none yet, then prices it in the edit menu.
+	// An admin makes a rabbit of a skin that has none yet, then prices it in the edit menu.
 	public class RabbitManagerTests : AdminSceneTests
 	{
 		protected override string FirstScene => "RabbitManagerScene";

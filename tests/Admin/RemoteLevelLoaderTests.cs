@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace KR2.Tests.Admin
 {
-	// J41: the developer's RemoteLevelLoader, put on a gameplay scene's object with a level id, logs in with the cached
+	// The developer's RemoteLevelLoader, put on a gameplay scene's object with a level id, logs in with the cached
 	// credential and plays that level in the scene.
 	public class RemoteLevelLoaderTests : ServerSceneTests
 	{

@@ -51,7 +51,7 @@ namespace KR2.Tests
 			Assert.IsFalse(mainToolbox.IsFamilyPopupDisplayed);
 		}
 
-		// A right-drag pans the view (J23): a card then dragged lands on a tile that was off screen.
+		// A right-drag pans the view: a card then dragged lands on a tile that was off screen.
 		[Test]
 		public void RightDrag_PansTheView()
 		{

@@ -6,8 +6,8 @@ using UnityEngine.UI;
 
 namespace KR2.Tests
 {
-	// The builder's editors that show their own UI over the level: many tiles selected and moved with a shift-drag
-	// (J18), a moving object's path and speed (J21), and the chooser of the object to link where a tile holds several (J20).
+	// The builder's editors that show their own UI over the level: many tiles selected and moved with a shift-drag,
+	// a moving object's path and speed, and the chooser of the object to link where a tile holds several.
 	public class BuilderEditorTests : BuilderSceneTests
 	{
 		static readonly Coordinate A = new Coordinate(4, 4), B = new Coordinate(7, 4);

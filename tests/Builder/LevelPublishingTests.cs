@@ -9,8 +9,8 @@ using UnityEngine.UI;
 
 namespace KR2.Tests
 {
-	// The level's name (J25), its validation by a win with all the gold (J26) and its hint played back (J41), publishing
-	// and unpublishing it for gold (J27), and the user's levels on the My Levels page (J28).
+	// The level's name, its validation by a win with all the gold and its hint played back, publishing
+	// and unpublishing it for gold, and the user's levels on the My Levels page.
 	public class LevelPublishingTests : BuilderSceneTests
 	{
 		void PressKey(KeyCode key)
@@ -80,7 +80,7 @@ namespace KR2.Tests
 			Assert.IsTrue(scene.level.IsValidated);
 			Assert.AreEqual(3, scene.Hint.goldFoundCount, "the winning replay is the hint");
 			Assert.AreEqual(30, scene.level.price);
-			// The developer's hint activator (J41) plays the winning round back, once the level has started again.
+			// The developer's hint activator plays the winning round back, once the level has started again.
 			RunUntil(() => !scene.gameplayManager.gameState.HasEnded, "the level again");
 			Click("ActivateHintButton");
 			Assert.IsTrue(scene.gameplayManager.replayModule.IsPlaying, "the hint plays");

@@ -8,7 +8,7 @@ using Object = UnityEngine.Object;
 
 namespace KR2.Tests
 {
-    // J9: the campaign: a level won records the player's progress (cached campaign progress, the next level to
+    // The campaign: a level won records the player's progress (cached campaign progress, the next level to
     // start from), the win modal has no tipping, and Next plays the following campaign level.
     public class CampaignPlayTests : PlaySceneFixture
     {

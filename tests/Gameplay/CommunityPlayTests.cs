@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 
 namespace KR2.Tests
 {
-    // J10-J12, J14: a community level from the server: win, rate and tip, retry, restart, skip, a hint played back
+    // A community level from the server: win, rate and tip, retry, restart, skip, a hint played back
     // by King Karat, and the session the scene records for spectators.
     public class CommunityPlayTests : PlaySceneFixture
     {

@@ -6,7 +6,7 @@ using UnityEngine.TestTools;
 
 namespace KR2.Tests
 {
-    // J15: the rabbit moves by tiles through a level; gold, the cage key and the cage win the round.
+    // The rabbit moves by tiles through a level; gold, the cage key and the cage win the round.
     public class CoreGameplayTests : PlaySceneFixture
     {
         GameplayScene _scene;

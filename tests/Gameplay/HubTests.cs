@@ -7,7 +7,7 @@ using Object = UnityEngine.Object;
 
 namespace KR2.Tests
 {
-    // J8 (and J16's way in): the hub level (Data/master_level): the rabbit walks into the holes that lead to the game's parts.
+    // The hub level (Data/master_level): the rabbit walks into the holes that lead to the game's parts.
     public class HubTests : PlaySceneFixture
     {
         MasterLevelScene _hub;

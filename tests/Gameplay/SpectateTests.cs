@@ -9,7 +9,7 @@ using Object = UnityEngine.Object;
 
 namespace KR2.Tests
 {
-    // J14 and J13: the rounds played in a community level go to the server as a session when the player leaves,
+    // The rounds played in a community level go to the server as a session when the player leaves,
     // and another player spectates it: the recorded inputs play the level again.
     public class SpectateTests : PlaySceneFixture
     {

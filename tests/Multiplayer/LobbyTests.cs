@@ -13,7 +13,7 @@ using Object = UnityEngine.Object;
 
 namespace KR2.Tests.Multiplayer
 {
-	// J33/J34: the networked lobby. The UNet stand-in runs one server and one client per process, and the lobby's host
+	// The networked lobby. The UNet stand-in runs one server and one client per process, and the lobby's host
 	// only serves (LobbyHostScene adds no rabbit of its own), so two players take three processes: the server
 	// (LobbyHostScene) and a second player (LobbyClientScene) run in the host program, and this process is the first
 	// player's LobbyClientScene. Each connects over TCP to the Test config's lobby (127.0.0.1:7777).

@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 
 namespace KR2.Tests.Multiplayer
 {
-	// J35: a race of two players, each in its own game process, met through the matchmaker as the race scene starts:
+	// A race of two players, each in its own game process, met through the matchmaker as the race scene starts:
 	// this process starts first, finds no match, creates "race" and hosts it with its own player; the other player's
 	// game (the host program) finds that match and joins it. Both press ready, the server turns the race level and counts
 	// down, and the first to open the cage wins.
