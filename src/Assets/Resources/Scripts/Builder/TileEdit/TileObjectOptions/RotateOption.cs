@@ -15,7 +15,7 @@ public class RotateOption : TileObjectOption
     }
     private BravoNo.Direction? NextPossibleRotationDirection()
     {
-        IRotateOption component = ((UnityEngine.Component)entity).GetComponent<IRotateOption>();
+        IRotateOption component = entity.GetComponent<IRotateOption>();
         if (component != null)
         {
             return component.NextPossibleRotationDirection(builderManager);

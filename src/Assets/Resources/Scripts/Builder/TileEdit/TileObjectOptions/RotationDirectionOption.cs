@@ -3,8 +3,8 @@ public class RotationDirectionOption : TileObjectOption
     public override void UpdateAppearance()
     {
         base.UpdateAppearance();
-        UnityEngine.UI.Button componentInChildren = ((UnityEngine.Component)this).GetComponentInChildren<UnityEngine.UI.Button>();
-        UnityEngine.RectTransform component = ((UnityEngine.Component)((UnityEngine.Component)componentInChildren).transform.Find("ButtonIcon")).GetComponent<UnityEngine.RectTransform>();
+        UnityEngine.UI.Button componentInChildren = this.GetComponentInChildren<UnityEngine.UI.Button>();
+        UnityEngine.RectTransform component = componentInChildren.transform.Find("ButtonIcon").GetComponent<UnityEngine.RectTransform>();
         if (entity.tileObject.rotationalMovement == (RotationalMovement)null || entity.tileObject.rotationalMovement.IsClockwise)
         {
             ((UnityEngine.Transform)component).localScale = new UnityEngine.Vector3(1f, 1f, 1f);

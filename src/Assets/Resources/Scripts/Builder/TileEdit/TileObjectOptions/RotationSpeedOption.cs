@@ -21,10 +21,10 @@ public class RotationSpeedOption : TileObjectOption
             }
             else
             {
-                UnityEngine.Transform transform = ((UnityEngine.Component)builderManager.tileEditor.tileEditorUI).transform;
+                UnityEngine.Transform transform = builderManager.tileEditor.tileEditorUI.transform;
                 _speedEditorUI = UnityEngine.Object.Instantiate<UnityEngine.GameObject>(speedEditorUIPrefab, UnityEngine.Vector3.zero, UnityEngine.Quaternion.identity, transform);
                 UnityEngine.RectTransform obj = _speedEditorUI.transform as UnityEngine.RectTransform;
-                UnityEngine.Vector3 position = ((UnityEngine.Component)this).transform.position + new UnityEngine.Vector3((((UnityEngine.Component)this).transform as UnityEngine.RectTransform).rect.width / 2f, 0f);
+                UnityEngine.Vector3 position = this.transform.position + new UnityEngine.Vector3((this.transform as UnityEngine.RectTransform).rect.width / 2f, 0f);
                 obj.anchoredPosition = (UnityEngine.Vector2)BravoNo.VectorHelper.With(position, default(float?), -80f, default(float?));
                 SpeedEditor component = _speedEditorUI.GetComponent<SpeedEditor>();
                 component.OnSpeedButtonPressed += new SpeedEditor.SpeedEditorEvent(OnMovementUpdate);

@@ -7,14 +7,14 @@ public class StartFeatureOption : TileObjectOption
     public UnityEngine.Sprite offSprite;
     public override bool ShouldEnable()
     {
-        IStartFeatureOption val = ((UnityEngine.Component)entity).GetComponent(startFeatureComponentName) as IStartFeatureOption;
+        IStartFeatureOption val = entity.GetComponent(startFeatureComponentName) as IStartFeatureOption;
         return val.ShouldEnable(builderManager, feature) && base.ShouldEnable();
     }
     public override void UpdateAppearance()
     {
         base.UpdateAppearance();
-        UnityEngine.UI.Toggle componentInChildren = ((UnityEngine.Component)this).GetComponentInChildren<UnityEngine.UI.Toggle>();
-        UnityEngine.UI.Image component = ((UnityEngine.Component)((UnityEngine.Component)componentInChildren).transform.Find("ButtonIcon")).GetComponent<UnityEngine.UI.Image>();
+        UnityEngine.UI.Toggle componentInChildren = this.GetComponentInChildren<UnityEngine.UI.Toggle>();
+        UnityEngine.UI.Image component = componentInChildren.transform.Find("ButtonIcon").GetComponent<UnityEngine.UI.Image>();
         if (entity.tileObject.HasStartFeature(feature))
         {
             componentInChildren.isOn = !reverseToggle;
@@ -34,7 +34,7 @@ public class StartFeatureOption : TileObjectOption
             mask &= ~feature;
         }
         builderManager.undoManager.DoOperation(new SetStartFeatureMaskOperation(entity.tileObject, mask, startFeatureMask));
-        (((UnityEngine.Component)entity).GetComponent(startFeatureComponentName) as IStartFeatureOption).OnStartFeatureUpdated();
+        (entity.GetComponent(startFeatureComponentName) as IStartFeatureOption).OnStartFeatureUpdated();
         tileObjectOptionDelegate.OnEntityUpdate(this);
         base.OnClick(data);
     }

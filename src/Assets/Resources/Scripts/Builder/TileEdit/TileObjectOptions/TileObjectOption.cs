@@ -19,10 +19,10 @@ public class TileObjectOption : UnityEngine.MonoBehaviour
     }
     private void Awake()
     {
-        UnityEngine.Component componentInChildren = ((UnityEngine.Component)this).GetComponentInChildren<UnityEngine.UI.Button>();
+        UnityEngine.Component componentInChildren = this.GetComponentInChildren<UnityEngine.UI.Button>();
         if ((UnityEngine.Object)componentInChildren == (UnityEngine.Object)null)
         {
-            componentInChildren = ((UnityEngine.Component)this).GetComponentInChildren<UnityEngine.UI.Toggle>();
+            componentInChildren = this.GetComponentInChildren<UnityEngine.UI.Toggle>();
         }
         _triggerObject = componentInChildren.gameObject;
     }

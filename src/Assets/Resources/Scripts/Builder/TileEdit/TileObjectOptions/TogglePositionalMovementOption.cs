@@ -6,9 +6,9 @@ public class TogglePositionalMovementOption : TileObjectOption
     {
         base.UpdateAppearance();
         PositionalMovement positionalMovement = builderManager.levelDefinition.PositionalMovement(entity.tileObject);
-        UnityEngine.UI.Toggle componentInChildren = ((UnityEngine.Component)this).GetComponentInChildren<UnityEngine.UI.Toggle>();
+        UnityEngine.UI.Toggle componentInChildren = this.GetComponentInChildren<UnityEngine.UI.Toggle>();
         componentInChildren.isOn = !positionalMovement.StartsOff;
-        UnityEngine.UI.Image component = ((UnityEngine.Component)((UnityEngine.Component)componentInChildren).transform.Find("ButtonIcon")).GetComponent<UnityEngine.UI.Image>();
+        UnityEngine.UI.Image component = componentInChildren.transform.Find("ButtonIcon").GetComponent<UnityEngine.UI.Image>();
         component.sprite = (componentInChildren.isOn ? onSprite : offSprite);
     }
     public override void OnClick(UnityEngine.EventSystems.BaseEventData data = null)
