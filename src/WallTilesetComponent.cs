@@ -69,9 +69,7 @@ public class WallTilesetComponent : TilesetComponent {
     #region UNetVersion
 private void UNetVersion() {}
 public override bool OnSerialize(UnityEngine.Networking.NetworkWriter writer, bool forceAll) {
-bool SyncVarDirty = default(bool);
-bool retval = base.OnSerialize(writer, forceAll);
-return SyncVarDirty || retval;
+return base.OnSerialize(writer, forceAll);
 }
 public override void OnDeserialize(UnityEngine.Networking.NetworkReader reader, bool initialState) {
 base.OnDeserialize(reader, initialState);

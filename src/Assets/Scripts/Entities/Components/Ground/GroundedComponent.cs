@@ -41,9 +41,7 @@ public class GroundedComponent : EntityComponent
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool result = default(bool);
-        bool flag = base.OnSerialize(writer, forceAll);
-        return result || flag;
+        return base.OnSerialize(writer, forceAll);
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)
@@ -88,9 +86,7 @@ public class GroundedDelegateComponent : EntityComponent
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool result = default(bool);
-        bool flag = base.OnSerialize(writer, forceAll);
-        return result || flag;
+        return base.OnSerialize(writer, forceAll);
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)

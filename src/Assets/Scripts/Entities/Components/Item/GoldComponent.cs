@@ -28,9 +28,7 @@ public class GoldComponent : ItemComponent
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool result = default(bool);
-        bool flag = base.OnSerialize(writer, forceAll);
-        return result || flag;
+        return base.OnSerialize(writer, forceAll);
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)

@@ -72,9 +72,7 @@ public class ItemComponent : EntityComponent, ISortedRendererProvider
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool result = default(bool);
-        bool flag = base.OnSerialize(writer, forceAll);
-        return result || flag;
+        return base.OnSerialize(writer, forceAll);
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)

@@ -229,9 +229,7 @@ public class ItemInventoryComponent : EntityComponent, IEnvironmentRemoveListene
 
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        bool result = default(bool);
-        bool flag = base.OnSerialize(writer, forceAll);
-        return result || flag;
+        return base.OnSerialize(writer, forceAll);
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)
