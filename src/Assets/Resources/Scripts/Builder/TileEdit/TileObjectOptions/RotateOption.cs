@@ -6,8 +6,8 @@ public class RotateOption : TileObjectOption
     }
     public override void OnClick(UnityEngine.EventSystems.BaseEventData data = null)
     {
-        BravoNo.Direction? val = NextPossibleRotationDirection();
-        float degrees = BravoNo.DirectionExtensions.ToDegrees(val.GetValueOrDefault());
+        BravoNo.Direction? rotationDirection = NextPossibleRotationDirection();
+        float degrees = BravoNo.DirectionExtensions.ToDegrees(rotationDirection.GetValueOrDefault());
         RotateOperation op = new RotateOperation(entity.tileObject, degrees, entity.tileObject.StartRotation);
         builderManager.undoManager.DoOperation(op);
         tileObjectOptionDelegate.OnEntityUpdate(this);
@@ -15,21 +15,21 @@ public class RotateOption : TileObjectOption
     }
     private BravoNo.Direction? NextPossibleRotationDirection()
     {
-        IRotateOption component = entity.GetComponent<IRotateOption>();
-        if (component != null)
+        IRotateOption rotateOption = entity.GetComponent<IRotateOption>();
+        if (rotateOption != null)
         {
-            return component.NextPossibleRotationDirection(builderManager);
+            return rotateOption.NextPossibleRotationDirection(builderManager);
         }
-        int num = ((entity.tileObject.rotationalMovement == (RotationalMovement)null || entity.tileObject.rotationalMovement.IsClockwise) ? 1 : (-1));
-        float num2 = entity.tileObject.StartRotation + 90 * num;
-        if (num2 == 360f)
+        int rotationSign = ((entity.tileObject.rotationalMovement == null || entity.tileObject.rotationalMovement.IsClockwise) ? 1 : (-1));
+        float rotation = entity.tileObject.StartRotation + 90 * rotationSign;
+        if (rotation == 360f)
         {
-            num2 = 0f;
+            rotation = 0f;
         }
-        if (num2 < 0f)
+        if (rotation < 0f)
         {
-            num2 += 360f;
+            rotation += 360f;
         }
-        return BravoNo.DirectionHelper.DirectionFromRotation(num2);
+        return BravoNo.DirectionHelper.DirectionFromRotation(rotation);
     }
 }

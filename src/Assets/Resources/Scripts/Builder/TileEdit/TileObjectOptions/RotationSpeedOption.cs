@@ -14,7 +14,7 @@ public class RotationSpeedOption : TileObjectOption
     {
         BravoNo.MonoBehaviourExtensions.OnEndOfFrame(this, delegate
         {
-            if ((UnityEngine.Object)_speedEditorUI != (UnityEngine.Object)null)
+            if (_speedEditorUI != null)
             {
                 UnityEngine.Object.Destroy(_speedEditorUI);
                 _speedEditorUI = null;
@@ -23,11 +23,11 @@ public class RotationSpeedOption : TileObjectOption
             {
                 UnityEngine.Transform transform = builderManager.tileEditor.tileEditorUI.transform;
                 _speedEditorUI = UnityEngine.Object.Instantiate<UnityEngine.GameObject>(speedEditorUIPrefab, UnityEngine.Vector3.zero, UnityEngine.Quaternion.identity, transform);
-                UnityEngine.RectTransform obj = _speedEditorUI.transform as UnityEngine.RectTransform;
+                UnityEngine.RectTransform speedEditorTransform = _speedEditorUI.transform as UnityEngine.RectTransform;
                 UnityEngine.Vector3 position = this.transform.position + new UnityEngine.Vector3((this.transform as UnityEngine.RectTransform).rect.width / 2f, 0f);
-                obj.anchoredPosition = (UnityEngine.Vector2)BravoNo.VectorHelper.With(position, default(float?), -80f, default(float?));
-                SpeedEditor component = _speedEditorUI.GetComponent<SpeedEditor>();
-                component.OnSpeedButtonPressed += new SpeedEditor.SpeedEditorEvent(OnMovementUpdate);
+                speedEditorTransform.anchoredPosition = (UnityEngine.Vector2)BravoNo.VectorHelper.With(position, default(float?), -80f, default(float?));
+                SpeedEditor speedEditor = _speedEditorUI.GetComponent<SpeedEditor>();
+                speedEditor.OnSpeedButtonPressed += OnMovementUpdate;
                 builderManager.tileEditor.secondaryEditor = _speedEditorUI;
             }
         });
@@ -36,12 +36,11 @@ public class RotationSpeedOption : TileObjectOption
     private void OnMovementUpdate(int speed)
     {
         RotationalMovement rotationalMovement = entity.tileObject.rotationalMovement;
-        if (!(rotationalMovement != (RotationalMovement)null) || rotationalMovement.speed != speed)
+        if (rotationalMovement == null || rotationalMovement.speed != speed)
         {
-            RotationalMovement originalMovement = ((rotationalMovement != (RotationalMovement)null) ? rotationalMovement.Clone() : null);
-            RotationalMovement obj = ((rotationalMovement != (RotationalMovement)null) ? rotationalMovement.Clone() : new RotationalMovement());
-            obj.speed = speed;
-            RotationalMovement updatedRotationalMovement = obj;
+            RotationalMovement originalMovement = ((rotationalMovement != null) ? rotationalMovement.Clone() : null);
+            RotationalMovement updatedRotationalMovement = ((rotationalMovement != null) ? rotationalMovement.Clone() : new RotationalMovement());
+            updatedRotationalMovement.speed = speed;
             SetRotationalMovementOperation op = new SetRotationalMovementOperation(entity.tileObject, updatedRotationalMovement, originalMovement);
             builderManager.undoManager.DoOperation(op);
             UpdateAppearance();

@@ -7,23 +7,23 @@ public class StartFeatureOption : TileObjectOption
     public UnityEngine.Sprite offSprite;
     public override bool ShouldEnable()
     {
-        IStartFeatureOption val = entity.GetComponent(startFeatureComponentName) as IStartFeatureOption;
-        return val.ShouldEnable(builderManager, feature) && base.ShouldEnable();
+        IStartFeatureOption startFeatureOption = entity.GetComponent(startFeatureComponentName) as IStartFeatureOption;
+        return startFeatureOption.ShouldEnable(builderManager, feature) && base.ShouldEnable();
     }
     public override void UpdateAppearance()
     {
         base.UpdateAppearance();
-        UnityEngine.UI.Toggle componentInChildren = this.GetComponentInChildren<UnityEngine.UI.Toggle>();
-        UnityEngine.UI.Image component = componentInChildren.transform.Find("ButtonIcon").GetComponent<UnityEngine.UI.Image>();
+        UnityEngine.UI.Toggle toggle = this.GetComponentInChildren<UnityEngine.UI.Toggle>();
+        UnityEngine.UI.Image icon = toggle.transform.Find("ButtonIcon").GetComponent<UnityEngine.UI.Image>();
         if (entity.tileObject.HasStartFeature(feature))
         {
-            componentInChildren.isOn = !reverseToggle;
+            toggle.isOn = !reverseToggle;
         }
         else
         {
-            componentInChildren.isOn = reverseToggle;
+            toggle.isOn = reverseToggle;
         }
-        component.sprite = (componentInChildren.isOn ? onSprite : offSprite);
+        icon.sprite = (toggle.isOn ? onSprite : offSprite);
     }
     public override void OnClick(UnityEngine.EventSystems.BaseEventData data = null)
     {

@@ -10,7 +10,7 @@ public class TileObjectOption : UnityEngine.MonoBehaviour
     {
         get
         {
-            if ((UnityEngine.Object)_builderManager == (UnityEngine.Object)null)
+            if (_builderManager == null)
             {
                 _builderManager = UnityEngine.Object.FindObjectOfType<BuilderManager>();
             }
@@ -19,25 +19,23 @@ public class TileObjectOption : UnityEngine.MonoBehaviour
     }
     private void Awake()
     {
-        UnityEngine.Component componentInChildren = this.GetComponentInChildren<UnityEngine.UI.Button>();
-        if ((UnityEngine.Object)componentInChildren == (UnityEngine.Object)null)
+        UnityEngine.Component trigger = this.GetComponentInChildren<UnityEngine.UI.Button>();
+        if (trigger == null)
         {
-            componentInChildren = this.GetComponentInChildren<UnityEngine.UI.Toggle>();
+            trigger = this.GetComponentInChildren<UnityEngine.UI.Toggle>();
         }
-        _triggerObject = componentInChildren.gameObject;
+        _triggerObject = trigger.gameObject;
     }
     protected virtual void Start()
     {
         UnityEngine.EventSystems.EventTrigger trigger = _triggerObject.GetComponent<UnityEngine.EventSystems.EventTrigger>();
-        if ((UnityEngine.Object)trigger == (UnityEngine.Object)null)
+        if (trigger == null)
         {
             trigger = _triggerObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
         }
         UnityEngine.EventSystems.EventTrigger.Entry entry = new UnityEngine.EventSystems.EventTrigger.Entry();
         entry.eventID = UnityEngine.EventSystems.EventTriggerType.PointerClick;
-        UnityEngine.Events.UnityEvent<UnityEngine.EventSystems.BaseEventData> callback = entry.callback;
-        UnityEngine.Events.UnityAction<UnityEngine.EventSystems.BaseEventData> action = OnClick;
-        callback.AddListener(action);
+        entry.callback.AddListener(OnClick);
         trigger.triggers.Add(entry);
         UpdateAppearance();
     }

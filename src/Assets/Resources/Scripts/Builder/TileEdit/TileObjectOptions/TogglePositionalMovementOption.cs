@@ -6,24 +6,24 @@ public class TogglePositionalMovementOption : TileObjectOption
     {
         base.UpdateAppearance();
         PositionalMovement positionalMovement = builderManager.levelDefinition.PositionalMovement(entity.tileObject);
-        UnityEngine.UI.Toggle componentInChildren = this.GetComponentInChildren<UnityEngine.UI.Toggle>();
-        componentInChildren.isOn = !positionalMovement.StartsOff;
-        UnityEngine.UI.Image component = componentInChildren.transform.Find("ButtonIcon").GetComponent<UnityEngine.UI.Image>();
-        component.sprite = (componentInChildren.isOn ? onSprite : offSprite);
+        UnityEngine.UI.Toggle toggle = this.GetComponentInChildren<UnityEngine.UI.Toggle>();
+        toggle.isOn = !positionalMovement.StartsOff;
+        UnityEngine.UI.Image icon = toggle.transform.Find("ButtonIcon").GetComponent<UnityEngine.UI.Image>();
+        icon.sprite = (toggle.isOn ? onSprite : offSprite);
     }
     public override void OnClick(UnityEngine.EventSystems.BaseEventData data = null)
     {
         PositionalMovement positionalMovement = builderManager.levelDefinition.PositionalMovement(entity.tileObject).Clone();
-        PositionalMovement positionalMovement2 = positionalMovement.Clone();
-        if (positionalMovement2.StartsOff)
+        PositionalMovement updatedPositionalMovement = positionalMovement.Clone();
+        if (updatedPositionalMovement.StartsOff)
         {
-            positionalMovement2.startsOff = null;
+            updatedPositionalMovement.startsOff = null;
         }
         else
         {
-            positionalMovement2.startsOff = true;
+            updatedPositionalMovement.startsOff = true;
         }
-        BuilderOperation op = builderManager.levelDefinition.SetPositionalMovementOperation(entity.tileObject, positionalMovement2, positionalMovement);
+        BuilderOperation op = builderManager.levelDefinition.SetPositionalMovementOperation(entity.tileObject, updatedPositionalMovement, positionalMovement);
         builderManager.undoManager.DoOperation(op);
         tileObjectOptionDelegate.OnEntityUpdate(this);
         base.OnClick(data);
