@@ -80,7 +80,7 @@ public class Piston : EntityComponent, ISyncedUpdatable, IEnvironmentAddListener
         {
             if (isSpawn)
             {
-                animationName = "push";
+                animationName = ANIMATION_NAME_PUSH;
                 animationName += "_" + entity.StartDirection.ToStringLower();
             }
             else
@@ -144,7 +144,7 @@ public class Piston : EntityComponent, ISyncedUpdatable, IEnvironmentAddListener
         _state = State.Pushing;
         LogState();
 
-        var animationName = "push";
+        var animationName = ANIMATION_NAME_PUSH;
 
         var direction = entity.StartDirection;
         animationName += ("_" + direction.ToStringLower());
